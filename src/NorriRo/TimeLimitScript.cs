@@ -1,0 +1,71 @@
+using UnityEngine;
+
+namespace NorriRo
+{
+    /// <summary>
+    /// Countdown that completes or fails the mission when it runs out while the player is alive.
+    /// </summary>
+    [RequireComponent(typeof(TimerScript))]
+    public class TimeLimitScript : MonoBehaviour
+    {
+        public Vector3 timeLimit;
+        public CompletionType completionType;
+
+        [HideInInspector]
+        public TimerScript myTimer;
+
+        private PlayerBase _playerBase;
+        private MissionBase _missionBase;
+
+        private bool missionStart;
+
+        // Start is called before the first frame update
+        void Start()
+        {
+            _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            _missionBase = GetComponent<MissionBase>();
+            myTimer = GetComponent<TimerScript>();
+            myTimer.timerType = TimerType.Countdown;
+            myTimer.countDownTime = timeLimit;
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+            if (!missionStart)
+            {
+                // The timer starts only once, on the first frame the game leaves the main menu.
+                if (_missionBase._gameManager.currentGameState != GameState.MainMenu)
+                {
+                    myTimer.StartTimer();
+                    missionStart = true;
+                }
+            }
+            else if(myTimer.countDownFinished && !_playerBase.isDead)
+            {
+                // Only reached while the player is alive, so dying before zero means neither
+                // outcome is set here.
+                switch(completionType)
+                {
+                    case CompletionType.CompleteMission:
+                        _missionBase.completed = true;
+                        break;
+                    case CompletionType.FailMission:
+                        _missionBase.failed = true;
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps timeLimit and the timer in step and restarts the countdown. Start reads timeLimit
+        /// only once.
+        /// </summary>
+        public void SetTimer(Vector3 time)
+        {
+            timeLimit = time;
+            myTimer.countDownTime = timeLimit;
+            myTimer.ResetTimer();
+        }
+    }
+}
