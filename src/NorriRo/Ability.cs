@@ -60,4 +60,15 @@ namespace NorriRo
             return string.Empty + abilityName + "\n(" + teirType + ")";
         }
     }
+
+    /// <summary>
+    /// Ability tier. InputManager casts the tier index straight to this type, so the values must
+    /// stay 0, 1 and 2.
+    /// </summary>
+    public enum TeirType
+    {
+        LowTeir = 0,
+        MidTeir = 1,
+        HighTeir = 2
+    }
 }

@@ -263,4 +263,14 @@ namespace NorriRo
         }
     }
 
+    /// <summary>
+    /// Phases of the clap backer. Searching comes first so that a new enemy starts in it.
+    /// </summary>
+    public enum ClapBackerState
+    {
+        Searching,
+        Preparing,
+        Ready,
+        ClapBack
+    }
 }

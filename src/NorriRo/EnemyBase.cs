@@ -324,4 +324,27 @@ namespace NorriRo
         }
 
     }
+
+    /// <summary>
+    /// Kind of enemy, used to count kills per kind for the missions.
+    /// </summary>
+    public enum EnemyType
+    {
+        Static,
+        Seeker,
+        Laser,
+        Charger,
+        Bomber,
+        Spiral
+    }
+
+    /// <summary>
+    /// Where a repositioned enemy is placed relative to the player.
+    /// </summary>
+    public enum EnemyRepositionStatus
+    {
+        Front,
+        Behind,
+        Around
+    }
 }

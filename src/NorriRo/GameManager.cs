@@ -731,4 +731,25 @@ namespace NorriRo
             return _playerBase.gameObject;
         }
     }
+
+    /// <summary>
+    /// States of one run. GameStart lasts a single frame between MainMenu and Game.
+    /// </summary>
+    public enum GameState
+    {
+        MainMenu,
+        GameStart,
+        Game,
+        Pause,
+        EndGame
+    }
+
+    /// <summary>
+    /// Reward granted for watching an ad on the end screen. None means no reward is pending.
+    /// </summary>
+    public enum InGameReward
+    {
+        None,
+        EndMoney2x
+    }
 }

@@ -163,4 +163,14 @@ namespace NorriRo {
             }
         }
     }
+
+    /// <summary>
+    /// Phases of a laser: charging, ready to fire, then firing.
+    /// </summary>
+    public enum LaserState
+    {
+        Preparing,
+        Ready,
+        Firing
+    }
 }

@@ -181,4 +181,15 @@ namespace NorriRo
             launched = false;
         }
     }
+
+    /// <summary>
+    /// How a launcher turns. The two player-controlled types add no rotation of their own.
+    /// </summary>
+    public enum LauncherType
+    {
+        SmoothRotation,
+        RidgidRotation,
+        PlayerControlledLoose,
+        PlayerControlledStrict
+    }
 }

@@ -144,4 +144,37 @@ namespace NorriRo
             return difficultyString;
         }
     }
+
+    /// <summary>
+    /// Difficulty of a mission. The values 0 to 3 are rolled by GameManager and saved as the letters
+    /// E, M, H and W.
+    /// </summary>
+    public enum MissionDifficulty
+    {
+        Easy,
+        Medium,
+        Hard,
+        WhyHaveYouDoneThis
+    }
+
+    /// <summary>
+    /// Kind of mission. The behaviour itself comes from the mission-type script on the same object.
+    /// </summary>
+    public enum MissionType
+    {
+        KillCount,
+        Survive,
+        NoAbilityUse
+    }
+
+    /// <summary>
+    /// One reward of a mission: the reward prefab, which carries a RewardScript, and how many of
+    /// it are granted.
+    /// </summary>
+    [System.Serializable]
+    public struct RewardInfo
+    {
+        public GameObject reward;
+        public int ammount;
+    }
 }

@@ -375,4 +375,15 @@ namespace NorriRo
         }
 
     }
+
+    /// <summary>
+    /// The player's ships: the equipped one, how many are owned and how many exist.
+    /// </summary>
+    [System.Serializable]
+    public class ShipCollection
+    {
+        public int currentShip;
+        public int ownedShipCount;
+        public int totalShipCount;
+    }
 }

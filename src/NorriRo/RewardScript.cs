@@ -42,4 +42,14 @@ namespace NorriRo
             }
         }
     }
+
+    /// <summary>
+    /// What a mission reward grants.
+    /// </summary>
+    public enum RewardType
+    {
+        Exp,
+        LottoTicket,
+        Ship
+    }
 }

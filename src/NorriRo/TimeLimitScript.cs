@@ -68,4 +68,13 @@ namespace NorriRo
             myTimer.ResetTimer();
         }
     }
+
+    /// <summary>
+    /// Whether a countdown running out completes or fails its mission.
+    /// </summary>
+    public enum CompletionType
+    {
+        CompleteMission,
+        FailMission
+    }
 }

@@ -229,4 +229,13 @@ namespace NorriRo
             return myString;
         }
     }
+
+    /// <summary>
+    /// A stopwatch counts up from zero; a countdown counts down to zero.
+    /// </summary>
+    public enum TimerType
+    {
+        StopWatch,
+        Countdown
+    }
 }

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// The host: `dotnet run --project example -- [seed] [save folder]`. Loads the game scene, steps
+/// one frame, then runs the commands read from standard input (see Shell) until quit or EOF.
+/// </summary>
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        int seed = args.Length > 0 ? int.Parse(args[0]) : 1;
+        string save = args.Length > 1 ? args[1]
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".norriro");
+        Directory.CreateDirectory(save);
+        UnityEngine.Random.InitState(seed);
+        EngineHost.PersistentDataPath = save;
+        EngineHost.RegisterScene(0, GameScene.Build);
+        EngineHost.LoadScene(0);
+
+        Shell shell = new Shell(Console.Out);
+        shell.Frames(1);
+        string line;
+        while (!shell.HasQuit && (line = Console.ReadLine()) != null) shell.Execute(line);
+        if (!shell.HasQuit) shell.Execute("quit");
+    }
+}

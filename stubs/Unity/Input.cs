@@ -1,0 +1,90 @@
+// Stand-in of the Unity engine (not the engine itself), written for this project's scripts:
+// Input, set by the host (keys, buttons, axes, touches, mouse position).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        Mouse0 = 323, Mouse1, Mouse2
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    /// <summary>A finger on the screen; the host fills it in and passes it to Input.SetTouches.</summary>
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    /// <summary>Input state set by the host with SetKey / SetButton / SetAxis / SetTouches / SetMousePosition (also
+    /// reachable as EngineHost.SetKey etc.). Held states persist until changed. "Down" is true during the first frame
+    /// after a press (a release and press between two frames both count), "Up" during the first frame after a release.
+    /// Keys and buttons are independent (no mapping from keys to "Fire1"); GetAxis and GetAxisRaw both return the value
+    /// the host set (no smoothing). Touches stay as set until the host sets them again.</summary>
+    public static class Input
+    {
+        sealed class Edge { public bool held, pressed, released, down, up; }
+        static readonly Dictionary<string, Edge> buttons = new Dictionary<string, Edge>();
+        static readonly Dictionary<KeyCode, Edge> keys = new Dictionary<KeyCode, Edge>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static Touch[] touchList = new Touch[0];
+        static Vector3 mouse;
+
+        public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var e) && e.held;
+        public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var e) && e.down;
+        public static bool GetKeyUp(KeyCode key) => keys.TryGetValue(key, out var e) && e.up;
+        public static bool GetButton(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.held;
+        public static bool GetButtonDown(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.down;
+        public static bool GetButtonUp(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.up;
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+        public static int touchCount => touchList.Length;
+        public static Touch[] touches => (Touch[])touchList.Clone();
+        public static Touch GetTouch(int index) => touchList[index];
+        public static Vector3 mousePosition => mouse;
+
+        // ---- host setters ----
+        public static void SetKey(KeyCode key, bool held) => Set(keys.TryGetValue(key, out var e) ? e : (keys[key] = new Edge()), held);
+        public static void SetButton(string name, bool held) => Set(buttons.TryGetValue(name, out var e) ? e : (buttons[name] = new Edge()), held);
+        public static void SetAxis(string name, float value) => axes[name] = value;
+        public static void SetTouches(params Touch[] touches) => touchList = touches == null ? new Touch[0] : (Touch[])touches.Clone();
+        public static void SetMousePosition(Vector3 p) => mouse = p;
+
+        static void Set(Edge e, bool held)
+        {
+            if (held && !e.held) e.pressed = true;
+            if (!held && e.held) e.released = true;
+            e.held = held;
+        }
+
+        internal static void BeginFrame()
+        {
+            foreach (var e in buttons.Values) Latch(e);
+            foreach (var e in keys.Values) Latch(e);
+        }
+        static void Latch(Edge e) { e.down = e.pressed; e.up = e.released; e.pressed = e.released = false; }
+
+        internal static void EndFrame()
+        {
+            foreach (var e in buttons.Values) e.down = e.up = false;
+            foreach (var e in keys.Values) e.down = e.up = false;
+        }
+
+        internal static void ResetAll()
+        {
+            buttons.Clear(); keys.Clear(); axes.Clear();
+            touchList = new Touch[0];
+            mouse = Vector3.zero;
+        }
+    }
+}
