@@ -72,6 +72,8 @@ public static class GameScene
 
     static GameObject Off(GameObject go) { go.SetActive(false); return go; }
 
+    static GameObject Off(Component c) { return Off(c.gameObject); }
+
     static GameObject Prefab(string name, params Type[] components)
     {
         GameObject p = EngineHost.MakePrefab(Obj(name, null, null, components));
@@ -85,8 +87,6 @@ public static class GameScene
         Body(go, true);
         return Sphere(go, radius);
     }
-
-    static GameObject Off(Component c) { return Off(c.gameObject); }
 
     static TextMeshProUGUI Tmp(GameObject parent, string name, string text = "")
     {
@@ -150,10 +150,10 @@ public static class GameScene
         return go;
     }
 
-    static GameObject Pool(string name, string tag, int count, Func<GameObject, int, GameObject> make)
+    static GameObject Pool(string tag, int count, Func<GameObject, GameObject> make)
     {
-        GameObject pool = Obj(name, null, tag);
-        for (int i = 0; i < count; i++) Park(make(pool, i));
+        GameObject pool = Obj(tag, null, tag);
+        for (int i = 0; i < count; i++) Park(make(pool));
         return pool;
     }
 
@@ -240,7 +240,7 @@ public static class GameScene
         ui.permenantUI = Obj("PermanentUI", canvas);
         sm.statsUI = Obj("StatsUI", ui.permenantUI, null, typeof(Image));
         sm.scoreText = Tmp(sm.statsUI, "ScoreText", "0");
-        sm.multiplierText = Txt(sm.statsUI, "MultiplierText");
+        Tmp(sm.statsUI, "ScoreLabel", "SCORE");
         GameObject hearts = Obj("Health", sm.statsUI);                     // statsUI child 2
         for (int i = 0; i < 3; i++) Img(hearts, "Heart" + (i + 1));
         ui.gameVersionText = Txt(ui.permenantUI, "GameVersionText");
@@ -325,7 +325,6 @@ public static class GameScene
         ui.skipButton = Btn(ui.endGameUI, "SkipButton", "TAP TO SKIP");
         ui.playAgainButton = Btn(ui.endGameUI, "PlayAgainButton", "PLAY AGAIN");
         ui.mainMenuButton = Btn(ui.endGameUI, "MainMenuButton", "HOME").GetComponent<Button>();
-        ui.currencyText = Tmp(ui.endGameUI, "CurrencyText");
         egm.player = player.gameObject;
         egm.currencyText = Tmp(ui.endGameUI, "EndCurrencyText");
         egm.levelText = Tmp(ui.endGameUI, "EndLevelText");
@@ -490,21 +489,21 @@ public static class GameScene
 
         GameObject chain = Off(Obj("AutoChainCollider", null, null, typeof(AutoClapBackColliderScript)));
         Sphere(chain, 40);
-        Pool("PlayerBulletPool", "PlayerBulletPool", 100, (pool, i) =>
+        Pool("PlayerBulletPool", 100, pool =>
         {
             GameObject b = Off(Obj("PlayerBullet", pool, null, typeof(PlayerBullet)));
             Sphere(b, 0.5f);
             b.GetComponent<PlayerBullet>().autoChainCollider = chain.GetComponent<AutoClapBackColliderScript>();
             return b;
         });
-        Pool("MeteoricSlugPool", "MeteoricSlugPool", 10, (pool, i) =>
+        Pool("MeteoricSlugPool", 10, pool =>
         {
             GameObject s = Off(Obj("MeteoricSlug", pool, null, typeof(MeteoricSlugScript)));
             Sphere(s, 1);
             Model(s, "Body");
             return s;
         });
-        Pool("MisslePool", "MisslePool", 10, (pool, i) =>
+        Pool("MisslePool", 10, pool =>
         {
             GameObject m = Off(Obj("SeekerMissile", pool, null, typeof(SeekerMissile)));
             Body(m);
@@ -513,13 +512,13 @@ public static class GameScene
             return m;
         });
         GameObject ringBullet = Bullet(null);
-        Pool("RingBulletPool", "RingBulletPool", 8, (pool, i) =>
+        Pool("RingBulletPool", 8, pool =>
         {
             BulletRingScript r = Add<BulletRingScript>(pool, "BulletRing");
             r.bullet = ringBullet;
             return r.gameObject;
         });
-        Pool("LaserPool", "LaserPool", 8, (pool, i) =>
+        Pool("LaserPool", 8, pool =>
         {
             GameObject l = Obj("Laser", pool, null, typeof(AudioSource), typeof(LaserScript));
             Body(l, true);
@@ -535,13 +534,13 @@ public static class GameScene
             ls.firingColor = Color.red;
             return l;
         });
-        Pool("EnemyBulletPool", "EnemyBulletPool", 80, (pool, i) => Off(Bullet(pool)));
-        Pool("PassiveBulletPool", "PassiveBulletPool", 30, (pool, i) => Off(Bullet(pool))).AddComponent<PoolManager>();
+        Pool("EnemyBulletPool", 80, pool => Off(Bullet(pool)));
+        Pool("PassiveBulletPool", 30, pool => Off(Bullet(pool))).AddComponent<PoolManager>();
     }
 
     static void OrbPool(string tag, Type orb, int min, int max)
     {
-        OrbManager m = Pool(tag, tag, 30, (pool, i) =>
+        OrbManager m = Pool(tag, 30, pool =>
         {
             GameObject o = Off(Obj(orb.Name, pool, null, typeof(Rigidbody), typeof(ItemBase), orb));
             Sphere(o, 6);
@@ -612,17 +611,17 @@ public static class GameScene
         GameObject body = Obj("Body", match.gameObject);
         for (int i = 0; i < 3; i++)
         {
-            GameObject b = Obj("Block" + (i + 1), body, "Enemy", typeof(MeshFilter), typeof(MeshRenderer), typeof(EnemyBase), typeof(MatchUpBlockScript));
-            b.GetComponent<Renderer>().material = new Material(Shader.Find("Standard"));
+            GameObject b = Model(body, "Block" + (i + 1));                  // its own renderer is the block's colour
+            b.tag = "Enemy";
             b.transform.localPosition = new Vector3(6 * (i - 1), 0, 0);
             b.AddComponent<BoxCollider>().isTrigger = true;
             Model(b);
-            EnemyBase eb = b.GetComponent<EnemyBase>();
+            EnemyBase eb = b.AddComponent<EnemyBase>();
             eb.isEnemy = false;
             eb.health = 5;
             eb.type = EnemyType.Static;
             eb.maxPowerOrbDrop = eb.maxExpOrbDrop = eb.maxMoneyOrbDrop = 6;
-            b.GetComponent<MatchUpBlockScript>().colorRoster = new List<Color> { Color.yellow, Color.green, Color.cyan };
+            b.AddComponent<MatchUpBlockScript>().colorRoster = new List<Color> { Color.yellow, Color.green, Color.cyan };
         }
         Launcher(root, "Launcher", true);
         LaunchTunnelScript tunnel = Add<LaunchTunnelScript>(root, "LaunchTunnel");
@@ -644,11 +643,14 @@ public static class GameScene
         };
     }
 
-    /// <summary>One pool of an enemy kind: as many as can be alive at once, so spawning never runs dry.</summary>
+    /// <summary>
+    /// One pool of an enemy kind, with more instances than can be alive or queued at once (the 6
+    /// of maxNumEnemySpawn, plus one replacement for each MatchUp block), so spawning never runs dry.
+    /// </summary>
     static GameObject Group(GameObject root, string name, string enemyName, EnemyType type, EnemyRepositionStatus status, Action<GameObject> kind)
     {
         GameObject group = Obj(name, root);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < 10; i++)
         {
             GameObject e = Park(Obj(enemyName, group, "Enemy", typeof(EnemyBase)));
             Body(e);
@@ -829,7 +831,7 @@ public static class GameScene
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         Type ft = f.FieldType;
-                        bool serialized = f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField));
+                        bool serialized = f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute)) : f.IsDefined(typeof(SerializeField));
                         if (!serialized || f.GetValue(mb) != null || LeftEmpty.Contains(f.Name)) continue;
                         if (ft == typeof(string)) f.SetValue(mb, "");
                         else if (ft.IsArray) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));

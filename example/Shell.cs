@@ -111,8 +111,9 @@ public class Shell
             .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (arg == null ? 0 : 1));
         if (c == null) { output.WriteLine("no component " + type); return; }
         if (method == null || dot < 0) { output.WriteLine("no method " + target + (arg == null ? "()" : "(ARG)")); return; }
-        object[] args = arg == null ? new object[0] : new[] { Arg(method.GetParameters()[0].ParameterType, arg) };
-        if (args.Length > 0 && args[0] == null) { output.WriteLine("no object " + arg); return; }
+        Type pt = arg == null ? null : method.GetParameters()[0].ParameterType;
+        object[] args = arg == null ? new object[0] : new[] { Arg(pt, arg) };
+        if (args.Length > 0 && args[0] == null) { output.WriteLine("no object " + arg + (pt == typeof(GameObject) ? "" : " with " + pt.Name)); return; }
         try { method.Invoke(c, args); }
         catch (TargetInvocationException e) { output.WriteLine("error: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
     }
