@@ -22,6 +22,7 @@ public static class GameScene
     static readonly List<GameObject> prefabs = new List<GameObject>();
     static GameObject placeholders;
     static int parked;
+    static ParticleSystem explosion;
 
     /// <summary>The objects the last Build made (clones made later by the scripts are not in it).</summary>
     internal static readonly HashSet<GameObject> Built = new HashSet<GameObject>();
@@ -33,10 +34,12 @@ public static class GameScene
         prefabs.Clear();
         Built.Clear();
         placeholders = Off(Obj("Placeholders"));
+        explosion = Explosion();
 
         // Creation order is the Awake/Start order: the player starts before GameManager, which
         // reads its base exp and mobile circles; ScoreManager starts before GameManager too.
         BuildCameras();
+        BuildFloor();
         PlayerBase player = BuildPlayer();
         GameObject managers = Obj("Managers");
         GameObject gm = Obj("GameManager", managers, "GameManager", typeof(ScoreManager), typeof(GameManager),
@@ -168,6 +171,27 @@ public static class GameScene
         CinemachineVirtualCamera game = Add<CinemachineVirtualCamera>(pool, "GameplayCam", "CamShake");
         game.AddCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
         Add<CinemachineVirtualCamera>(pool, "MenuCam");
+    }
+
+    /// <summary>The endless floor under the play area, with particles walking its grid lines.</summary>
+    static void BuildFloor()
+    {
+        GridManager grid = Add<GridManager>(null, "Floor");
+        grid.length = 5;
+        grid.localScale = 3;                                               // 30-unit tiles
+        grid.yPos = -12;                                                   // below the ship and its triggers
+        grid.gridMaterial = new Material(Shader.Find("Standard")) { name = "Grid" };
+        NetworkMovement net = Obj("NetworkParticles", grid.gameObject, null, typeof(ParticleSystem), typeof(NetworkMovement)).GetComponent<NetworkMovement>();
+        net.transform.position = new Vector3(0, -12, 0);
+        net.bounds = new Bounds(Vector3.zero, new Vector3(90, 10, 90));
+    }
+
+    /// <summary>An enemy's explosion: its one-shot sound switches the pooled object off when it ends.</summary>
+    static ParticleSystem Explosion()
+    {
+        GameObject e = Prefab("Explosion", typeof(ParticleSystem), typeof(AudioSource), typeof(AudioScript));
+        e.GetComponent<AudioSource>().clip = AudioClip.Create("Explosion", 44100, 1, 44100, false);   // 1 s
+        return e.GetComponent<ParticleSystem>();
     }
 
     static PlayerBase BuildPlayer()
@@ -405,7 +429,7 @@ public static class GameScene
         GameObject fx = Obj("LottoEffect", display, null, typeof(Animator), typeof(LottoEffect));   // child 7
         Model(fx, "QuestionMark");
         GameObject cubes = Obj("PixelCubes", fx);
-        for (int i = 0; i < 8; i++) Model(cubes, "Cube" + i);
+        for (int i = 0; i < 8; i++) Model(cubes, "Cube" + i).transform.localPosition = new Vector3(i % 4 - 1.5f, i / 4 - 0.5f, 0);   // around the mark
         Obj("Particles", fx, null, typeof(ParticleSystem));
         Obj("Explosion", fx);                                              // child 3
         Btn(lot, "RollButton", "ROLL");
@@ -621,6 +645,7 @@ public static class GameScene
             eb.health = 5;
             eb.type = EnemyType.Static;
             eb.maxPowerOrbDrop = eb.maxExpOrbDrop = eb.maxMoneyOrbDrop = 6;
+            eb.explosionParticles = explosion;
             b.AddComponent<MatchUpBlockScript>().colorRoster = new List<Color> { Color.yellow, Color.green, Color.cyan };
         }
         Launcher(root, "Launcher", true);
@@ -664,6 +689,7 @@ public static class GameScene
             eb.minPowerOrbDrop = eb.minExpOrbDrop = 1;
             eb.maxPowerOrbDrop = eb.maxExpOrbDrop = 3;
             eb.maxMoneyOrbDrop = 2;
+            eb.explosionParticles = explosion;
             kind(e);
         }
         return group;
@@ -696,6 +722,9 @@ public static class GameScene
         Model(l);
         Obj("Center", l);                                                   // child 1
         Obj("LaunchPoint", l).transform.localPosition = new Vector3(0, 0, 20); // child 2
+        GameObject siren = Model(l, "Siren");                               // a pulsing light over it
+        siren.transform.localPosition = new Vector3(0, 4, 0);
+        siren.AddComponent<SirenEffect>().scale = 3;
         LauncherScript ls = l.GetComponent<LauncherScript>();
         ls.canSpawn = spawns;
         ls.spawningXRange = ls.spawningZRange = 150;
@@ -834,7 +863,7 @@ public static class GameScene
                         bool serialized = f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute)) : f.IsDefined(typeof(SerializeField));
                         if (!serialized || f.GetValue(mb) != null || LeftEmpty.Contains(f.Name)) continue;
                         if (ft == typeof(string)) f.SetValue(mb, "");
-                        else if (ft.IsArray) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
+                        else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
                         else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(mb, Activator.CreateInstance(ft));
                         else if (!f.IsDefined(typeof(HideInInspector)) && ft.Assembly != game && typeof(UnityEngine.Object).IsAssignableFrom(ft))
                         {

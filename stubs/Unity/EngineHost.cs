@@ -69,6 +69,7 @@ namespace UnityEngine
                 Engine.RunStarts();
                 ForEach(m => m.Update);
                 Coroutines.Resume(Coroutines.Phase.AfterUpdate);
+                ParticleSystem.Simulate(Time.deltaTime);
                 ForEach(m => m.LateUpdate);
                 Coroutines.inEndOfFrame = true;
                 try { Coroutines.Resume(Coroutines.Phase.EndOfFrame); }
@@ -118,7 +119,7 @@ namespace UnityEngine
 
         /// <summary>One frame: Time advances (deltaTime = seconds * timeScale); pending Starts; as many fixed steps as fit
         /// (each: Starts, FixedUpdate on all, Rigidbody integration, trigger events, WaitForFixedUpdate coroutines); pending
-        /// Starts; Update; coroutines resumed; LateUpdate; WaitForEndOfFrame coroutines; deferred and due delayed destroys;
+        /// Starts; Update; coroutines resumed; particles moved and aged; LateUpdate; WaitForEndOfFrame coroutines; deferred and due delayed destroys;
         /// ad timer; a pending scene load; then the input down/up edges are cleared.</summary>
         public static void Step(float seconds) => PlayerLoop.Step(seconds);
 

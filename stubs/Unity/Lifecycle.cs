@@ -403,10 +403,11 @@ namespace UnityEngine
             return Expression.Lambda<Func<MonoBehaviour, object>>(body, p).Compile();
         }
 
+        /// <summary>As in the engine, the message may also be declared without its Collider parameter.</summary>
         static Action<MonoBehaviour, Collider> Act1(Type t, string name)
         {
             var mi = Find(t, name, new[] { typeof(Collider) });
-            if (mi == null) return null;
+            if (mi == null) { var none = Act(t, name); return none == null ? null : (m, c) => none(m); }
             var p = Expression.Parameter(typeof(MonoBehaviour));
             var a = Expression.Parameter(typeof(Collider));
             return Expression.Lambda<Action<MonoBehaviour, Collider>>(Expression.Call(Expression.Convert(p, t), mi, a), p, a).Compile();

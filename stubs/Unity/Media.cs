@@ -55,8 +55,9 @@ namespace UnityEngine
 
     /// <summary>Holds particles: SetParticles keeps the given ones (those with remainingLifetime &lt;= 0 are gone, as
     /// dead particles are in the engine) and GetParticles returns them. Emit(n) adds n particles at the system's
-    /// position, at rest, with a lifetime of 5 s (the engine's default start lifetime). No motion or ageing is
-    /// simulated. Play/Stop (with the child systems, as the engine does) only set isPlaying.</summary>
+    /// position, at rest, with a lifetime of 5 s (the engine's default start lifetime). Each frame after Update, the
+    /// particles of an active system move by their velocity and age by deltaTime, as in the engine; nothing is emitted
+    /// by itself. Play/Stop (with the child systems, as the engine does) only set isPlaying.</summary>
     public sealed class ParticleSystem : Component
     {
         public struct Particle
@@ -69,6 +70,27 @@ namespace UnityEngine
 
         List<Particle> particles = new List<Particle>();
         [NonSerialized] bool playing;
+        static readonly List<ParticleSystem> withParticles = new List<ParticleSystem>();
+
+        internal static void Simulate(float dt)
+        {
+            withParticles.RemoveAll(ps => ps == null || ps.particles.Count == 0);
+            foreach (var ps in withParticles)
+            {
+                if (!ps.gameObject.activeInHierarchy) continue;
+                var next = new List<Particle>();
+                foreach (var p in ps.particles)
+                {
+                    var q = p;
+                    q.position += q.velocity * dt;
+                    q.remainingLifetime -= dt;
+                    if (q.remainingLifetime > 0f) next.Add(q);
+                }
+                ps.particles = next;
+            }
+        }
+
+        void Track() { if (!withParticles.Contains(this)) withParticles.Add(this); }
 
         public bool isPlaying => playing;
         public int particleCount => particles.Count;
@@ -79,6 +101,7 @@ namespace UnityEngine
         {
             var p = transform.position;
             for (int i = 0; i < count; i++) particles.Add(new Particle { position = p, remainingLifetime = 5f, startLifetime = 5f });
+            Track();
         }
 
         public int GetParticles(Particle[] particles)
@@ -92,6 +115,7 @@ namespace UnityEngine
             this.particles = new List<Particle>();
             for (int i = 0; i < size && i < particles.Length; i++)
                 if (particles[i].remainingLifetime > 0f) this.particles.Add(particles[i]);
+            Track();
         }
     }
 
