@@ -11,6 +11,7 @@ namespace NorriRo
     public class SoundManager : MonoBehaviour
     {
         private static SoundManager instance;      // Live instance, for the static PlaySound
+        private static AudioSource keptMusic;      // The first scene's music, kept across loads
 
         [Range(0, 100)]
         public float sfxVolume = 100;              // SFX volume on a 0 to 100 scale
@@ -27,6 +28,8 @@ namespace NorriRo
         void Awake()
         {
             instance = this;
+            // Later scenes' music players switch themselves off while the first one plays on
+            if (keptMusic != null) { musicSource = keptMusic; } else { keptMusic = musicSource; }
 
             // One-shot clips play from a source of this object, registered like any other SFX.
             oneShotSource = gameObject.AddComponent<AudioSource>();
