@@ -47,6 +47,15 @@ namespace NorriRo.Tests
             game.Run("wait 0.2");
             Assert.Equal(new List<float> { -30, 0, 30, 60, 90 }, Play.Xs(grid));
             Assert.Equal(90, grid.gridArray[4, 0].transform.position.x);
+
+            for (int i = 0; i < 120; i++) { MoveCamera(-4, 2); game.Shell.Frames(1); }   // a long glide: the floor keeps up
+            List<float> xs = Play.Xs(grid), zs = Play.Zs(grid);
+            Vector3 ground = Camera.main.transform.position + new Vector3(0, 0, 34.9f);
+            Assert.Equal(new[] { 30f, 30, 30, 30 }, xs.Zip(xs.Skip(1), (a, b) => b - a));
+            Assert.Equal(new[] { 30f, 30, 30, 30 }, zs.Zip(zs.Skip(1), (a, b) => b - a));
+            Assert.InRange(ground.x, xs[0] + 10, xs[4] - 10);
+            Assert.InRange(ground.z, zs[0] + 10, zs[4] - 10);
+            Assert.Equal(5, zs.Count);
             Assert.Empty(EngineHost.Exceptions);
         }
 
