@@ -66,6 +66,7 @@ namespace NorriRo
             timeLimit = time;
             myTimer.countDownTime = timeLimit;
             myTimer.ResetTimer();
+            missionStart = false;
         }
     }
 
