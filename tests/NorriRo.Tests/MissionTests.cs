@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -75,7 +74,7 @@ namespace NorriRo.Tests
             game.Run("wait 0.1");
             Assert.Equal($"Kill ({seekers} / 10) seeker enemies in one game!", Daily(1).progessDesc);
             Assert.Equal($"Kill ({statics} / 25) static enemies in one game!", Daily(3).progessDesc);
-            Assert.True(seekers < 10 && statics < 25 && !Daily(1).completed && !Daily(3).completed);
+            Assert.False(Daily(1).completed || Daily(3).completed);
             Assert.True(Daily(2).completed);
             Assert.Contains("MissionCompleted: Mission complete!", game.Screen());
             Assert.Empty(EngineHost.Exceptions);
@@ -87,15 +86,18 @@ namespace NorriRo.Tests
             using var game = Saved("SURVIVE_1,E,False,False", "KILL_ALL,E,False,False", "KILL_SEEKER,E,False,False");
             StartRun(game);
             game.Run("wait 1");                                                 // the menu background has gone
+            TimeLimitScript limit = Daily(1).GetComponent<TimeLimitScript>();
+            limit.SetTimer(new Vector3(0, 0, 1));                               // a short countdown from here
             game.Player.TakeDamage(100);
             game.Run("wait 1.5");
             Assert.Equal(GameState.EndGame, game.GameManager.currentGameState);
+            Assert.True(limit.myTimer.countDownFinished);
             Assert.False(Daily(1).completed || Daily(1).failed);
 
             game.Run("wait 7", "key Fire1", "wait 2");                          // play again
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
             Assert.Equal("Survie for (00:58) long, don't die!", Daily(1).progessDesc);
-            Daily(1).GetComponent<TimeLimitScript>().SetTimer(new Vector3(0, 0, 1));   // a short countdown from here
+            Daily(1).GetComponent<TimeLimitScript>().SetTimer(new Vector3(0, 0, 1));
             game.Run("wait 1.5");
             Assert.True(Daily(1).completed);
             Assert.Equal("Survie for (00:00) long, don't die!", Daily(1).progessDesc);
