@@ -39,6 +39,8 @@ namespace NorriRo.Tests
             Assert.DoesNotContain("MenuUI", screen);
             foreach (string ship in new[] { "Falcon", "Viper", "Raven", "Comet", "Nova", "Wasp" }) Assert.Contains("ShipName: " + ship, screen);
             Assert.Contains("ShopShipCountText: 1/6", screen);
+            Assert.StartsWith("Falcon", Live("Hex: Falcon").GetComponentsInChildren<Renderer>()[0].material.name);      // owned: in colour
+            Assert.StartsWith(Shop.holoMaterial.name, Live("Hex: Viper").GetComponentsInChildren<Renderer>()[0].material.name);  // locked: hologram
 
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 1");
             Assert.DoesNotContain("shipShopUI", game.Screen());
