@@ -67,7 +67,7 @@ namespace NorriRo
             // The player is looked up lazily because it may not exist yet when Start runs.
             if (_playerBase == null)
             {
-                _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+                _playerBase = _gameManager.GetPlayer().GetComponent<PlayerBase>();
             }
 
             // Shows a notification only while a completed mission still has rewards waiting to be

@@ -22,7 +22,7 @@ namespace NorriRo
         // Start is called before the first frame update
         void Start()
         {
-            _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            _playerBase = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>().GetPlayer().GetComponent<PlayerBase>();
             _missionBase = GetComponent<MissionBase>();
             myTimer = GetComponent<TimerScript>();
             myTimer.timerType = TimerType.Countdown;
