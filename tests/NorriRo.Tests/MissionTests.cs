@@ -44,11 +44,13 @@ namespace NorriRo.Tests
             Assert.Equal(picks, Picks());
             Assert.DoesNotContain("MissionRefresh", again.Screen());
 
+            again.Run("click UIManager.ToggleMissionDisplay", "wait 0.2");     // the window passes with the mission screen open
             typeof(ImmortalGameManager).GetField("dailyWindowEnd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ImmortalGameManager.GM, 0L);
             again.Run("wait 0.2");
             Assert.NotEqual(picks, Picks());
             Assert.Equal(3, Picks().Select(p => p.Split(',')[0]).Distinct().Count());
-            Assert.Contains("MissionRefresh: NEW", again.Screen());
+            Assert.True(UI.missionRefresh.activeSelf);
+            again.Run("click UIManager.ToggleMissionDisplay", "wait 0.5");
             Assert.Empty(EngineHost.Exceptions);
         }
 
