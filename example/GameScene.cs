@@ -735,7 +735,7 @@ public static class GameScene
             m.AddComponent<TimeLimitScript>();
             SurviveScript s = m.AddComponent<SurviveScript>();
             if (noAbility) m.AddComponent<NoAbilityUseScript>();
-            float add = 30 * (i % 3);
+            float add = 20 * (i % 3);
             s.completionType = CompletionType.CompleteMission;
             s.easyInfo = new SurviveScript.MissionDifficultyInfo { timeLimit = new Vector3(0, 1, add), rewards = Rewards(100, 1) };
             s.mediumInfo = new SurviveScript.MissionDifficultyInfo { timeLimit = new Vector3(0, 2, add), rewards = Rewards(250, 1) };
