@@ -295,7 +295,7 @@ namespace NorriRo
                 _scoreManager.UpdateStats();
 
                 gradientEdge.SetActive(true);
-                StartCoroutine(DelayActive(0.1f, gradientEdge, false));
+                _scoreManager.StartCoroutine(DelayActive(0.1f, gradientEdge, false));
 
                 // Player Died
                 if(health <= 0)

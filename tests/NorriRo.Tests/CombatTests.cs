@@ -1,0 +1,237 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace NorriRo.Tests
+{
+    /// <summary>Small helpers for the control, combat and pickup tests.</summary>
+    internal static class Play
+    {
+        /// <summary>A run started by steering, tutorial off, the ship stopped, and only the enemies a test puts out.</summary>
+        public static TestGame Start()
+        {
+            TestGame game = new TestGame();
+            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 0.1", "axis 0 0");
+            TestGame.Find<EnemySpawnManager>().enabled = false;
+            foreach (EnemyBase e in Enemies().Where(e => e.isEnemy && e.gameObject.activeSelf)) e.gameObject.SetActive(false);
+            game.Player.GetComponent<PlayerMovement>().StopPlayer();
+            return game;
+        }
+
+        public static System.Collections.Generic.IEnumerable<EnemyBase> Enemies() =>
+            EngineHost.AllObjects().Select(o => o.GetComponent<EnemyBase>()).Where(e => e != null);
+
+        /// <summary>A free pooled enemy, put out as EnemySpawnManager does, at an offset from the ship.</summary>
+        public static EnemyBase Enemy(TestGame game, string name, Vector3 offset)
+        {
+            EnemyBase e = Enemies().First(x => x.name == name && !x.gameObject.activeSelf && !x.scheduledToRespawn);
+            e.RepositionEnemy();
+            e.isDead = false;
+            e.gameObject.SetActive(true);
+            e.transform.position = game.Player.transform.position + offset;
+            return e;
+        }
+
+        public const string Staller = "Stalled_Enemy (clone)", Shooter = "ShooterEnemy (clone)";
+
+        public static GameObject[] Children(Transform t) => Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToArray();
+
+        public static GameObject Free(string poolTag) => Children(TestGame.Tagged(poolTag).transform).First(g => !g.activeSelf);
+
+        public static int Active(string poolTag) => Children(TestGame.Tagged(poolTag).transform).Count(g => g.activeSelf);
+
+        public static int Hearts() => Children(TestGame.Find<ScoreManager>().statsUI.transform.GetChild(2)).Count(h => h.activeSelf);
+    }
+
+    public class CombatTests
+    {
+        [Fact]
+        public void FireOneHoldsTheShrinkingBarrierAndItCoolsDownWhenSpent()
+        {
+            using TestGame game = Play.Start();
+            GameObject barrier = game.Player.parryBarrier;
+            game.Run("hold Fire1", "wait 0.1", "wait 2.5");
+            Assert.True(barrier.activeSelf);
+            Assert.InRange(barrier.transform.localScale.x, 2f, 3f);      // 5 at full, half the 5 s spent
+            game.Run("release Fire1", "wait 0.1");
+            Assert.False(barrier.activeSelf);
+
+            game.Run("click PlayerBase.ActivateParryBarrier", "wait 5");   // the rest of the timer runs out
+            Assert.False(barrier.activeSelf);
+            game.Run("click PlayerBase.ActivateParryBarrier", "wait 0.1");
+            Assert.False(barrier.activeSelf);                           // on cooldown until refilled
+            game.Run("wait 2.5", "click PlayerBase.ActivateParryBarrier", "wait 0.1");
+            Assert.True(barrier.activeSelf);
+            game.Run("click PlayerBase.DeactivateParryBarrier");
+            Assert.False(barrier.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AnEnemyBulletDamagesTheShip()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase shooter = Play.Enemy(game, Play.Shooter, new Vector3(0, 0, 25));
+            game.Run("wait 2.5");                                       // 1.5 s fade-in, then the first shot
+            Assert.Equal(3, game.Player.health);
+            game.Run("wait 1.5");
+            Assert.Equal(2, game.Player.health);
+            Assert.Equal(2, Play.Hearts());
+            Assert.True(shooter.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AParriedBulletSlowsTimeAndSendsTheShipRammingItsShooter()
+        {
+            using TestGame game = Play.Start();
+            PlayerBase p = game.Player;
+            EnemyBase shooter = Play.Enemy(game, Play.Shooter, new Vector3(0, 0, 25));
+            game.Run("wait 2", "hold Fire1");
+            for (int i = 0; i < 180 && p.parryCount == 0; i++) game.Run("wait 0.0167");
+            Assert.Equal(1, p.parryCount);
+            Assert.True(Time.timeScale < 0.1f);
+            Assert.False(p.GetComponent<PlayerMovement>().isControlOn);
+            game.Run("release Fire1", "wait 1.5");
+            Assert.False(shooter.gameObject.activeSelf);                // rammed
+            Assert.Equal(3, p.health);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(p.GetComponent<PlayerMovement>().isControlOn);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TheRamDamagesEnemiesOnItsWayAndStopsAtItsTarget()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase onTheWay = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 10));
+            EnemyBase target = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 25));
+            game.Run("wait 0.05");
+            game.Player.GetComponent<PlayerMovement>().ClapBack(target.gameObject);
+            game.Run("wait 0.6");
+            Assert.False(onTheWay.gameObject.activeSelf);
+            Assert.False(target.gameObject.activeSelf);
+            Assert.Contains("ScoreText: 9\n", game.Screen());               // 3, then 3 x combo 2
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ARamThatReachesNoEnemyGivesControlBackAfterASecond()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase far = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 55));
+            PlayerMovement pm = game.Player.GetComponent<PlayerMovement>();
+            game.Run("wait 0.05");
+            pm.ClapBack(far.gameObject);
+            game.Run("wait 0.5");
+            Assert.False(pm.isControlOn);
+            Assert.True(game.Player.hasImmunity);
+            game.Run("wait 0.7");
+            Assert.True(pm.isControlOn);
+            Assert.False(game.Player.hasImmunity);
+            Assert.True(far.gameObject.activeSelf);
+            Assert.Equal(0, game.Player.score);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void BumpingAnEnemyHurtsBothSides()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 3));
+            game.Run("wait 0.1");
+            Assert.False(e.gameObject.activeSelf);
+            Assert.Equal(2, game.Player.health);
+            Assert.Equal(0, game.Player.score);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Theory]
+        [InlineData("", 1, 2)]
+        [InlineData("immunity", 1, 3)]
+        [InlineData("ability", 1, 3)]
+        [InlineData("", 5, -1)]
+        public void DamageIsTakenOnlyWithoutImmunityAndDeathEndsTheShip(string shield, float damage, float health)
+        {
+            using TestGame game = Play.Start();
+            PlayerBase p = game.Player;
+            p.hasImmunity = shield == "immunity";
+            p.hasAbilityImmunity = shield == "ability";
+            p.TakeDamage(damage);
+            Assert.Equal(health, p.health);
+            Assert.Equal(health < 0, p.isDead);
+            Assert.Equal(health >= 0, p.gameObject.activeSelf);
+            Assert.Equal(System.Math.Max(0, (int)health), Play.Hearts());
+            Assert.Equal(shield == "", p.gradientEdge.activeSelf);        // the damage flash ...
+            game.Run("wait 0.2");
+            Assert.False(p.gradientEdge.activeSelf);                    // ... lasts 0.1 s, also on death
+            if (health < 0)
+            {
+                p.TakeDamage(1);                                        // dead: ignored
+                Assert.Equal(-1, p.health);
+                Assert.True(p.explosionParticles.gameObject.activeSelf);
+            }
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AKilledEnemyDropsOrbsAndIsReplaced()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
+            int queued = Play.Enemies().Count(x => x.scheduledToRespawn);
+            game.Run("wait 0.05");
+            e.TakeDamage(1);
+            Assert.False(e.gameObject.activeSelf);
+            Assert.True(e.isDead);
+            Assert.Equal(queued + 1, Play.Enemies().Count(x => x.scheduledToRespawn));
+            Assert.InRange(Play.Active("ParryOrbPool"), 1, 2);          // Random.Range(1, 3)
+            Assert.InRange(Play.Active("ExpOrbPool"), 1, 2);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void OverlappingEnemiesDamageEachOther()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase a = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
+            EnemyBase b = Play.Enemy(game, Play.Staller, new Vector3(1, 0, 30));
+            game.Run("wait 0.1");
+            Assert.False(a.gameObject.activeSelf);
+            Assert.False(b.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void APlayerBulletKillsAnEnemyForTenPoints()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
+            PlayerBullet b = Play.Free("PlayerBulletPool").GetComponent<PlayerBullet>();
+            b.gameObject.SetActive(true);
+            b.ActivateBullet(game.Player.transform.position + new Vector3(0, 0, 2), Vector3.forward, 1, 40, 2);
+            game.Run("wait 1");
+            Assert.False(e.gameObject.activeSelf);
+            Assert.False(b.gameObject.activeSelf);
+            Assert.Contains("ScoreText: 10\n", game.Screen());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AnOwnBulletCaughtInTheBarrierBecomesASeekerMissile()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(20, 0, 20));
+            game.Run("hold Fire1", "wait 0.05");
+            PlayerBullet b = Play.Free("PlayerBulletPool").GetComponent<PlayerBullet>();
+            b.gameObject.SetActive(true);
+            b.ActivateBullet(game.Player.transform.position + new Vector3(0, 0, 2), Vector3.forward, 1, 1, 2);
+            game.Run("wait 0.2");
+            Assert.False(b.gameObject.activeSelf);
+            Assert.Equal(1, Play.Active("MisslePool"));
+            game.Run("release Fire1", "wait 2");
+            Assert.False(e.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    }
+}
