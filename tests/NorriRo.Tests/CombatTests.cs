@@ -185,6 +185,7 @@ namespace NorriRo.Tests
             Assert.False(e.gameObject.activeSelf);
             Assert.True(e.isDead);
             Assert.Equal(queued + 1, Play.Enemies().Count(x => x.scheduledToRespawn));
+            Assert.Equal(1, TestGame.Find<MissionManager>().staticKillCount);
             Assert.InRange(Play.Active("ParryOrbPool"), 1, 2);          // Random.Range(1, 3)
             Assert.InRange(Play.Active("ExpOrbPool"), 1, 2);
             Assert.Empty(EngineHost.Exceptions);
@@ -231,6 +232,47 @@ namespace NorriRo.Tests
             Assert.Equal(1, Play.Active("MisslePool"));
             game.Run("release Fire1", "wait 2");
             Assert.False(e.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Theory]
+        [InlineData(Play.Staller, 3)]
+        [InlineData("SeekerEnemy (clone)", 5)]
+        [InlineData("ClapBacker (clone)", 5)]
+        [InlineData("LaserEye (clone)", 15)]
+        [InlineData("SpiralEnemy (clone)", 0)]
+        public void ARamScoresByTheKindOfEnemyAndTheHudShowsIt(string kind, int points)
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, kind, new Vector3(0, 0, 12));
+            game.Run("wait 0.05");
+            game.Player.GetComponent<PlayerMovement>().ClapBack(e.gameObject);
+            game.Run("wait 0.5");
+            Assert.False(e.gameObject.activeSelf);
+            Assert.Contains("ScoreText: " + points + "\n", game.Screen());
+            Assert.Equal(points, game.Player.score);
+            Assert.Equal(3, Play.Hearts());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Theory]
+        [InlineData(1, 20)]
+        [InlineData(2, 30)]
+        [InlineData(4, 30)]                                              // capped at x3
+        public void TheComboMultipliesHitsUpToThreeAndLapsesAfterFiveSeconds(int rams, int points)
+        {
+            using TestGame game = Play.Start();
+            ScoreManager sm = TestGame.Find<ScoreManager>();
+            for (int i = 0; i < rams; i++) sm.IncrementMultiplier();
+            Assert.Contains("Text: Combo \\nx" + rams + "\n", game.Screen());
+            sm.IncrementScore(10, Vector3.zero, true);
+            Assert.Equal(points, game.Player.score);
+            game.Run("wait 4.9");
+            sm.IncrementScore(10, Vector3.zero, true);
+            Assert.Equal(2 * points, game.Player.score);                 // still in the combo
+            game.Run("wait 0.2");
+            sm.IncrementScore(10, Vector3.zero, true);
+            Assert.Equal(2 * points + 10, game.Player.score);
             Assert.Empty(EngineHost.Exceptions);
         }
     }
