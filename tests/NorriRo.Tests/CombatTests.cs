@@ -32,7 +32,7 @@ namespace NorriRo.Tests
             return e;
         }
 
-        public const string Staller = "Stalled_Enemy (clone)", Shooter = "ShooterEnemy (clone)";
+        public const string Staller = "Stalled_Enemy (clone)";
 
         public static GameObject[] Children(Transform t) => Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToArray();
 
@@ -67,16 +67,28 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        /// <summary>A pooled enemy bullet fired at the ship, as SpiralAttackerScript fires one.</summary>
+        static EnemyBullet Shoot(TestGame game, EnemyBase shooter)
+        {
+            EnemyBullet b = Play.Free("EnemyBulletPool").GetComponent<EnemyBullet>();
+            Vector3 dir = (game.Player.transform.position - shooter.transform.position).normalized;
+            b.gameObject.SetActive(true);
+            b.ActivateBullet(shooter.transform.position + dir * 2f, dir, 1f, 20, 3, shooter, false);
+            return b;
+        }
+
         [Fact]
         public void AnEnemyBulletDamagesTheShip()
         {
             using TestGame game = Play.Start();
-            EnemyBase shooter = Play.Enemy(game, Play.Shooter, new Vector3(0, 0, 25));
-            game.Run("wait 2.5");                                       // 1.5 s fade-in, then the first shot
+            EnemyBase shooter = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 25));
+            EnemyBullet b = Shoot(game, shooter);
+            game.Run("wait 0.5");
             Assert.Equal(3, game.Player.health);
-            game.Run("wait 1.5");
+            game.Run("wait 0.7");
             Assert.Equal(2, game.Player.health);
             Assert.Equal(2, Play.Hearts());
+            Assert.False(b.gameObject.activeSelf);                      // spent, back in the pool
             Assert.True(shooter.gameObject.activeSelf);
             Assert.Empty(EngineHost.Exceptions);
         }
@@ -86,15 +98,18 @@ namespace NorriRo.Tests
         {
             using TestGame game = Play.Start();
             PlayerBase p = game.Player;
-            EnemyBase shooter = Play.Enemy(game, Play.Shooter, new Vector3(0, 0, 25));
-            game.Run("wait 2", "hold Fire1");
-            for (int i = 0; i < 180 && p.parryCount == 0; i++) game.Run("wait 0.0167");
+            EnemyBase shooter = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 25));
+            EnemyBullet b = Shoot(game, shooter);
+            game.Run("wait 0.5", "hold Fire1");
+            for (int i = 0; i < 60 && p.parryCount == 0; i++) game.Run("wait 0.0167");
             Assert.Equal(1, p.parryCount);
+            Assert.False(b.gameObject.activeSelf);
             Assert.True(Time.timeScale < 0.1f);
             Assert.False(p.GetComponent<PlayerMovement>().isControlOn);
             game.Run("release Fire1", "wait 1.5");
             Assert.False(shooter.gameObject.activeSelf);                // rammed
             Assert.Equal(3, p.health);
+            Assert.Equal(3, p.score);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(p.GetComponent<PlayerMovement>().isControlOn);
             Assert.Empty(EngineHost.Exceptions);
