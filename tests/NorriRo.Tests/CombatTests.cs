@@ -150,6 +150,21 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void TheAutoRamWithNoEnemyInRangeRamsNothing()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase far = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 55));   // outside its 40 reach
+            game.Player.parryPowerGuage = 3;
+            game.Run("key Fire2", "wait 0.3");
+            Assert.True(game.Player.currentAbility.thisAbilityIsActive);
+            Assert.True(game.Player.GetComponent<PlayerMovement>().isControlOn);
+            Assert.False(game.Player.hasImmunity);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(far.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void BumpingAnEnemyHurtsBothSides()
         {
             using TestGame game = Play.Start();
