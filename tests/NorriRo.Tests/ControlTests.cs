@@ -94,6 +94,23 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        [Fact]
+        public void ATierPickedDuringAnAbilityRamLoadsOnceControlIsBack()
+        {
+            using TestGame game = Play.Start();
+            PlayerBase p = game.Player;
+            Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
+            p.parryPowerGuage = 3;
+            game.Run("key Fire2", "wait 0.15");
+            Assert.False(p.GetComponent<PlayerMovement>().isControlOn);  // the auto ram is on
+            game.Run("key E");
+            Assert.Equal("AutoClapBack", p.currentAbility.name);
+            Assert.Equal(Color.red, TestGame.Find<AbilityUIManager>().midTeirImageBackground.color);
+            game.Run("wait 1.5");
+            Assert.Equal("SpiralAssault", p.currentAbility.name);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Theory]
         [InlineData("key Fire2", 4, true)]
         [InlineData("click PlayerMovement.HUDActivateAbility", 4, true)]
