@@ -204,20 +204,23 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void AKilledEnemyDropsOrbsAndIsReplaced()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AKilledEnemyDropsOrbsUnlessTheShipIsDeadAndIsReplaced(bool shipDead)
         {
             using TestGame game = Play.Start();
             EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
             int queued = Play.Enemies().Count(x => x.scheduledToRespawn);
             game.Run("wait 0.05");
+            if (shipDead) game.Player.TakeDamage(3);
             e.TakeDamage(1);
             Assert.False(e.gameObject.activeSelf);
             Assert.True(e.isDead);
             Assert.Equal(queued + 1, Play.Enemies().Count(x => x.scheduledToRespawn));
             Assert.Equal(1, TestGame.Find<MissionManager>().staticKillCount);
-            Assert.InRange(Play.Active("ParryOrbPool"), 1, 2);          // Random.Range(1, 3)
-            Assert.InRange(Play.Active("ExpOrbPool"), 1, 2);
+            Assert.InRange(Play.Active("ParryOrbPool"), shipDead ? 0 : 1, shipDead ? 0 : 2);   // Random.Range(1, 3)
+            Assert.InRange(Play.Active("ExpOrbPool"), shipDead ? 0 : 1, shipDead ? 0 : 2);
             Assert.Empty(EngineHost.Exceptions);
         }
 
