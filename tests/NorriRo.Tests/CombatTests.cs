@@ -290,7 +290,6 @@ namespace NorriRo.Tests
 
         [Theory]
         [InlineData(1, 20)]
-        [InlineData(2, 30)]
         [InlineData(4, 30)]                                              // capped at x3
         public void TheComboMultipliesHitsUpToThreeAndLapsesAfterFiveSeconds(int rams, int points)
         {

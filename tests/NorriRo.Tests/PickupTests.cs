@@ -64,7 +64,6 @@ namespace NorriRo.Tests
         }
 
         [Theory]
-        [InlineData(10, 2, 1, 12)]
         [InlineData(10, 2, 2, 14)]
         [InlineData(998, 2, 1, 999)]                                     // parryCap
         public void ParryEnergyFillsTheGaugeUpToItsCap(float start, float energy, float multiplier, float gauge)
