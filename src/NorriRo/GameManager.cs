@@ -492,6 +492,7 @@ namespace NorriRo
             _immortalGM.SavePLayer(_playerBase);
             _immortalGM.back2MainMenu = true;
             SaveTutorialProgress();
+            Time.timeScale = 1;
             SceneManager.LoadScene(sceneLoadNum);
         }
 

@@ -292,6 +292,7 @@ namespace NorriRo
                             // tmpScore holds whatever XP has not yet been paid out to the player,
                             // so paying it here finishes the exchange before the restart.
                             _playerBase.IncreaseExp((int)tmpScore);
+                            tmpScore = 0;
                             _gameManager.RestartLevel();
                         }
                     }
@@ -376,7 +377,7 @@ namespace NorriRo
                         // This pays out tmpScore in steps of exchangeSpeed per frame. The last
                         // step pays only the remainder. For example, with 5 left and a speed of 2,
                         // the payments are 2, 2 and then 1.
-                        if (tmpScore > 0 && xpCalculated)
+                        if (tmpScore > 0 && xpCalculated && deposit)
                         {
                             tmpScore -= exchangeSpeed;
 
