@@ -175,7 +175,7 @@ namespace NorriRo.Tests
         }
 
         [Fact]
-        public void ALotteryRollAndAnEquipWriteTheFile()
+        public void ALotteryRollAndAnEquipWriteTheFileAndTheShipIsLoadedAfterARestart()
         {
             using var game = Menu(new TestGame());
             game.Player.IncreaseExp(1000);
@@ -183,12 +183,21 @@ namespace NorriRo.Tests
             game.Run("click UIManager.ToggleLottoShop", "wait 1", "click ShopLotteryUIManager.ShipButtonPressed", "wait 6");
             string[] lines = File.ReadAllLines(SaveFile(game));
             Assert.Contains("LottoTicket=0", lines);
-            Assert.True(lines.Contains("OwnedShipCount=2") || lines.Any(l => l.StartsWith("Ship=") && l.EndsWith("\t2")));
+            Assert.Contains("OwnedShipCount=2", lines);
+            Assert.Contains("Ship=n0r1r0s04\tTrue\t1", lines);      // seed 1 wins ship 3
 
             File.Delete(SaveFile(game));
             game.Run("click UIManager.ToggleLottoShop", "wait 1", "click UIManager.ToggleUIElement ShipShopUI", "wait 1",
+                "click ShopUIManager.ToggleNext", "wait 1", "click ShopUIManager.ToggleNext", "wait 1", "click ShopUIManager.ToggleNext", "wait 1",
                 "click ShopUIManager.ShipButtonPressed");
-            Assert.Contains("CurrentShip=0", File.ReadAllLines(SaveFile(game)));
+            Assert.Contains("CurrentShip=3", File.ReadAllLines(SaveFile(game)));
+
+            using var again = game.Restart();
+            Assert.Equal(3, Player.ownedShipsInfo.currentShip);
+            Assert.Contains("ShipCountText: 2/6", again.Screen());
+            GameManager gm = again.GameManager;
+            Assert.Equal(new[] { gm.shipListRef.transform.GetChild(3).name },
+                gm.exhaustList.GetComponentsInChildren<ParticleSystem>().Select(p => p.name));
             Assert.Empty(EngineHost.Exceptions);
         }
 
