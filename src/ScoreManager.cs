@@ -47,6 +47,7 @@ public class ScoreManager : MonoBehaviour
             // two can disagree by one.
             shipCountText[i].text = "" + (player.ownedShipsInfo.ownedShipCount + 1) + "/" + player.ownedShipsInfo.totalShipCount;
         }
+        SetHighScore();
     }
 
     // Update is called once per frame

@@ -77,7 +77,9 @@ namespace NorriRo.Tests
             game.Run("click PlayerBase.TakeDamage 5", "wait 1");
             Assert.Contains("HighScore=40", File.ReadAllText(SaveFile(game)));
 
-            game.Run("key Fire1", "click UIManager.QuickHomeClick", "wait 1.5", "click GameManager.StartGame", "wait 0.5");
+            game.Run("key Fire1", "click UIManager.QuickHomeClick", "wait 1.5");
+            Assert.Contains("HighScoreText: 40", game.Screen());
+            game.Run("click GameManager.StartGame", "wait 0.5");
             TestGame.Find<ScoreManager>().IncrementScore(10, false);
             game.Run("click PlayerBase.TakeDamage 5", "wait 1");
             string screen = game.Screen();
