@@ -139,6 +139,7 @@ namespace NorriRo
                 if (_immortalGM.resetPlayer)
                 {
                     _immortalGM.resetPlayer = false;
+                    _immortalGM.back2MainMenu = false;
                 }
                 else if (!_immortalGM.firstStartedUp)
                 {

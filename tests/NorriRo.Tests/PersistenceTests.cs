@@ -170,6 +170,10 @@ namespace NorriRo.Tests
             Assert.False(ImmortalGameManager.GM.resetPlayer);
             Assert.False(ImmortalGameManager.GM.dailyRefresh);
 
+            // Play again after the reset starts a run, like any other.
+            game.Run("click UIManager.ToggleTutorial", "click GameManager.StartGame", "wait 0.2", "click GameManager.RestartLevel", "wait 0.2");
+            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
+
             using var again = game.Restart();
             Assert.Contains("level 1  exp 0/1000", again.Screen());
             Assert.Equal(0, Player.lottoTicket);
