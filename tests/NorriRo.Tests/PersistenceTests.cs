@@ -65,6 +65,7 @@ namespace NorriRo.Tests
             Assert.False(ImmortalGameManager.GM.adWatched);
             Assert.Equal(InGameReward.None, ImmortalGameManager.GM.reward);
             Assert.Equal((1f, 1f), (ImmortalGameManager.GM.endMoneyMultipler, ImmortalGameManager.GM.expMultipler));
+            Assert.False(TestGame.Find<TutorialManager>().enabled);
             Assert.Empty(EngineHost.Exceptions);
         }
 

@@ -142,6 +142,22 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void APayoutPastMaxExpShowsTheLevelUp()
+        {
+            using var game = Menu();
+            UI.exchangeSpeed = 100;
+            game.Run("click GameManager.StartGame", "wait 0.5");
+            DieWithScore(game, 2400);
+            game.Run("wait 3", "key Fire1", "wait 3");
+            string screen = game.Screen();
+            Assert.Contains("EndLvlUpText: LEVEL UP!", screen);
+            Assert.Contains("EndLvlText: LV: 2", screen);
+            Assert.Contains("EndXpBarText: 16%", screen);      // 200 / 1200
+            Assert.Equal((2, 200f, 1200f, 1), (Player.playerLvl, Player.currentExp, Player.maxExp, Player.lottoTicket));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void WithoutTheAdOfferTheXpIsPaidOnce()
         {
             using var game = Menu();
