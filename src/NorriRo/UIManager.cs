@@ -282,8 +282,8 @@ namespace NorriRo
                             // The XP target is the score divided by exchangeAmount, times the ad
                             // multiplier. For example, a score of 1000 with exchangeAmount 10 and
                             // multiplier 2 gives 200 XP.
-                            tmpScore = _playerBase.score / exchangeAmount;
-                            tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
+                            if (!xpCalculated) tmpScore = _playerBase.score / exchangeAmount;
+                            if (!xpCalculated) tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
 
                             DepositeMoneyUI();
                         }
@@ -377,7 +377,7 @@ namespace NorriRo
                         // This pays out tmpScore in steps of exchangeSpeed per frame. The last
                         // step pays only the remainder. For example, with 5 left and a speed of 2,
                         // the payments are 2, 2 and then 1.
-                        if (tmpScore > 0 && xpCalculated && deposit)
+                        if (tmpScore > 0 && xpCalculated)
                         {
                             tmpScore -= exchangeSpeed;
 

@@ -166,11 +166,13 @@ namespace NorriRo.Tests
             UI.adSpawnPercentage = 0;
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 200);
-            game.Run("wait 3");
-            Assert.Contains("EndScoreText: 200 -> (100XP)", game.Screen());
+            game.Run("wait 1");
             Assert.Contains("skipButton", Panels(game.Screen()));
+            Assert.InRange(Player.currentExp, 1, 99);
 
+            // The count is paid in by itself; the first tap then only shows the exits.
             game.Run("key Fire1", "wait 3");
+            Assert.Contains("EndScoreText: 200 -> (0XP)", game.Screen());
             Assert.Equal(100, Player.currentExp);
             game.Run("key Fire1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
