@@ -208,10 +208,14 @@ namespace NorriRo
             GM.hasSavedPlayer = true;
 
             // The daily missions are read from the scene's MissionManager when it is there and has
-            // all three.
+            // all three, and the tutorial progress from its TutorialManager, since the quit save is
+            // the only one that follows a lesson finished in the last scene.
             GameObject gameManager = GameObject.FindGameObjectWithTag("GameManager");
             if (gameManager != null)
             {
+                TutorialManager tutorial = gameManager.GetComponent<TutorialManager>();
+                GM.tutorialProgress = new bool[] { tutorial.movementTutorialFinished, tutorial.swipeTutorialFinished,
+                                                   tutorial.tapTutorialFinished, tutorial.menuTutorialFinished };
                 MissionManager missionManager = gameManager.GetComponent<MissionManager>();
                 if (missionManager.dailyMission1 != null && missionManager.dailyMission2 != null && missionManager.dailyMission3 != null)
                 {

@@ -93,16 +93,20 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void TutorialProgressAndSettingsSurviveAReloadAndARestart()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TutorialProgressAndSettingsSurviveAReloadAndARestart(bool reloadFirst)
         {
             using var game = new TestGame();
             game.Run("click UIManager.ToggleSfx", "click UIManager.ToggleMusic", "click UIManager.ToggleVibrate");
             game.Run("axis 0 1", "wait 3", "key Fire1", "wait 2", "axis 0 0");
             Assert.True(TestGame.Find<TutorialManager>().movementTutorialFinished);
-
-            game.Run("click GameManager.GoToMainMenu", "wait 0.5");
-            Assert.True(TestGame.Find<TutorialManager>().movementTutorialFinished);
+            if (reloadFirst)
+            {
+                game.Run("click GameManager.GoToMainMenu", "wait 0.5");
+                Assert.True(TestGame.Find<TutorialManager>().movementTutorialFinished);
+            }
             game.Run("click UIManager.ToggleHUDVisibility");
 
             using var again = game.Restart();
