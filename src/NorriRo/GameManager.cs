@@ -139,6 +139,7 @@ namespace NorriRo
                 if (_immortalGM.resetPlayer)
                 {
                     _immortalGM.resetPlayer = false;
+                    _immortalGM.back2MainMenu = false;
                 }
                 else if (!_immortalGM.firstStartedUp)
                 {
@@ -492,6 +493,7 @@ namespace NorriRo
             _immortalGM.SavePLayer(_playerBase);
             _immortalGM.back2MainMenu = true;
             SaveTutorialProgress();
+            Time.timeScale = 1;
             SceneManager.LoadScene(sceneLoadNum);
         }
 

@@ -282,8 +282,8 @@ namespace NorriRo
                             // The XP target is the score divided by exchangeAmount, times the ad
                             // multiplier. For example, a score of 1000 with exchangeAmount 10 and
                             // multiplier 2 gives 200 XP.
-                            tmpScore = _playerBase.score / exchangeAmount;
-                            tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
+                            if (!xpCalculated) tmpScore = _playerBase.score / exchangeAmount;
+                            if (!xpCalculated) tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
 
                             DepositeMoneyUI();
                         }
@@ -292,6 +292,7 @@ namespace NorriRo
                             // tmpScore holds whatever XP has not yet been paid out to the player,
                             // so paying it here finishes the exchange before the restart.
                             _playerBase.IncreaseExp((int)tmpScore);
+                            tmpScore = 0;
                             _gameManager.RestartLevel();
                         }
                     }
