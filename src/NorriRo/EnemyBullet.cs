@@ -15,6 +15,7 @@ namespace NorriRo
 
         public float damage = 1f;
         public float bulletSpeed = 0f;
+        public float despawnTime = 5f;             // Lifetime when the caller gives none
 
         private PlayerBase playerHit;
 
@@ -44,20 +45,20 @@ namespace NorriRo
         /// </summary>
         public void ActivateBullet(Vector3 spawnPoint, Vector3 fwd, float dam, float spd, float despawn, EnemyBase shooter, bool flag)
         {
-            ActivateBullet(spawnPoint, fwd, dam, spd, shooter, flag);
-            StartCoroutine(Despawner(despawn));
-        }
-
-        /// <summary>
-        /// Fires the bullet with no despawn timer: it flies until it hits the player.
-        /// </summary>
-        public void ActivateBullet(Vector3 spawnPoint, Vector3 fwd, float dam, float spd, EnemyBase shooter, bool flag)
-        {
             transform.position = spawnPoint;
             transform.forward = fwd;
             damage = dam;
             bulletSpeed = spd;
             enemy = shooter;
+            StartCoroutine(Despawner(despawn));
+        }
+
+        /// <summary>
+        /// Fires the bullet and switches it off after the inspector's despawnTime.
+        /// </summary>
+        public void ActivateBullet(Vector3 spawnPoint, Vector3 fwd, float dam, float spd, EnemyBase shooter, bool flag)
+        {
+            ActivateBullet(spawnPoint, fwd, dam, spd, despawnTime, shooter, flag);
         }
 
         /// <summary>
