@@ -583,6 +583,7 @@ public static class GameScene
             ClapBackerScript c = e.AddComponent<ClapBackerScript>();
             c.wrapParticles = Obj("WrapParticles", e, null, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
             c.trail = Obj("Trail", e);
+            typeof(ClapBackerScript).GetField("clapbackForce", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, 60f);   // the dash impulse
         });
         GameObject lasers = Group(root, "LaserEyes", "LaserEye (clone)", EnemyType.Laser, EnemyRepositionStatus.Front, e =>
         {

@@ -346,6 +346,7 @@ namespace NorriRo
                             if (GetComponent<ScoreManager>().GetScore() >= currentMaxTeirCap)
                             {
                                 teirLvl++;
+                                _uiManager.DisplayTeirLvl();
                                 if (teirCaps.Count > teirLvl)
                                 {
                                     currentMaxTeirCap = teirCaps[teirLvl];
