@@ -40,7 +40,7 @@ namespace NorriRo
         }
 
         /// <summary>
-        /// Fires the bullet and switches it off after despawnTime seconds. The last argument has
+        /// Fires the bullet and switches it off after despawn seconds. The last argument has
         /// no effect; every caller passes false.
         /// </summary>
         public void ActivateBullet(Vector3 spawnPoint, Vector3 fwd, float dam, float spd, float despawn, EnemyBase shooter, bool flag)
