@@ -105,6 +105,7 @@ namespace NorriRo.Tests
             Assert.False(game.Player.hasImmunity || game.Player.hasAbilityImmunity);
             game.Player.TakeDamage(1);
             Assert.Equal(immune ? 2 : 1, game.Player.health);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -137,6 +138,7 @@ namespace NorriRo.Tests
             game.Run("wait 0.9");
             Assert.Equal(0, TestGame.Tagged("PlayerBulletPool").GetComponentsInChildren<PlayerBullet>().Length % 4);
             Assert.True(TestGame.Tagged("PlayerBulletPool").GetComponentsInChildren<PlayerBullet>().Length >= 16);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -150,6 +152,7 @@ namespace NorriRo.Tests
             Assert.Empty(TestGame.Tagged("PlayerBulletPool").GetComponentsInChildren<PlayerBullet>());
             game.Run("wait 1.5");                                            // slug life 1.5 s, then a ring of 8
             Assert.True(TestGame.Tagged("PlayerBulletPool").GetComponentsInChildren<PlayerBullet>().Length >= 8);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -170,6 +173,7 @@ namespace NorriRo.Tests
             game.Run("key Fire2", "wait 0.1");
             Assert.True(Named("MeteoricSlugs").thisAbilityIsActive);
             Assert.Equal(gauge - 10, game.Player.parryPowerGuage, 0.1f);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -195,6 +199,7 @@ namespace NorriRo.Tests
             Assert.Contains("AbilityNameText: Spiral Assault\\n(Mid Teir)", game.Screen());
             game.Run("wait 2.1");
             Assert.DoesNotContain("AbilityNameText", game.Screen());
+            Assert.Empty(EngineHost.Exceptions);
         }
     }
 }

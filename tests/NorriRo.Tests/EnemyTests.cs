@@ -77,6 +77,7 @@ namespace NorriRo.Tests
             Assert.Empty(Alive());
             game.Run("key Fire1", "wait 1", "key Fire1", "wait 1");         // slides read, then steering again
             Assert.NotEmpty(Alive());
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Theory]
@@ -94,6 +95,7 @@ namespace NorriRo.Tests
             Assert.Equal(12, queued.Count);                                  // never the same instance twice
             Assert.All(queued, e => Assert.Contains(e.transform.parent.gameObject, allowed));
             Assert.All(queued, e => Assert.False(e.gameObject.activeSelf));
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Theory]
@@ -109,6 +111,7 @@ namespace NorriRo.Tests
             game.Run("wait 2");
             Assert.Equal(tier, game.GameManager.teirLvl);
             Assert.Equal(nextCap, game.GameManager.currentMaxTeirCap);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -126,6 +129,7 @@ namespace NorriRo.Tests
             game.GameManager.RespawnEnemy(EnemyType.Seeker);
             EnemyBase e = Spawner.GetComponentsInChildren<EnemyBase>(true).Single(x => x.scheduledToRespawn);
             Assert.Contains(e.transform.parent.gameObject, Spawner.TeirSpawns[1].enemies);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Theory]
@@ -153,6 +157,7 @@ namespace NorriRo.Tests
             Assert.InRange(r.material.GetFloat("_BlendValue"), 2.5f, 3.5f);  // 1.5 s * 3 falling to 0
             game.Run("wait 1.2");
             Assert.Equal(0, r.material.GetFloat("_BlendValue"));
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -182,6 +187,7 @@ namespace NorriRo.Tests
             game.Run("wait 0.1");
             Assert.InRange(Dist(e, game.Player), 29, 61);
             Assert.True(e.GetDelayCount() > 0);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -247,6 +253,7 @@ namespace NorriRo.Tests
             Assert.InRange(TestGame.Tagged("EnemyBulletPool").GetComponentsInChildren<EnemyBullet>().Length, 20, 24);
             game.Run("wait 1.3");
             Assert.InRange(TestGame.Tagged("EnemyBulletPool").GetComponentsInChildren<EnemyBullet>().Length, 20, 24);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -300,6 +307,7 @@ namespace NorriRo.Tests
             using TestGame game = Run(0);
             game.Run("wait 20");                                             // 60 shots at 1 a second per block
             Assert.Equal(30, TestGame.Tagged("PassiveBulletPool").transform.childCount);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -320,6 +328,7 @@ namespace NorriRo.Tests
             Assert.True(Dist(l, game.Player) > 20);
             Assert.True(pm.isControlOn);
             Assert.False(game.Player.hasImmunity);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
@@ -339,6 +348,7 @@ namespace NorriRo.Tests
             Assert.Equal(new[] { 0, 1, 2 }, docked);
             Assert.DoesNotContain(nodes, n => n.GetComponent<LauncherScript>().playerDocked);
             Assert.True(Dist(nodes[2], game.Player) > 20);
+            Assert.Empty(EngineHost.Exceptions);
         }
     }
 }
