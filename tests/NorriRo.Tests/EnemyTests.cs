@@ -173,19 +173,29 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void EN5_StallerStaysAndIsBroughtBackWhenLeftBehind()
+        [Theory]
+        [InlineData("Stallers", 0)]                                          // EN5: at once, every frame
+        [InlineData("Chasers", 5)]                                           // after repositionCD out of the radius
+        [InlineData("SpiralAttackers", 6)]
+        public void EnemyLeftBehindIsBroughtBack(string pool, float cd)
         {
             using TestGame game = Run(0);
-            EnemyBase e = Spawn(game, "Stallers");
+            EnemyBase e = Spawn(game, pool);
             game.Run("wait 2");
-            Vector3 at = e.transform.position;
-            game.Run("wait 1");
-            Assert.Equal(at, e.transform.position);
-
+            if (pool == "Stallers")
+            {
+                Vector3 at = e.transform.position;
+                game.Run("wait 1");
+                Assert.Equal(at, e.transform.position);                      // it never moves by itself
+            }
             game.Player.transform.position += new Vector3(0, 0, 200);      // flown far away
-            game.Run("wait 0.1");
-            Assert.InRange(Dist(e, game.Player), 29, 61);
+            if (cd > 0)
+            {
+                game.Run("wait " + (cd - 0.3f));
+                Assert.True(Dist(e, game.Player) > 60);
+            }
+            game.Run("wait 0.6");
+            Assert.InRange(Dist(e, game.Player), 29, 41);
             Assert.True(e.GetDelayCount() > 0);
             Assert.Empty(EngineHost.Exceptions);
         }
