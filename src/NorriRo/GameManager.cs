@@ -347,6 +347,7 @@ namespace NorriRo
                             if (GetComponent<ScoreManager>().GetScore() >= currentMaxTeirCap)
                             {
                                 teirLvl++;
+                                _uiManager.DisplayTeirLvl();
                                 if (teirCaps.Count > teirLvl)
                                 {
                                     currentMaxTeirCap = teirCaps[teirLvl];
