@@ -5,7 +5,7 @@ using Xunit;
 namespace NorriRo.Tests
 {
     /// <summary>Small helpers for the control, combat and pickup tests.</summary>
-    internal static class Play
+    internal static partial class Play
     {
         /// <summary>A run started by steering, tutorial off, the ship stopped, and only the enemies a test puts out.</summary>
         public static TestGame Start()

@@ -9,7 +9,7 @@ using Xunit;
 namespace NorriRo.Tests
 {
     /// <summary>Small moves shared by the tutorial, settings and effect tests.</summary>
-    internal static class Play
+    internal static partial class Play
     {
         /// <summary>A launch with the tutorial switched off on the menu.</summary>
         public static TestGame NoTutorial() => new TestGame().Run("click UIManager.ToggleTutorial");

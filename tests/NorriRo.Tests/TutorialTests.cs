@@ -127,8 +127,7 @@ namespace NorriRo.Tests
             Assert.False(ImmortalGameManager.GM.TutorialOn);
             Assert.Contains("TutorialButtonStateText: OFF", again.Screen());
             again.Run("click UIManager.SettingSettingUI", "wait 1", "axis 0 1", "wait 2.5");
-            Transform hint = Tut.leftSideUI.transform;              // the hint never fades in
-            Assert.Equal((0f, 0f), (hint.GetChild(0).GetComponent<Image>().color.a, hint.GetChild(1).GetComponent<Image>().color.a));
+            Assert.False(Tut.leftSideUI.activeSelf);                // the movement hint is not shown again
             Assert.False(Tut.TutorialUI.activeSelf);
             Assert.True(EnemiesOut());
             Assert.Empty(EngineHost.Exceptions);
