@@ -27,6 +27,9 @@ public static class GameScene
     /// <summary>The objects the last Build made (clones made later by the scripts are not in it).</summary>
     internal static readonly HashSet<GameObject> Built = new HashSet<GameObject>();
 
+    /// <summary>The build target's input mode: PC (keyboard, on-screen stick) or Android (split-screen touch with the HUD off).</summary>
+    public static InputManager.DeviceType Device = InputManager.DeviceType.PC;
+
     public static void Build()
     {
         parked = 0;
@@ -197,6 +200,7 @@ public static class GameScene
     static PlayerBase BuildPlayer()
     {
         GameObject p = Obj("Player", null, "Player", typeof(PlayerBase), typeof(PlayerMovement), typeof(InputManager));
+        p.GetComponent<InputManager>().e_Controller = Device;
         Body(p).drag = 1;
         Sphere(p, 1.5f);
         Model(p, "ShipModel");                                             // child 0

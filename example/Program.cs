@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// The host: `dotnet run --project example -- [seed] [save folder]`. Loads the game scene, steps
+/// The host: `dotnet run --project example -- [seed] [save folder] [PC|Android]`. Loads the game scene, steps
 /// one frame, then runs the commands read from standard input (see Shell) until quit or EOF.
 /// </summary>
 public static class Program
@@ -13,6 +13,7 @@ public static class Program
         int seed = args.Length > 0 ? int.Parse(args[0]) : 1;
         string save = args.Length > 1 ? args[1]
             : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".norriro");
+        if (args.Length > 2) GameScene.Device = Enum.Parse<NorriRo.InputManager.DeviceType>(args[2], true);
         Shell shell = Start(seed, save, Console.Out);
         string line;
         while (!shell.HasQuit && (line = Console.ReadLine()) != null) shell.Execute(line);

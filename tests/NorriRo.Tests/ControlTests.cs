@@ -37,8 +37,9 @@ namespace NorriRo.Tests
         [Fact]
         public void WithTheHudOffTheLeftHalfSteersAndTheRightHalfParriesAndSwipes()
         {
+            GameScene.Device = InputManager.DeviceType.Android;                           // the phone build
             using TestGame game = new TestGame();
-            TestGame.Find<InputManager>().e_Controller = InputManager.DeviceType.Android;   // the phone build
+            GameScene.Device = InputManager.DeviceType.PC;
             game.Run("click UIManager.ToggleTutorial", "click UIManager.ToggleHUDVisibility", "touch 300 900", "wait 1", "drag 500 900", "wait 0.2");
             PlayerBase p = game.Player;
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
