@@ -282,8 +282,11 @@ namespace NorriRo
                             // The XP target is the score divided by exchangeAmount, times the ad
                             // multiplier. For example, a score of 1000 with exchangeAmount 10 and
                             // multiplier 2 gives 200 XP.
-                            if (!xpCalculated) tmpScore = _playerBase.score / exchangeAmount;
-                            if (!xpCalculated) tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
+                            if (!xpCalculated)
+                            {
+                                tmpScore = _playerBase.score / exchangeAmount;
+                                tmpScore *= ImmortalGameManager.GM.endMoneyMultipler;
+                            }
 
                             DepositeMoneyUI();
                         }
