@@ -34,8 +34,6 @@ namespace UnityEngine
     /// <summary>One frame, in the engine's order.</summary>
     internal static class PlayerLoop
     {
-        internal static int fixedCount;
-
         internal static void Step(float seconds)
         {
             if (Engine.inFrame) throw new InvalidOperationException("EngineHost.Step called from inside a frame");
@@ -53,7 +51,6 @@ namespace UnityEngine
                 Engine.RunStarts();
                 while (Time.fixedTimeD + Time.fixedDeltaTime <= Time.timeD + 1e-7)
                 {
-                    fixedCount++;
                     Time.fixedTimeD += Time.fixedDeltaTime;
                     Time.inFixed = true;
                     try
@@ -61,19 +58,15 @@ namespace UnityEngine
                         Engine.RunStarts();
                         ForEach(m => m.FixedUpdate);
                         Physics.Simulate(Time.fixedDeltaTime);
-                        Coroutines.Resume(Coroutines.Phase.Fixed);
                     }
                     finally { Time.inFixed = false; }
                 }
 
                 Engine.RunStarts();
                 ForEach(m => m.Update);
-                Coroutines.Resume(Coroutines.Phase.AfterUpdate);
+                Coroutines.Resume();
                 ParticleSystem.Simulate(Time.deltaTime);
                 ForEach(m => m.LateUpdate);
-                Coroutines.inEndOfFrame = true;
-                try { Coroutines.Resume(Coroutines.Phase.EndOfFrame); }
-                finally { Coroutines.inEndOfFrame = false; }
 
                 Engine.ProcessDestroyQueue();
                 Advertisements.Advertisement.Advance(seconds);
@@ -118,8 +111,8 @@ namespace UnityEngine
         public static void LoadScene(int buildIndex) => Engine.RequestLoad(buildIndex);
 
         /// <summary>One frame: Time advances (deltaTime = seconds * timeScale); pending Starts; as many fixed steps as fit
-        /// (each: Starts, FixedUpdate on all, Rigidbody integration, trigger events, WaitForFixedUpdate coroutines); pending
-        /// Starts; Update; coroutines resumed; particles moved and aged; LateUpdate; WaitForEndOfFrame coroutines; deferred and due delayed destroys;
+        /// (each: Starts, FixedUpdate on all, Rigidbody integration, trigger events); pending
+        /// Starts; Update; coroutines resumed; particles moved and aged; LateUpdate; deferred and due delayed destroys;
         /// ad timer; a pending scene load; then the input down/up edges are cleared.</summary>
         public static void Step(float seconds) => PlayerLoop.Step(seconds);
 
@@ -136,7 +129,6 @@ namespace UnityEngine
         {
             Engine.ResetAll();
             Time.Reset();
-            PlayerLoop.fixedCount = 0;
             Input.ResetAll();
             Screen.width = 1080; Screen.height = 1920;
             Advertisements.Advertisement.ResetAll();

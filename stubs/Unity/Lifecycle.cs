@@ -135,13 +135,7 @@ namespace UnityEngine
                     mb.startQueued = false;
                     if (mb.destroyed || mb.started || !mb.isOn) continue;
                     mb.started = true;
-                    var start = Messages.For(mb.GetType()).Start;
-                    if (start == null) continue;
-                    try
-                    {
-                        if (start(mb) is IEnumerator e) Coroutines.Start(mb, e, false);
-                    }
-                    catch (Exception ex) { Debug.LogException(ex); }
+                    Call(mb, Messages.For(mb.GetType()).Start);
                 }
             }
         }
@@ -355,8 +349,7 @@ namespace UnityEngine
     /// <summary>Per script type: the engine messages it defines (private ones too, searched up to MonoBehaviour).</summary>
     internal sealed class Messages
     {
-        public Action<MonoBehaviour> Awake, OnEnable, OnDisable, Update, FixedUpdate, LateUpdate, OnDestroy, OnApplicationQuit;
-        public Func<MonoBehaviour, object> Start;
+        public Action<MonoBehaviour> Awake, OnEnable, OnDisable, Start, Update, FixedUpdate, LateUpdate, OnDestroy, OnApplicationQuit;
         public Action<MonoBehaviour, Collider> OnTriggerEnter, OnTriggerStay, OnTriggerExit;
         static readonly Dictionary<Type, Messages> cache = new Dictionary<Type, Messages>();
 
@@ -368,7 +361,7 @@ namespace UnityEngine
                 Awake = Act(t, "Awake"), OnEnable = Act(t, "OnEnable"), OnDisable = Act(t, "OnDisable"),
                 Update = Act(t, "Update"), FixedUpdate = Act(t, "FixedUpdate"), LateUpdate = Act(t, "LateUpdate"),
                 OnDestroy = Act(t, "OnDestroy"), OnApplicationQuit = Act(t, "OnApplicationQuit"),
-                Start = Fn(t, "Start"),
+                Start = Act(t, "Start"),
                 OnTriggerEnter = Act1(t, "OnTriggerEnter"), OnTriggerStay = Act1(t, "OnTriggerStay"), OnTriggerExit = Act1(t, "OnTriggerExit"),
             };
             cache[t] = m;
@@ -391,16 +384,6 @@ namespace UnityEngine
             if (mi == null) return null;
             var p = Expression.Parameter(typeof(MonoBehaviour));
             return Expression.Lambda<Action<MonoBehaviour>>(Expression.Call(Expression.Convert(p, t), mi), p).Compile();
-        }
-
-        static Func<MonoBehaviour, object> Fn(Type t, string name)
-        {
-            var mi = Find(t, name, Type.EmptyTypes);
-            if (mi == null) return null;
-            var p = Expression.Parameter(typeof(MonoBehaviour));
-            Expression call = Expression.Call(Expression.Convert(p, t), mi);
-            Expression body = mi.ReturnType == typeof(void) ? Expression.Block(call, Expression.Constant(null)) : (Expression)Expression.Convert(call, typeof(object));
-            return Expression.Lambda<Func<MonoBehaviour, object>>(body, p).Compile();
         }
 
         /// <summary>As in the engine, the message may also be declared without its Collider parameter.</summary>
@@ -617,10 +600,8 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal bool done;
         internal Coroutines.Wait wait;
-        internal int frame, fixedMark;
+        internal int frame;
         internal double until;
-        internal bool yieldedAtEndOfFrame;
-        internal List<Coroutine> waiters;
         internal Coroutine() { }
     }
 
@@ -638,20 +619,14 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     /// <summary>The coroutine scheduler. A coroutine's body runs at once up to its first yield; then:
-    /// null resumes on the next frame after Update; WaitForSeconds (scaled) / WaitForSecondsRealtime (unscaled)
-    /// resume after Update on the first later frame whose time has reached the target; WaitForFixedUpdate after the
-    /// next fixed step's physics; WaitForEndOfFrame after LateUpdate; a Coroutine or an IEnumerator (started as a
-    /// nested coroutine) resumes the moment it finishes. Coroutines stop when their object is deactivated or destroyed.</summary>
+    /// WaitForSeconds (scaled) / WaitForSecondsRealtime (unscaled) resume after Update on the first later frame whose
+    /// time has reached the target; anything else (null) on the next frame after Update. Coroutines stop when their
+    /// object is deactivated or destroyed.</summary>
     internal static class Coroutines
     {
-        internal enum Wait { Frame, Seconds, Realtime, Fixed, EndOfFrame, Child }
-        internal enum Phase { AfterUpdate, Fixed, EndOfFrame }
+        internal enum Wait { Frame, Seconds, Realtime }
         static readonly List<Coroutine> all = new List<Coroutine>();
-        internal static bool inEndOfFrame;
 
         internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine, bool checkActive)
         {
@@ -675,38 +650,19 @@ namespace UnityEngine
             try { more = c.routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (c.done) return;
-            if (!more) { Finish(c); return; }
+            if (!more) { Stop(c); return; }
             c.frame = Time.frameCount;
             object y = c.routine.Current;
             switch (y)
             {
                 case WaitForSeconds ws: c.wait = Wait.Seconds; c.until = Time.timeD + ws.seconds; break;
                 case WaitForSecondsRealtime wr: c.wait = Wait.Realtime; c.until = Time.unscaledTimeD + wr.seconds; break;
-                case WaitForFixedUpdate _: c.wait = Wait.Fixed; c.fixedMark = PlayerLoop.fixedCount; break;
-                case WaitForEndOfFrame _: c.wait = Wait.EndOfFrame; c.yieldedAtEndOfFrame = inEndOfFrame; break;
-                case Coroutine child: WaitOn(c, child); break;
-                case IEnumerator e: WaitOn(c, Start(c.owner, e, false)); break;
                 default: c.wait = Wait.Frame; break;
             }
         }
 
-        static void WaitOn(Coroutine c, Coroutine child)
-        {
-            if (child == null || child.done) { c.wait = Wait.Frame; return; }
-            c.wait = Wait.Child;
-            (child.waiters ?? (child.waiters = new List<Coroutine>())).Add(c);
-        }
-
-        static void Finish(Coroutine c)
-        {
-            c.done = true;
-            c.owner.routines.Remove(c);
-            if (c.waiters == null) return;
-            foreach (var w in c.waiters)
-                if (!w.done && w.wait == Wait.Child && !w.owner.destroyed && w.owner.go.activeInHierarchy) Advance(w);
-        }
-
-        internal static void Resume(Phase phase)
+        /// <summary>After Update: resumes every coroutine whose wait is over.</summary>
+        internal static void Resume()
         {
             if (all.Count == 0) return;
             var snap = all.ToArray();
@@ -715,17 +671,9 @@ namespace UnityEngine
             {
                 if (c.done) continue;
                 if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { Stop(c); continue; }
-                bool go = false;
-                switch (phase)
-                {
-                    case Phase.AfterUpdate:
-                        go = (c.wait == Wait.Frame && frame > c.frame)
-                          || (c.wait == Wait.Seconds && frame > c.frame && Time.timeD + 1e-6 >= c.until)
-                          || (c.wait == Wait.Realtime && frame > c.frame && Time.unscaledTimeD + 1e-6 >= c.until);
-                        break;
-                    case Phase.Fixed: go = c.wait == Wait.Fixed && PlayerLoop.fixedCount > c.fixedMark; break;
-                    case Phase.EndOfFrame: go = c.wait == Wait.EndOfFrame && (frame > c.frame || !c.yieldedAtEndOfFrame); break;
-                }
+                bool go = frame > c.frame && (c.wait == Wait.Frame
+                    || (c.wait == Wait.Seconds && Time.timeD + 1e-6 >= c.until)
+                    || (c.wait == Wait.Realtime && Time.unscaledTimeD + 1e-6 >= c.until));
                 if (go) Advance(c);
             }
             all.RemoveAll(c => c.done);
@@ -738,13 +686,12 @@ namespace UnityEngine
             c.owner.routines.Remove(c);
         }
 
-        internal static void Stop(MonoBehaviour mb, Coroutine c) { if (c != null && c.owner == mb) Stop(c); }
         internal static void Stop(MonoBehaviour mb, IEnumerator e)
         {
             if (e == null) return;
             foreach (var c in mb.routines.ToArray()) if (c.routine == e) Stop(c);
         }
         internal static void StopAll(MonoBehaviour mb) { foreach (var c in mb.routines.ToArray()) Stop(c); }
-        internal static void Clear() { all.Clear(); inEndOfFrame = false; }
+        internal static void Clear() { all.Clear(); }
     }
 }

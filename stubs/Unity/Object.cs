@@ -187,7 +187,6 @@ namespace UnityEngine
         internal Messages messages => msgCache ?? (msgCache = Messages.For(GetType()));
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, true);
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
