@@ -4,18 +4,11 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>Log lines go to EngineHost.LogWriter (default Console.Error), never to standard output.</summary>
+    /// <summary>Log lines (one each, prefixed by the level) go to standard error, never to standard output.</summary>
     public static class Debug
     {
-        static void Write(string level, object message)
-        {
-            var w = EngineHost.LogWriter;
-            if (w == null) return;
-            w.WriteLine(level + message);
-            w.Flush();
-        }
+        static void Write(string level, object message) => Console.Error.WriteLine(level + message);
         public static void Log(object message) => Write("", message);
-        public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         internal static void LogException(Exception e)
         {

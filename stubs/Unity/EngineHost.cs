@@ -13,12 +13,13 @@ namespace UnityEngine
         internal static double timeD, unscaledTimeD, fixedTimeD;
         internal static float dt, udt;
         internal static bool inFixed;
-        static float scale = 1f, fixedDt = 0.02f;
+        static float scale = 1f;
+        const float fixedDt = 0.02f;
 
         public static float deltaTime => inFixed ? fixedDt : dt;
         public static float unscaledDeltaTime => inFixed ? fixedUnscaledDeltaTime : udt;
         public static float time => (float)(inFixed ? fixedTimeD : timeD);
-        public static float fixedDeltaTime { get => fixedDt; set => fixedDt = Math.Max(0.0001f, value); }
+        internal static float fixedDeltaTime => fixedDt;
         /// <summary>Unscaled length of a fixed step: fixedDeltaTime / timeScale (fixedDeltaTime when timeScale is 0).</summary>
         public static float fixedUnscaledDeltaTime => scale > 0f ? fixedDt / scale : fixedDt;
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
@@ -27,7 +28,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             timeD = unscaledTimeD = fixedTimeD = 0;
-            dt = udt = 0f; inFixed = false; scale = 1f; fixedDt = 0.02f; frameCount = 0;
+            dt = udt = 0f; inFixed = false; scale = 1f; frameCount = 0;
         }
     }
 
@@ -140,16 +141,8 @@ namespace UnityEngine
         /// <summary>Backs Application.persistentDataPath.</summary>
         public static string PersistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-standin-data");
 
-        public static int FrameCount => Time.frameCount;
-
         /// <summary>Every live GameObject (active or not), in creation order; prefab templates excluded.</summary>
         public static IEnumerable<GameObject> AllObjects() => new List<GameObject>(Engine.LiveObjects());
-
-        // ---- extras ----
-
-        /// <summary>Where Debug.Log/LogWarning/LogError/LogException write (one line each, prefixed by the level).
-        /// Default: Console.Error. Set to TextWriter.Null to silence.</summary>
-        public static TextWriter LogWriter { get; set; } = Console.Error;
 
         /// <summary>Exceptions thrown by scripts inside engine callbacks and coroutines. The engine logs them and goes on,
         /// as Unity does; tests can assert this stays empty.</summary>
@@ -170,6 +163,5 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool held) => Input.SetKey(key, held);
         public static void SetAxis(string name, float value) => Input.SetAxis(name, value);
         public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
-        public static void SetMousePosition(Vector3 p) => Input.SetMousePosition(p);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in of the Unity engine (not the engine itself), written for this project's scripts:
-// Input, set by the host (keys, buttons, axes, touches, mouse position).
+// Input, set by the host (keys, buttons, axes, touches).
 using System;
 using System.Collections.Generic;
 
@@ -22,15 +22,14 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>Input state set by the host with SetKey / SetButton / SetAxis / SetTouches / SetMousePosition (also
-    /// reachable as EngineHost.SetKey etc.). Held states persist until changed. "Down" is true during the first frame
-    /// after a press (a release and press between two frames both count), "Up" during the first frame after a release.
-    /// Keys and buttons are independent (no mapping from keys to "Fire1"); GetAxis and GetAxisRaw both return the value
-    /// the host set (no smoothing). Touches stay as set until the host sets them again.</summary>
+    /// <summary>Input state set by the host with SetKey / SetButton / SetAxis / SetTouches (also reachable as
+    /// EngineHost.SetKey etc.). Held states persist until changed. "Down" is true during the first frame after a press
+    /// (a release and press between two frames both count), "Up" during the first frame after a release. Keys and
+    /// buttons are independent (no mapping from keys to "Fire1"); GetAxis returns the value the host set (no
+    /// smoothing). Touches stay as set until the host sets them again.</summary>
     public static class Input
     {
         sealed class Edge { public bool held, pressed, released, down, up; }
@@ -38,27 +37,20 @@ namespace UnityEngine
         static readonly Dictionary<KeyCode, Edge> keys = new Dictionary<KeyCode, Edge>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] touchList = new Touch[0];
-        static Vector3 mouse;
 
-        public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var e) && e.held;
         public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var e) && e.down;
-        public static bool GetKeyUp(KeyCode key) => keys.TryGetValue(key, out var e) && e.up;
         public static bool GetButton(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.held;
         public static bool GetButtonDown(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.down;
         public static bool GetButtonUp(string buttonName) => buttons.TryGetValue(buttonName, out var e) && e.up;
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static int touchCount => touchList.Length;
         public static Touch[] touches => (Touch[])touchList.Clone();
-        public static Touch GetTouch(int index) => touchList[index];
-        public static Vector3 mousePosition => mouse;
 
         // ---- host setters ----
         public static void SetKey(KeyCode key, bool held) => Set(keys.TryGetValue(key, out var e) ? e : (keys[key] = new Edge()), held);
         public static void SetButton(string name, bool held) => Set(buttons.TryGetValue(name, out var e) ? e : (buttons[name] = new Edge()), held);
         public static void SetAxis(string name, float value) => axes[name] = value;
         public static void SetTouches(params Touch[] touches) => touchList = touches == null ? new Touch[0] : (Touch[])touches.Clone();
-        public static void SetMousePosition(Vector3 p) => mouse = p;
 
         static void Set(Edge e, bool held)
         {
@@ -84,7 +76,6 @@ namespace UnityEngine
         {
             buttons.Clear(); keys.Clear(); axes.Clear();
             touchList = new Touch[0];
-            mouse = Vector3.zero;
         }
     }
 }
