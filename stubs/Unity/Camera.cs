@@ -3,15 +3,13 @@
 namespace UnityEngine
 {
     /// <summary>Projection: a point is taken into the camera's local frame (position and rotation of its transform; the
-    /// camera looks along its local +Z with +Y up). Perspective: screen = centre + (x/z, y/z) / tan(fieldOfView/2) *
-    /// (Screen.height/2), z = depth along forward. Orthographic: screen = centre + (x, y) / orthographicSize *
-    /// (Screen.height/2). No clipping planes; a camera looking straight down (rotation Euler(90,0,0)) gives the plain
-    /// top-down view: world +X is screen right, world +Z is screen up.</summary>
+    /// camera looks along its local +Z with +Y up). Perspective, with the engine's default field of view of 60 degrees:
+    /// screen = centre + (x/z, y/z) / tan(30 degrees) * (Screen.height/2), z = depth along forward. No clipping planes;
+    /// a camera looking straight down (rotation Euler(90,0,0)) gives the plain top-down view: world +X is screen right,
+    /// world +Z is screen up.</summary>
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        const float fieldOfView = 60f;
 
         /// <summary>The first enabled camera, on an active object tagged "MainCamera", in creation order.</summary>
         public static Camera main
@@ -31,7 +29,6 @@ namespace UnityEngine
         float PixelsPerUnitAt(float depth)
         {
             float half = Screen.height * 0.5f;
-            if (orthographic) return half / (orthographicSize == 0f ? 1f : orthographicSize);
             float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return half / (tan * (depth == 0f ? 1E-6f : depth));
         }

@@ -83,8 +83,7 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return g.transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && g.GetComponent(req) == null) AddComponent(g, req);
+                if (g.GetComponent(rc.m_Type0) == null) AddComponent(g, rc.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             AttachComponent(g, c, true);
             return c;
@@ -502,7 +501,7 @@ namespace UnityEngine
         static bool IsCopyableType(Type t) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t.IsValueType || typeof(Object).IsAssignableFrom(t)
             || (t.IsArray && t.GetArrayRank() == 1) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-            || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(t) || IsSerializableClass(t);
+            || IsSerializableClass(t);
 
         static bool IsElementCopyable(Type et) => et == typeof(object) || et.IsInterface || IsCopyableType(et);
 
@@ -537,7 +536,6 @@ namespace UnityEngine
                 return true;
             }
             if (depth > 10) return false;
-            if (v is UnityEngine.Events.UnityEventBase ev) { result = ev.CloneRemapped(map); return true; }
             if (v is Array arr)
             {
                 var et = t.GetElementType();
@@ -573,21 +571,6 @@ namespace UnityEngine
                 return true;
             }
             return false;
-        }
-
-        /// <summary>A delegate whose target is inside the cloned hierarchy is re-bound to the counterpart.</summary>
-        internal static Delegate Remap(Delegate d, Dictionary<object, object> map)
-        {
-            if (d == null) return null;
-            Delegate result = null;
-            foreach (var one in d.GetInvocationList())
-            {
-                var nd = one;
-                if (one.Target != null && map.TryGetValue(one.Target, out var nt))
-                    nd = Delegate.CreateDelegate(one.GetType(), nt, one.Method);
-                result = Delegate.Combine(result, nd);
-            }
-            return result;
         }
     }
 

@@ -15,13 +15,12 @@ namespace UnityEngine
             new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
 
-    /// <summary>Plays nothing. After Play (or PlayOneShot), isPlaying is true for the clip's length in unscaled time, or
-    /// until Stop; always while loop is set. With no clip, Play does nothing. False while disabled or inactive.</summary>
+    /// <summary>Plays nothing. After Play (or PlayOneShot), isPlaying is true for the clip's length in unscaled time.
+    /// With no clip, Play does nothing. False while disabled or inactive.</summary>
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public bool loop { get; set; }
         public bool mute { get; set; }
         [NonSerialized] bool playing;
         [NonSerialized] double startedAt;
@@ -34,13 +33,12 @@ namespace UnityEngine
             playing = true;
             startedAt = Time.unscaledTimeD;
         }
-        /// <summary>Counts as playing for the clip's length too (Stop ends it).</summary>
+        /// <summary>Counts as playing for the clip's length too.</summary>
         public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) return;
             oneShotUntil = Math.Max(oneShotUntil, Time.unscaledTimeD + clip.length);
         }
-        public void Stop() { playing = false; oneShotUntil = 0; }
         public bool isPlaying
         {
             get
@@ -48,7 +46,7 @@ namespace UnityEngine
                 if (!isActiveAndEnabled) return false;
                 if (Time.unscaledTimeD < oneShotUntil) return true;
                 if (!playing || clip == null) return false;
-                return loop || Time.unscaledTimeD < startedAt + clip.length;
+                return Time.unscaledTimeD < startedAt + clip.length;
             }
         }
     }
@@ -123,36 +121,27 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Object
     {
-        public float length { get; set; }
         public bool legacy { get; set; }
     }
 
     [Serializable]
     public sealed class AnimationState
     {
-        public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
         public WrapMode wrapMode { get; set; }
     }
 
-    /// <summary>Legacy animation holder: clips by name; Play records the playing clip's name.</summary>
+    /// <summary>Legacy animation holder: clips by name; Play answers whether the clip is there.</summary>
     public sealed class Animation : Behaviour
     {
         List<AnimationState> states = new List<AnimationState>();
-        [NonSerialized] string current;
         public void AddClip(AnimationClip clip, string newName)
         {
             states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState { clip = clip, name = newName });
+            states.Add(new AnimationState { name = newName });
         }
         public AnimationState this[string name] => states.Find(s => s.name == name);
-        public bool Play(string animation)
-        {
-            if (this[animation] == null) return false;
-            current = animation;
-            return true;
-        }
-        public bool isPlaying => current != null && isActiveAndEnabled;
+        public bool Play(string animation) => this[animation] != null;
     }
 
     /// <summary>Animator holder: Play records the state hash.</summary>
@@ -178,7 +167,6 @@ namespace UnityEngine
         Dictionary<string, float> floats = new Dictionary<string, float>();
         Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Material() { }
         public Material(Shader shader) { name = shader != null ? shader.name : ""; }
         public Material(Material source)
         {

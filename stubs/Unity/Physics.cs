@@ -16,7 +16,6 @@ namespace UnityEngine
         Vector3 v, w, force, accel, impulse, velChange;
         public Vector3 velocity { get => v; set => v = value; }
         public Vector3 angularVelocity { get => w; set => w = value; }
-        public float mass { get; set; } = 1f;
         public float drag { get; set; }
         internal float angularDrag = 0.05f;
         public bool useGravity { get; set; } = true;
@@ -37,9 +36,8 @@ namespace UnityEngine
         internal void Integrate(float dt)
         {
             if (isKinematic) { force = accel = impulse = velChange = Vector3.zero; return; }
-            float m = mass > 0f ? mass : 1f;
             if (useGravity) v += Physics.gravity * dt;
-            v += force / m * dt + accel * dt + impulse / m + velChange;
+            v += force * dt + accel * dt + impulse + velChange;   // mass 1, the engine's default
             force = accel = impulse = velChange = Vector3.zero;
             v *= Mathf.Clamp01(1f - drag * dt);
             w *= Mathf.Clamp01(1f - angularDrag * dt);
@@ -55,15 +53,14 @@ namespace UnityEngine
     /// Rigidbody on a parent, to that parent's scripts too.</summary>
     public class Collider : Component
     {
-        bool on = true, trigger;
-        public bool enabled { get => on; set => on = value; }
+        bool trigger;
         public bool isTrigger { get => trigger; set => trigger = value; }
-        /// <summary>World-space box around the collider; empty at the origin when disabled or inactive (as the engine).</summary>
+        /// <summary>World-space box around the collider; empty at the origin when inactive (as the engine).</summary>
         public Bounds bounds
         {
             get
             {
-                if (!on || !go.activeInHierarchy) return new Bounds(Vector3.zero, Vector3.zero);
+                if (!go.activeInHierarchy) return new Bounds(Vector3.zero, Vector3.zero);
                 var s = GetShape();
                 return new Bounds((s.min + s.max) * 0.5f, s.max - s.min);
             }
@@ -95,14 +92,13 @@ namespace UnityEngine
     /// <summary>Sphere of radius * the largest lossy-scale component, around the world position of center.</summary>
     public sealed class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         internal override Shape GetShape()
         {
             var t = transform;
             var s = t.lossyScale;
             float k = Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-            return Shape.Sphere(t.TransformPoint(center), radius * k);
+            return Shape.Sphere(t.position, radius * k);
         }
     }
 
@@ -220,8 +216,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
         /// <summary>The attached Rigidbody's transform if there is one, else the collider's (as the engine).</summary>
         public Transform transform { get; internal set; }
@@ -231,18 +225,18 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        /// <summary>Every active, enabled collider (triggers included) the ray enters within maxDistance, nearest first.
+        /// <summary>Every active collider (triggers included) the ray enters within maxDistance, nearest first.
         /// Colliders containing the ray's origin are not hit, as in the engine.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance)
         {
             var hits = new List<RaycastHit>();
             foreach (var c in Engine.colliders.ToArray())
             {
-                if (c.destroyed || !c.enabled || !c.go.activeInHierarchy) continue;
+                if (c.destroyed || !c.go.activeInHierarchy) continue;
                 if (c.GetShape().Raycast(ray.origin, ray.direction, out float d) && d <= maxDistance)
                 {
                     var rb = c.AttachedBody;
-                    hits.Add(new RaycastHit { collider = c, distance = d, point = ray.origin + ray.direction * d, transform = rb != null ? rb.transform : c.transform });
+                    hits.Add(new RaycastHit { distance = d, transform = rb != null ? rb.transform : c.transform });
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
@@ -258,7 +252,7 @@ namespace UnityEngine
 
         /// <summary>One fixed step: integrate bodies, then find overlapping pairs (at least one trigger, at least one
         /// Rigidbody, not the same Rigidbody) and send OnTriggerEnter / OnTriggerStay / OnTriggerExit. A pair that stops
-        /// because one side was deactivated, disabled or destroyed gets OnTriggerExit on the sides still active.</summary>
+        /// because one side was deactivated or destroyed gets OnTriggerExit on the sides still active.</summary>
         internal static void Simulate(float dt)
         {
             foreach (var rb in Engine.bodies.ToArray())
@@ -266,7 +260,7 @@ namespace UnityEngine
 
             var list = new List<Entry>();
             foreach (var c in Engine.colliders)
-                if (!c.destroyed && c.enabled && c.go.activeInHierarchy)
+                if (!c.destroyed && c.go.activeInHierarchy)
                     list.Add(new Entry { c = c, rb = c.AttachedBody, s = c.GetShape() });
             list.Sort((x, y) => x.s.min.x.CompareTo(y.s.min.x));
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     /// <summary>Position, rotation and scale of an object, and its place in the hierarchy.</summary>
     public class Transform : Component
     {
@@ -41,7 +39,6 @@ namespace UnityEngine
             get => parentT == null ? lr : parentT.rotation * lr;
             set => lr = Quaternion.Normalize(parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value);
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         /// <summary>Product of the local scales up the chain (the engine's approximation too).</summary>
         internal Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         internal Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
@@ -58,9 +55,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : rotation * translation;
-
         /// <summary>Rotates about the local axes (Euler degrees).</summary>
         public void Rotate(Vector3 eulers) => localRotation = lr * Quaternion.Euler(eulers);
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
@@ -71,7 +65,6 @@ namespace UnityEngine
             var d = worldPosition - position;
             if (d.sqrMagnitude > 1E-12f) rotation = Quaternion.LookRotation(d, Vector3.up);
         }
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 
     /// <summary>The Transform of UI objects. AddComponent&lt;RectTransform&gt;() (or adding any UI component)

@@ -1,35 +1,6 @@
 // Stand-in of the Unity engine (not the engine itself), written for this project's scripts:
-// UI holders (Graphic, Image, Text, Selectable, Button, Slider), UnityEvent, and the pointer-event interfaces.
-// Nothing is laid out or drawn; the host plays the EventSystem and calls the pointer handlers itself.
-using System;
-using System.Collections.Generic;
-
-namespace UnityEngine.Events
-{
-    public delegate void UnityAction();
-
-    public abstract class UnityEventBase
-    {
-        internal abstract UnityEventBase CloneRemapped(Dictionary<object, object> map);
-    }
-
-    /// <summary>Listeners in the order added; Invoke calls them all. A clone (Instantiate) keeps the listeners,
-    /// re-bound to the clone's counterparts when their target is inside the cloned hierarchy.</summary>
-    [Serializable]
-    public class UnityEvent : UnityEventBase
-    {
-        List<UnityAction> calls = new List<UnityAction>();
-        public void AddListener(UnityAction call) => calls.Add(call);
-        public void Invoke() { foreach (var c in calls.ToArray()) c(); }
-        internal override UnityEventBase CloneRemapped(Dictionary<object, object> map)
-        {
-            var e = (UnityEvent)Activator.CreateInstance(GetType(), true);
-            foreach (var c in calls) e.calls.Add((UnityAction)Cloner.Remap(c, map));
-            return e;
-        }
-    }
-}
-
+// UI holders (Graphic, Image, Text, Selectable, Button, Slider) and the pointer-event interfaces.
+// Nothing is laid out or drawn; the host plays the EventSystem, calls the pointer handlers and the buttons' methods itself.
 namespace UnityEngine.EventSystems
 {
     /// <summary>A holder: the host plays the EventSystem and calls the handlers itself.</summary>
@@ -90,25 +61,12 @@ namespace UnityEngine.UI
     {
         bool inter = true;
         public bool interactable { get => inter; set => inter = value; }
-        /// <summary>Records this as the selected element (Selectable.current).</summary>
-        public virtual void Select() => selected = this;
-        [NonSerialized] static Selectable selected;
+        /// <summary>Nothing is focused or highlighted here.</summary>
+        public virtual void Select() { }
     }
 
-    /// <summary>onClick is a plain UnityEvent; the host calls onClick.Invoke() for a click.</summary>
-    public class Button : Selectable
-    {
-        [Serializable] public class ButtonClickedEvent : UnityEngine.Events.UnityEvent { }
-        ButtonClickedEvent click = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => click; set => click = value; }
-    }
+    /// <summary>A holder: the host calls the method a button's onClick would call.</summary>
+    public class Button : Selectable { }
 
-    /// <summary>value is clamped to [minValue, maxValue] as in the engine.</summary>
-    public class Slider : Selectable
-    {
-        float min, max = 1f, val;
-        public float minValue { get => min; set { min = value; val = Mathf.Clamp(val, min, max); } }
-        public float maxValue { get => max; set { max = value; val = Mathf.Clamp(val, min, max); } }
-        public float value { get => val; set => val = Mathf.Clamp(value, min, max); }
-    }
+    public class Slider : Selectable { }
 }
