@@ -66,6 +66,7 @@ namespace NorriRo
         private int highScore;
         private long dailyWindowEnd;                        // UTC ticks at which the daily missions refresh
         private List<string> savedMissions = new List<string>();   // MissionBase.GenerateSaveData lines
+        private List<string> savedShips = new List<string>();      // ShipContainer.PrintInfo lines read from the file
 
         /// <summary>
         /// The one instance, created on first access.
@@ -140,6 +141,7 @@ namespace NorriRo
                     case "MidTeir": midTeirAbilitySave = int.Parse(pair[1]); break;
                     case "HighTeir": highTeirAbilitySave = int.Parse(pair[1]); break;
                     case "Mission": savedMissions.Add(pair[1]); break;
+                    case "Ship": savedShips.Add(pair[1]); break;
                 }
             }
         }
@@ -243,6 +245,7 @@ namespace NorriRo
             GM.playerCopy = NewPlayerCopy();
             GM.hasSavedPlayer = false;
             UnityEngine.Object.Destroy(ownedShips[shipIDList[0]].gameObject);
+            GM.savedShips.Clear();
             shipTable = NewShipTable(null);
 
             GM.lowTeirAbilitySave = 0;
@@ -520,7 +523,8 @@ namespace NorriRo
         /// <summary>
         /// A ship table on a new hidden object, one ShipContainer per ID. By default only the first
         /// ship is owned, at variant 1. The values then come from the previous table when there is
-        /// one, or else from the "Ship=" lines of the save file (ShipContainer.PrintInfo format).
+        /// one, or else from the "Ship=" lines the save file held when this manager read it
+        /// (ShipContainer.PrintInfo format).
         /// </summary>
         private static Dictionary<string, ShipContainer> NewShipTable(Dictionary<string, ShipContainer> previous)
         {
@@ -544,16 +548,13 @@ namespace NorriRo
             }
             else
             {
-                foreach (string line in ReadSaveFile())
+                foreach (string line in GM.savedShips)
                 {
-                    if (line.StartsWith("Ship="))
+                    string[] info = line.Split('\t');
+                    if (table.ContainsKey(info[0]))
                     {
-                        string[] info = line.Substring(5).Split('\t');
-                        if (table.ContainsKey(info[0]))
-                        {
-                            table[info[0]].owned = bool.Parse(info[1]);
-                            table[info[0]].shipVariants = int.Parse(info[2]);
-                        }
+                        table[info[0]].owned = bool.Parse(info[1]);
+                        table[info[0]].shipVariants = int.Parse(info[2]);
                     }
                 }
             }
