@@ -106,7 +106,7 @@ public class Shell
         int dot = target.LastIndexOf('.');
         string type = dot < 0 ? target : target.Substring(0, dot), name = target.Substring(dot + 1);
         MonoBehaviour c = Live().SelectMany(g => g.GetComponents<MonoBehaviour>()).Where(m => m.GetType().Name == type)
-            .OrderBy(m => m.gameObject.activeInHierarchy ? 0 : GameScene.Built.Contains(m.gameObject) ? 1 : 2).FirstOrDefault();
+            .OrderBy(m => Rank(m.gameObject)).FirstOrDefault();
         MethodInfo method = c?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (arg == null ? 0 : 1));
         if (c == null) { output.WriteLine("no component " + type); return; }
@@ -124,11 +124,14 @@ public class Shell
         if (t == typeof(float)) return float.Parse(s, Inv);
         if (t == typeof(bool)) return bool.Parse(s);
         if (t == typeof(string)) return s;
-        GameObject go = Live().Where(g => g.name == s).OrderBy(g => g.activeInHierarchy ? 0 : GameScene.Built.Contains(g) ? 1 : 2).FirstOrDefault();
+        GameObject go = Live().Where(g => g.name == s).OrderBy(Rank).FirstOrDefault();
         return go == null || t == typeof(GameObject) ? go : (object)go.GetComponent(t);
     }
 
     static IEnumerable<GameObject> Live() { return EngineHost.AllObjects(); }
+
+    /// <summary>Which of several matches a click takes: an active object, else one the scene built, else any.</summary>
+    static int Rank(GameObject g) { return g.activeInHierarchy ? 0 : GameScene.Built.Contains(g) ? 1 : 2; }
 
     /// <summary>A component on the object with that tag, active or not.</summary>
     static T Tagged<T>(string tag) where T : Component
