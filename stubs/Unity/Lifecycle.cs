@@ -211,7 +211,7 @@ namespace UnityEngine
             if (!was && now) Activate(t.go);
             else if (was && !now) Deactivate(t.go);
         }
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+        internal static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         /// <summary>Moves t under p (appended as the last child) without any callback.</summary>
         internal static void Attach(Transform t, Transform p)
@@ -435,7 +435,7 @@ namespace UnityEngine
                     rt.position = wp;
                     rt.rotation = wr;
                     var ps = parent.lossyScale;
-                    rt.ls = new Vector3(ps.x == 0 ? 0 : ws.x / ps.x, ps.y == 0 ? 0 : ws.y / ps.y, ps.z == 0 ? 0 : ws.z / ps.z);
+                    rt.ls = new Vector3(Engine.Div(ws.x, ps.x), Engine.Div(ws.y, ps.y), Engine.Div(ws.z, ps.z));
                 }
             }
             else
