@@ -85,16 +85,15 @@ namespace NorriRo
 
         /// <summary>
         /// Ship ownership by shipID, with an entry for every ID of shipIDList. It is read from the
-        /// save file on first access and rebuilt with the same values if its hidden holder was
-        /// destroyed.
+        /// save file on first access.
         /// </summary>
         public static Dictionary<string, ShipContainer> ownedShips
         {
             get
             {
-                if (shipTable == null || shipTable[shipIDList[0]] == null)
+                if (shipTable == null)
                 {
-                    shipTable = NewShipTable(shipTable);
+                    shipTable = NewShipTable();
                 }
                 return shipTable;
             }
@@ -172,17 +171,10 @@ namespace NorriRo
         }
 
         /// <summary>
-        /// The last saved player. Its hidden holder is made again, with the same values, if it was
-        /// destroyed.
+        /// The last saved player, on its hidden holder.
         /// </summary>
         public static PlayerBase GetPlayerCopy()
         {
-            if (GM.playerCopy == null)
-            {
-                PlayerBase previous = GM.playerCopy;
-                GM.playerCopy = NewPlayerCopy();
-                CopyPlayer(previous, GM.playerCopy);
-            }
             return GM.playerCopy;
         }
 
@@ -239,14 +231,14 @@ namespace NorriRo
         {
             File.Delete(SavePath());
 
-            // The old hidden holders are destroyed and new ones start from the defaults, since the
-            // file is gone.
+            // The old hidden holders are destroyed and new ones start from the defaults, with no
+            // saved ship lines left.
             UnityEngine.Object.Destroy(GetPlayerCopy().gameObject);
             GM.playerCopy = NewPlayerCopy();
             GM.hasSavedPlayer = false;
             UnityEngine.Object.Destroy(ownedShips[shipIDList[0]].gameObject);
             GM.savedShips.Clear();
-            shipTable = NewShipTable(null);
+            shipTable = NewShipTable();
 
             GM.lowTeirAbilitySave = 0;
             GM.midTeirAbilitySave = 0;
@@ -522,11 +514,10 @@ namespace NorriRo
 
         /// <summary>
         /// A ship table on a new hidden object, one ShipContainer per ID. By default only the first
-        /// ship is owned, at variant 1. The values then come from the previous table when there is
-        /// one, or else from the "Ship=" lines the save file held when this manager read it
-        /// (ShipContainer.PrintInfo format).
+        /// ship is owned, at variant 1. The values then come from the "Ship=" lines the save file
+        /// held when this manager read it (ShipContainer.PrintInfo format).
         /// </summary>
-        private static Dictionary<string, ShipContainer> NewShipTable(Dictionary<string, ShipContainer> previous)
+        private static Dictionary<string, ShipContainer> NewShipTable()
         {
             GameObject holder = NewHiddenObject("OwnedShips");
             Dictionary<string, ShipContainer> table = new Dictionary<string, ShipContainer>();
@@ -539,23 +530,13 @@ namespace NorriRo
                 table.Add(ship.shipID, ship);
             }
 
-            if (previous != null)
+            foreach (string line in GM.savedShips)
             {
-                for (int i = 0; i < shipIDList.Count; i++)
+                string[] info = line.Split('\t');
+                if (table.ContainsKey(info[0]))
                 {
-                    table[shipIDList[i]].CopyContainer(previous[shipIDList[i]]);
-                }
-            }
-            else
-            {
-                foreach (string line in GM.savedShips)
-                {
-                    string[] info = line.Split('\t');
-                    if (table.ContainsKey(info[0]))
-                    {
-                        table[info[0]].owned = bool.Parse(info[1]);
-                        table[info[0]].shipVariants = int.Parse(info[2]);
-                    }
+                    table[info[0]].owned = bool.Parse(info[1]);
+                    table[info[0]].shipVariants = int.Parse(info[2]);
                 }
             }
             return table;
