@@ -1,6 +1,5 @@
 // Stand-in of the Unity engine (not the engine itself), written for this project's scripts:
 // Input, set by the host (keys, buttons, axes, touches).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -21,7 +21,6 @@ namespace UnityEngine
         internal static readonly Dictionary<int, Action> scenes = new Dictionary<int, Action>();
         static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
         internal static bool building, inFrame;
-        internal static int activeScene = -1;
         internal static int? pendingScene;
 
         // ---------- registry ----------
@@ -316,7 +315,6 @@ namespace UnityEngine
             foreach (var g in roots) DestroyGameObject(g);
             destroyQueue.RemoveAll(p => Object.IsNull(p.Key));
             Compact();
-            activeScene = index;
             int start = objects.Count;
             building = true;
             try { build(); }
@@ -341,7 +339,7 @@ namespace UnityEngine
             destroyQueue.Clear(); scenes.Clear();
             Coroutines.Clear();
             Physics.ResetContacts();
-            building = false; inFrame = false; activeScene = -1; pendingScene = null;
+            building = false; inFrame = false; pendingScene = null;
         }
     }
 

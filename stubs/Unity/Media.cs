@@ -144,11 +144,10 @@ namespace UnityEngine
         public bool Play(string animation) => this[animation] != null;
     }
 
-    /// <summary>Animator holder: Play records the state hash.</summary>
+    /// <summary>Animator holder: Play animates nothing.</summary>
     public sealed class Animator : Behaviour
     {
-        [NonSerialized] int state;
-        public void Play(int stateNameHash) => state = stateNameHash;
+        public void Play(int stateNameHash) { }
     }
 
     public class Texture : Object { }
