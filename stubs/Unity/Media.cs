@@ -117,7 +117,7 @@ namespace UnityEngine
         }
     }
 
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public sealed class AnimationClip : Object
     {
@@ -194,8 +194,6 @@ namespace UnityEngine
             switch (type)
             {
                 case PrimitiveType.Plane: size = new Vector3(10f, 0f, 10f); break;
-                case PrimitiveType.Quad: size = new Vector3(1f, 1f, 0f); break;
-                case PrimitiveType.Capsule: case PrimitiveType.Cylinder: size = new Vector3(1f, 2f, 1f); break;
                 default: size = Vector3.one; break;
             }
             return new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Cube = 3, Plane = 4 }
 
     /// <summary>Base of everything the engine owns. A destroyed object compares equal to null and is false.</summary>
     public class Object
@@ -119,7 +119,7 @@ namespace UnityEngine
         /// <summary>All active objects with this tag, in creation order.</summary>
         public static GameObject[] FindGameObjectsWithTag(string tag) { var l = new List<GameObject>(); foreach (var g in Engine.LiveObjects()) if (g.CompareTag(tag) && g.activeInHierarchy) l.Add(g); return l.ToArray(); }
 
-        /// <summary>Each has a MeshFilter (mesh bounds: Cube 1x1x1, Sphere 1, Plane 10x0x10 in XZ, Quad 1x1 in XY, Capsule/Cylinder 1x2x1), a MeshRenderer and a collider (Box, Sphere, or a MeshCollider for Plane/Quad).</summary>
+        /// <summary>Each has a MeshFilter (mesh bounds: Cube 1x1x1, Plane 10x0x10 in XZ), a MeshRenderer and a collider (Box for the cube, a MeshCollider for the plane).</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var g = new GameObject(type.ToString());
@@ -128,9 +128,7 @@ namespace UnityEngine
             g.AddComponent<MeshRenderer>();
             switch (type)
             {
-                case PrimitiveType.Sphere: g.AddComponent<SphereCollider>(); break;
                 case PrimitiveType.Cube: g.AddComponent<BoxCollider>(); break;
-                case PrimitiveType.Capsule: case PrimitiveType.Cylinder: g.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f); break;
                 default: g.AddComponent<MeshCollider>().sharedMesh = mesh; break;
             }
             return g;

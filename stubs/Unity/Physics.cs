@@ -6,14 +6,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
 
     /// <summary>Moves its object on fixed steps: v += gravity*dt (useGravity) + pending forces; v *= max(0, 1 - drag*dt);
     /// position += v*dt; the same for angular velocity (clamped to 7 rad/s like the engine's default) and rotation.
     /// Forces added between steps are applied at the next step, as in the engine. Kinematic bodies are not moved.</summary>
     public sealed class Rigidbody : Component
     {
-        Vector3 v, w, force, accel, impulse, velChange;
+        Vector3 v, w, force, impulse;
         public Vector3 velocity { get => v; set => v = value; }
         public Vector3 angularVelocity { get => w; set => w = value; }
         public float drag { get; set; }
@@ -24,21 +24,16 @@ namespace UnityEngine
         public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
         public void AddForce(Vector3 f, ForceMode mode)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: accel += f; break;
-                case ForceMode.Impulse: impulse += f; break;
-                default: velChange += f; break;
-            }
+            if (mode == ForceMode.Impulse) impulse += f;
+            else force += f;
         }
 
         internal void Integrate(float dt)
         {
-            if (isKinematic) { force = accel = impulse = velChange = Vector3.zero; return; }
+            if (isKinematic) { force = impulse = Vector3.zero; return; }
             if (useGravity) v += Physics.gravity * dt;
-            v += force * dt + accel * dt + impulse + velChange;   // mass 1, the engine's default
-            force = accel = impulse = velChange = Vector3.zero;
+            v += force * dt + impulse;   // mass 1, the engine's default
+            force = impulse = Vector3.zero;
             v *= Mathf.Clamp01(1f - drag * dt);
             w *= Mathf.Clamp01(1f - angularDrag * dt);
             if (w.sqrMagnitude > 49f) w = w.normalized * 7f;
