@@ -609,10 +609,10 @@ namespace UnityEngine
         internal enum Wait { Frame, Seconds, Realtime }
         static readonly List<Coroutine> all = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine, bool checkActive)
+        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
-            if (checkActive && (mb.destroyed || !mb.go.activeInHierarchy))
+            if (mb.destroyed || !mb.go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;

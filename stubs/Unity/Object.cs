@@ -166,7 +166,7 @@ namespace UnityEngine
         internal Messages msgCache;
         internal Messages messages => msgCache ?? (msgCache = Messages.For(GetType()));
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, true);
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
