@@ -125,7 +125,7 @@ namespace UnityEngine
         }
 
         /// <summary>For tests: destroys all objects (DontDestroyOnLoad ones and prefabs too) without callbacks, forgets the
-        /// scenes, and resets Time, timeScale, Input, Screen, ads, Random (seed 0), the log and the exception list.</summary>
+        /// scenes, and resets Time, timeScale, Input, Screen, ads, Random (seed 0), the target frame rate and the exception list.</summary>
         public static void Reset()
         {
             Engine.ResetAll();
