@@ -84,7 +84,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Sphere of radius * the largest lossy-scale component, around the world position of center.</summary>
+    /// <summary>Sphere of radius * the largest lossy-scale component, around its object's world position.</summary>
     public sealed class SphereCollider : Collider
     {
         public float radius { get; set; } = 0.5f;
