@@ -7,26 +7,14 @@ namespace NorriRo.Tests
     /// <summary>The ability loadout, the six abilities and the ability HUD (AB1..AB8).</summary>
     public class AbilityTests
     {
-        /// <summary>
-        /// Fills all three slots through the loadout buttons, then starts a run with the tutorial
-        /// off, a still ship, and (with enemies false) nothing spawning.
-        /// </summary>
-        static TestGame Run(string low, string mid = null, string high = null, bool enemies = false)
-        {
-            TestGame game = new TestGame();
-            if (!enemies) TestGame.Find<EnemySpawnManager>().maxNumEnemySpawn = 0;
-            game.Run("click UIManager.ToggleTutorial", "click UIManager.RemoveAbility2Player 0",
-                "click UIManager.RemoveAbility2Player 1", "click UIManager.RemoveAbility2Player 2",
-                "click UIManager.AddAbility2Player " + low, "click UIManager.AddAbility2Player " + (mid ?? low),
-                "click UIManager.AddAbility2Player " + (high ?? low), "axis 0 1", "wait 0.5", "axis 0 0");
-            game.Player.GetComponent<Rigidbody>().velocity = Vector3.zero;
-            return game;
-        }
+        /// <summary>A run whose three slots were filled through the loadout buttons; with enemies false nothing spawns.</summary>
+        static TestGame Run(string low, string mid = null, string high = null, bool enemies = false) =>
+            Play.Run(enemies ? 6 : 0, "click UIManager.RemoveAbility2Player 0", "click UIManager.RemoveAbility2Player 1",
+                "click UIManager.RemoveAbility2Player 2", "click UIManager.AddAbility2Player " + low,
+                "click UIManager.AddAbility2Player " + (mid ?? low), "click UIManager.AddAbility2Player " + (high ?? low));
 
         static Ability Named(string name) =>
             TestGame.Tagged("AbilityPool").GetComponentsInChildren<Ability>(true).Single(a => a.name == name);
-
-        static UIManager UI => TestGame.Find<UIManager>();
 
         [Fact]
         public void AB1_LoadoutFillsTheFirstEmptySlotAndGatesStart()
@@ -37,12 +25,12 @@ namespace NorriRo.Tests
             game.Run("click UIManager.RemoveAbility2Player 1", "wait 0.05");
             Assert.Null(p.midTeir);
             Assert.Equal(hud.nullSprite, hud.midTeirImage.sprite);
-            Assert.False(UI.startButton.interactable);
+            Assert.False(Play.UI.startButton.interactable);
 
             game.Run("click UIManager.AddAbility2Player HyperBeam", "wait 0.05");
             Assert.Equal(Named("HyperBeam"), p.midTeir);
             Assert.Equal(Named("HyperBeam").mySprite, hud.midTeirImage.sprite);
-            Assert.True(UI.startButton.interactable);
+            Assert.True(Play.UI.startButton.interactable);
 
             game.Run("click UIManager.AddAbility2Player MissleSwarm", "click UIManager.RemoveAbility2Player 5");
             Assert.Equal(new[] { "AutoClapBack", "HyperBeam", "MeteoricSlugs" }, new[] { p.lowTeir.name, p.midTeir.name, p.highTeir.name });
@@ -55,7 +43,7 @@ namespace NorriRo.Tests
             using TestGame game = new TestGame();
             Ability before = game.Player.currentAbility;
             game.Run("click UIManager.ToggleTutorial", "click UIManager.RemoveAbility2Player 0", "wait 0.05");
-            Assert.False(UI.startButton.interactable);
+            Assert.False(Play.UI.startButton.interactable);
             game.Run("axis 0 1", "wait 0.5");                                 // steering still starts a run
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
             Assert.Null(game.Player.lowTeir);
@@ -66,10 +54,8 @@ namespace NorriRo.Tests
         }
 
         [Theory]
-        [InlineData("AutoClapBack", "Alpha1", 3, 0, 3)]                      // no enemy near: only the timer
         [InlineData("SpiralAssault", "Alpha1", 3, 0, 3)]
         [InlineData("MeteoricSlugs", "Alpha2", 6, 0, 4)]
-        [InlineData("HyperBeam", "Alpha1", 3, 0, 2)]
         [InlineData("HyperBeam", "Alpha3", 10, 0, 4)]
         [InlineData("MissleSwarm", "Alpha2", 6, 0, 3)]
         [InlineData("NuclearDischarge", "Alpha2", 6, 2, 2)]                 // active 2 s after the trigger

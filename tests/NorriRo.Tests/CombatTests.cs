@@ -4,45 +4,6 @@ using Xunit;
 
 namespace NorriRo.Tests
 {
-    /// <summary>Small helpers for the control, combat and pickup tests.</summary>
-    internal static partial class Play
-    {
-        /// <summary>A run started by steering, tutorial off, the ship stopped, and only the enemies a test puts out.</summary>
-        public static TestGame Start()
-        {
-            TestGame game = new TestGame();
-            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 0.1", "axis 0 0");
-            TestGame.Find<EnemySpawnManager>().enabled = false;
-            foreach (EnemyBase e in Enemies().Where(e => e.isEnemy && e.gameObject.activeSelf)) e.gameObject.SetActive(false);
-            game.Player.GetComponent<PlayerMovement>().StopPlayer();
-            return game;
-        }
-
-        public static System.Collections.Generic.IEnumerable<EnemyBase> Enemies() =>
-            EngineHost.AllObjects().Select(o => o.GetComponent<EnemyBase>()).Where(e => e != null);
-
-        /// <summary>A free pooled enemy, put out as EnemySpawnManager does, at an offset from the ship.</summary>
-        public static EnemyBase Enemy(TestGame game, string name, Vector3 offset)
-        {
-            EnemyBase e = Enemies().First(x => x.name == name && !x.gameObject.activeSelf && !x.scheduledToRespawn);
-            e.RepositionEnemy();
-            e.isDead = false;
-            e.gameObject.SetActive(true);
-            e.transform.position = game.Player.transform.position + offset;
-            return e;
-        }
-
-        public const string Staller = "Stalled_Enemy (clone)";
-
-        public static GameObject[] Children(Transform t) => Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).gameObject).ToArray();
-
-        public static GameObject Free(string poolTag) => Children(TestGame.Tagged(poolTag).transform).First(g => !g.activeSelf);
-
-        public static int Active(string poolTag) => Children(TestGame.Tagged(poolTag).transform).Count(g => g.activeSelf);
-
-        public static int Hearts() => Children(TestGame.Find<ScoreManager>().statsUI.transform.GetChild(2)).Count(h => h.activeSelf);
-    }
-
     public class CombatTests
     {
         [Fact]
@@ -67,15 +28,8 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        /// <summary>A pooled enemy bullet fired at the ship, as SpiralAttackerScript fires one.</summary>
-        static EnemyBullet Shoot(TestGame game, EnemyBase shooter)
-        {
-            EnemyBullet b = Play.Free("EnemyBulletPool").GetComponent<EnemyBullet>();
-            Vector3 dir = (game.Player.transform.position - shooter.transform.position).normalized;
-            b.gameObject.SetActive(true);
-            b.ActivateBullet(shooter.transform.position + dir * 2f, dir, 1f, 20, 3, shooter, false);
-            return b;
-        }
+        static EnemyBullet Shoot(TestGame game, EnemyBase shooter) =>
+            Play.Fire(shooter.transform.position + (game.Player.transform.position - shooter.transform.position).normalized * 2f, game.Player.transform.position, shooter);
 
         [Fact]
         public void AnEnemyBulletDamagesTheShip()
@@ -161,6 +115,10 @@ namespace NorriRo.Tests
             Assert.False(game.Player.hasImmunity);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(far.gameObject.activeSelf);
+            game.Run("wait 2.5");                                       // the low tier's 3 s
+            Assert.True(game.Player.currentAbility.thisAbilityIsActive);
+            game.Run("wait 0.3");
+            Assert.False(game.Player.currentAbility.thisAbilityIsActive);
             Assert.Empty(EngineHost.Exceptions);
         }
 

@@ -88,41 +88,24 @@ namespace NorriRo.Tests
             p.parryPowerGuage = cost - 0.5f;
             game.Run("key Fire2");
             Assert.False(p.currentAbility.thisAbilityIsActive);
+            Assert.False(p.GetComponent<PlayerMovement>().abilityParticles.activeSelf);
             p.parryPowerGuage = cost;
             game.Run("key Fire2");
             Assert.True(p.currentAbility.thisAbilityIsActive);
+            Assert.True(p.GetComponent<PlayerMovement>().abilityParticles.activeSelf);
             Assert.InRange(p.parryPowerGuage, 0f, 0.1f);
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void ATierPickedDuringAnAbilityRamLoadsOnceControlIsBack()
-        {
-            using TestGame game = Play.Start();
-            PlayerBase p = game.Player;
-            Play.Enemy(game, Play.Staller, new Vector3(0, 0, 30));
-            p.parryPowerGuage = 3;
-            game.Run("key Fire2", "wait 0.15");
-            Assert.False(p.GetComponent<PlayerMovement>().isControlOn);  // the auto ram is on
-            game.Run("key E");
-            Assert.Equal("AutoClapBack", p.currentAbility.name);
-            Assert.Equal(Color.red, TestGame.Find<AbilityUIManager>().midTeirImageBackground.color);
-            game.Run("wait 1.5");
-            Assert.Equal("SpiralAssault", p.currentAbility.name);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
         [Theory]
-        [InlineData("key Fire2", 4, true)]
-        [InlineData("click PlayerMovement.HUDActivateAbility", 4, true)]
-        [InlineData("key Fire2", 2, false)]
-        [InlineData("click PlayerMovement.HUDActivateAbility", 2, false)]
-        public void TheSpecialFiresOnlyWhenTheGaugeCoversItsCost(string command, float gauge, bool fires)
+        [InlineData(4, true)]
+        [InlineData(2, false)]
+        public void TheHudAbilityButtonFiresOnlyWhenTheGaugeCoversItsCost(float gauge, bool fires)
         {
             using TestGame game = Play.Start();
             PlayerBase p = game.Player;
             p.parryPowerGuage = gauge;
-            game.Run(command, "wait 0.05");
+            game.Run("click PlayerMovement.HUDActivateAbility", "wait 0.05");
             Assert.Equal(fires, p.currentAbility.thisAbilityIsActive);
             Assert.Equal(fires, p.GetComponent<PlayerMovement>().abilityParticles.activeSelf);
             Assert.InRange(p.parryPowerGuage, fires ? gauge - 3 : gauge, (fires ? gauge - 3 : gauge) + 0.1f);

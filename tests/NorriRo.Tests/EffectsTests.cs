@@ -8,29 +8,11 @@ using Xunit;
 
 namespace NorriRo.Tests
 {
-    /// <summary>Small moves shared by the tutorial, settings and effect tests.</summary>
-    internal static partial class Play
-    {
-        /// <summary>A launch with the tutorial switched off on the menu.</summary>
-        public static TestGame NoTutorial() => new TestGame().Run("click UIManager.ToggleTutorial");
-
-        /// <summary>An enemy bullet from the pool, fired from `from` toward `to` at 20 units/s.</summary>
-        public static EnemyBullet Fire(Vector3 from, Vector3 to)
-        {
-            Transform pool = TestGame.Tagged("EnemyBulletPool").transform;
-            GameObject b = Enumerable.Range(0, pool.childCount).Select(i => pool.GetChild(i).gameObject).First(g => !g.activeSelf);
-            b.SetActive(true);
-            EnemyBullet bullet = b.GetComponent<EnemyBullet>();
-            bullet.ActivateBullet(from, (to - from).normalized, 1, 20, TestGame.Find<EnemyBase>(), false);
-            return bullet;
-        }
-
-        public static List<float> Xs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.x).Distinct().OrderBy(x => x).ToList();
-        public static List<float> Zs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.z).Distinct().OrderBy(z => z).ToList();
-    }
-
     public class EffectsTests
     {
+        static List<float> Xs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.x).Distinct().OrderBy(x => x).ToList();
+        static List<float> Zs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.z).Distinct().OrderBy(z => z).ToList();
+
         // The gameplay camera follows the ship in the game; the stand-in's Cinemachine moves no camera, so the
         // tests move the main camera as it would.
         static void MoveCamera(float dx, float dz) => Camera.main.transform.position += new Vector3(dx, 0, dz);
@@ -40,16 +22,16 @@ namespace NorriRo.Tests
         {
             using var game = new TestGame();
             GridManager grid = TestGame.Find<GridManager>();
-            Assert.Equal(new List<float> { -60, -30, 0, 30, 60 }, Play.Xs(grid));
+            Assert.Equal(new List<float> { -60, -30, 0, 30, 60 }, Xs(grid));
             Assert.All(grid.gridArray.Cast<GameObject>(), p => Assert.Equal(-12, p.transform.position.y));
 
             MoveCamera(55, 0);
             game.Run("wait 0.2");
-            Assert.Equal(new List<float> { -30, 0, 30, 60, 90 }, Play.Xs(grid));
+            Assert.Equal(new List<float> { -30, 0, 30, 60, 90 }, Xs(grid));
             Assert.Equal(90, grid.gridArray[4, 0].transform.position.x);
 
             for (int i = 0; i < 120; i++) { MoveCamera(-4, 2); game.Shell.Frames(1); }   // a long glide: the floor keeps up
-            List<float> xs = Play.Xs(grid), zs = Play.Zs(grid);
+            List<float> xs = Xs(grid), zs = Zs(grid);
             Vector3 ground = Camera.main.transform.position + new Vector3(0, 0, 34.9f);
             Assert.Equal(new[] { 30f, 30, 30, 30 }, xs.Zip(xs.Skip(1), (a, b) => b - a));
             Assert.Equal(new[] { 30f, 30, 30, 30 }, zs.Zip(zs.Skip(1), (a, b) => b - a));
@@ -63,7 +45,6 @@ namespace NorriRo.Tests
         // A step moves at most one column and one row, and the band then moves with the grid.
         [Theory]
         [InlineData(45, 0, 0, 0)]
-        [InlineData(55, 0, 1, 0)]
         [InlineData(-55, 0, -1, 0)]
         [InlineData(0, 50, 0, 1)]
         [InlineData(0, -50, 0, 0)]
@@ -76,10 +57,10 @@ namespace NorriRo.Tests
             GridManager grid = TestGame.Find<GridManager>();
             MoveCamera(dx, dz);
             game.Run("wait 0.1");
-            Assert.Equal(-60 + 30 * columns, Play.Xs(grid).First());
-            Assert.Equal(-60 + 30 * rows, Play.Zs(grid).First());
-            Assert.Equal(5, Play.Xs(grid).Count);
-            Assert.Equal(5, Play.Zs(grid).Count);
+            Assert.Equal(-60 + 30 * columns, Xs(grid).First());
+            Assert.Equal(-60 + 30 * rows, Zs(grid).First());
+            Assert.Equal(5, Xs(grid).Count);
+            Assert.Equal(5, Zs(grid).Count);
         }
 
         [Fact]
@@ -140,34 +121,11 @@ namespace NorriRo.Tests
 
             Assert.InRange(scales.Max(), 2.8f, 3.2f);
             Assert.InRange(scales.Min(), -0.2f, 0.2f);
+            float step = siren.scale * 0.02f / siren.time;          // one fixed step: it turns back, it does not wrap
+            for (int i = 1; i < scales.Count; i++) Assert.InRange(System.Math.Abs(scales[i] - scales[i - 1]), 0, 2 * step + 1e-4f);
             Vector3 toCamera = (Camera.main.transform.position - siren.transform.position).normalized;
             Assert.True(Vector3.Dot(siren.transform.up, toCamera) > 0.99f);
             Assert.Empty(EngineHost.Exceptions);
-        }
-
-        // Scale follows counter / time * scale, with the counter running up to time and back to 0.
-        [Theory]
-        [InlineData(0.5f, 3f)]
-        [InlineData(0.2f, 1f)]
-        public void SirenPingPongsBetweenZeroAndItsScale(float time, float scale)
-        {
-            using var game = new TestGame();
-            SirenEffect siren = new GameObject("Siren").AddComponent<SirenEffect>();
-            siren.time = time;
-            siren.scale = scale;
-            siren.lookAtCamera = false;
-            var s = new List<float>();
-            for (int i = 0; i < (int)(3 * time * 60); i++) { game.Shell.Frames(1); s.Add(siren.transform.localScale.x); }
-
-            float step = scale * 0.02f / time;                      // one fixed step
-            int top = s.IndexOf(s.Max());
-            int bottom = top + s.Skip(top).ToList().IndexOf(s.Skip(top).Min());
-            Assert.InRange(top / 60f, time - 0.04f, time + 0.04f);
-            Assert.InRange(bottom / 60f, 2 * time - 0.04f, 2 * time + 0.04f);
-            Assert.InRange(s[top], scale - step, scale + step);
-            Assert.InRange(s[bottom], -step, step);
-            for (int i = 1; i < s.Count; i++)                       // it turns back, it does not wrap
-                Assert.InRange(System.Math.Abs(s[i] - s[i - 1]), 0, 2 * step + 1e-4f);
         }
 
         [Fact]

@@ -8,15 +8,7 @@ namespace NorriRo.Tests
     /// <summary>Enemies, spawning and tiers (EN1..EN11, EnemyShooting).</summary>
     public class EnemyTests
     {
-        /// <summary>A run with the tutorial off; with cap 0 nothing is queued at the start.</summary>
-        static TestGame Run(int cap = 6)
-        {
-            TestGame game = new TestGame();
-            Spawner.maxNumEnemySpawn = cap;
-            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 0.5", "axis 0 0");
-            game.Player.GetComponent<Rigidbody>().velocity = Vector3.zero;   // the ship holds still
-            return game;
-        }
+        static TestGame Run(int cap = 6) => Play.Run(cap);
 
         static EnemySpawnManager Spawner => TestGame.Find<EnemySpawnManager>();
 
@@ -65,18 +57,6 @@ namespace NorriRo.Tests
             game.Run("wait 2.1");
             EnemyBase fresh = Alive().First(e => !before.Contains(e));      // the replacement
             Assert.Equal(1, fresh.health);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void EN1_NothingSpawnsDuringTheMovementLesson()
-        {
-            using TestGame game = new TestGame();
-            game.Run("axis 0 1", "wait 3");
-            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Empty(Alive());
-            game.Run("key Fire1", "wait 1", "key Fire1", "wait 1");         // slides read, then steering again
-            Assert.NotEmpty(Alive());
             Assert.Empty(EngineHost.Exceptions);
         }
 

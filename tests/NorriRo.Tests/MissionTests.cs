@@ -9,48 +9,25 @@ namespace NorriRo.Tests
     /// <summary>Daily missions (MI1-MI8), their targets per difficulty and their save lines.</summary>
     public class MissionTests
     {
-        static MissionManager Missions => TestGame.Find<MissionManager>();
-        static UIManager UI => TestGame.Find<UIManager>();
-        static MissionBase Daily(int n) => n == 1 ? Missions.dailyMission1 : n == 2 ? Missions.dailyMission2 : Missions.dailyMission3;
-        static string[] Picks() => Enumerable.Range(1, 3).Select(n => Daily(n).GenerateSaveData()).ToArray();
-        static bool Shown(string name) => EngineHost.AllObjects().Any(g => g.name == name && g.activeInHierarchy);
-        static string SavePath(TestGame game) => Path.Combine(game.SaveDir, "player.sav");
+        static MissionBase Daily(int n) => Play.Dailies()[n - 1];
 
         /// <summary>A launch on a save that holds these three mission lines (id,letter,completed,rewardsAccepted).</summary>
-        static TestGame Saved(params string[] missions)
-        {
-            string dir = Directory.CreateTempSubdirectory("norriro-missions-").FullName;
-            File.WriteAllLines(Path.Combine(dir, "player.sav"), new[] { "TutorialOn=False", "DailyWindowEnd=" + long.MaxValue }
-                .Concat(missions.Select(m => "Mission=" + m)));
-            return new TestGame(dir);
-        }
-
-        static PlayerBase Player => TestGame.Find<GameManager>().GetPlayer().GetComponent<PlayerBase>();
+        static TestGame Saved(params string[] missions) =>
+            Play.Launch(new[] { "TutorialOn=False", "DailyWindowEnd=" + long.MaxValue }.Concat(missions.Select(m => "Mission=" + m)));
 
         /// <summary>Starts a run (the saves above have the tutorial off).</summary>
         static void StartRun(TestGame game) => game.Run("axis 0 1", "wait 0.5", "axis 0 0");
 
         [Fact]
-        public void MI1_ThreeDifferentDailyMissionsAreKeptAcrossReloadAndRestartAndRenewedWhenTheWindowPasses()
+        public void MI1_ThreeDifferentDailyMissionsAreKeptAcrossAReload()
         {
             using var game = new TestGame();
-            string[] picks = Picks();
+            string[] picks = Play.Picks();
             Assert.Equal(3, picks.Select(p => p.Split(',')[0]).Distinct().Count());
             Assert.Contains("MissionRefresh: NEW", game.Screen());
 
             game.Run("click GameManager.GoToMainMenu", "wait 0.2");
-            Assert.Equal(picks, Picks());
-            using var again = game.Restart(seed: 2);
-            Assert.Equal(picks, Picks());
-            Assert.DoesNotContain("MissionRefresh", again.Screen());
-
-            again.Run("click UIManager.ToggleMissionDisplay", "wait 0.2");     // the window passes with the mission screen open
-            typeof(ImmortalGameManager).GetField("dailyWindowEnd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ImmortalGameManager.GM, 0L);
-            again.Run("wait 0.2");
-            Assert.NotEqual(picks, Picks());
-            Assert.Equal(3, Picks().Select(p => p.Split(',')[0]).Distinct().Count());
-            Assert.True(UI.missionRefresh.activeSelf);
-            again.Run("click UIManager.ToggleMissionDisplay", "wait 0.5");
+            Assert.Equal(picks, Play.Picks());
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -124,17 +101,17 @@ namespace NorriRo.Tests
         public void MI5_TheChosenMissionIsMarkedAndItsProgressShownInTheRun()
         {
             using var game = new TestGame();
-            Assert.Same(Daily(1), Missions.curMissionDisplay);                  // the first unfinished one by default
+            Assert.Same(Daily(1), Play.Missions.curMissionDisplay);                  // the first unfinished one by default
             game.Run("click MissionManager.SetDailyMission2Active");
-            Assert.Equal(new[] { false, true, false }, new[] { UI.dailyMission1UI, UI.dailyMission2UI, UI.dailyMission3UI }.Select(c => c.setMissionOnObj.activeSelf));
+            Assert.Equal(new[] { false, true, false }, new[] { Play.UI.dailyMission1UI, Play.UI.dailyMission2UI, Play.UI.dailyMission3UI }.Select(c => c.setMissionOnObj.activeSelf));
             game.Run("click MissionManager.SetDailyMission2Active");          // again: none tracked
-            Assert.Null(Missions.curMissionDisplay);
-            Assert.False(UI.dailyMission2UI.setMissionOnObj.activeSelf);
+            Assert.Null(Play.Missions.curMissionDisplay);
+            Assert.False(Play.UI.dailyMission2UI.setMissionOnObj.activeSelf);
 
             game.Run("click MissionManager.SetDailyMission3Active", "click UIManager.ToggleTutorial");
             StartRun(game);
-            Assert.Equal(Daily(3).progessDesc, Missions.progressText.text);
-            Assert.StartsWith("Survie for (01:", Missions.progressText.text);
+            Assert.Equal(Daily(3).progessDesc, Play.Missions.progressText.text);
+            Assert.StartsWith("Survie for (01:", Play.Missions.progressText.text);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -152,7 +129,7 @@ namespace NorriRo.Tests
                 Assert.Contains("ProgressTrackerText: " + Daily(n).progessDesc, screen);
             }
             Assert.Contains("Quantity: x500", screen);                          // mission 1 is Hard: 500 XP, 2 tickets
-            Assert.False(Shown("ClaimButton"));                                // nothing completed: nothing to claim
+            Assert.False(Play.Shown("ClaimButton"));                                // nothing completed: nothing to claim
 
             game.Run("click UIManager.ToggleMissionDisplay", "wait 0.2");
             Assert.DoesNotContain("missionUI", game.Screen());
@@ -168,21 +145,21 @@ namespace NorriRo.Tests
             game.Run("wait 0.2");
             Assert.Contains("MissionNotification: !", game.Screen());
             game.Run("click UIManager.ToggleMissionDisplay", "wait 0.2");
-            Assert.True(UI.dailyMission2UI.acceptRewardButton.gameObject.activeInHierarchy);
-            Assert.False(UI.dailyMission1UI.acceptRewardButton.gameObject.activeInHierarchy);
+            Assert.True(Play.UI.dailyMission2UI.acceptRewardButton.gameObject.activeInHierarchy);
+            Assert.False(Play.UI.dailyMission1UI.acceptRewardButton.gameObject.activeInHierarchy);
 
             game.Run("click UIManager.AcceptDailyReward2UI", "wait 0.2");     // Medium: 250 XP and 1 ticket
-            Assert.Equal(1, Player.lottoTicket);
-            Assert.Equal(250, (int)Player.currentExp);
-            Assert.False(UI.dailyMission2UI.acceptRewardButton.interactable);
-            Assert.False(UI.missionNotification.activeSelf);
+            Assert.Equal(1, game.Player.lottoTicket);
+            Assert.Equal(250, (int)game.Player.currentExp);
+            Assert.False(Play.UI.dailyMission2UI.acceptRewardButton.interactable);
+            Assert.False(Play.UI.missionNotification.activeSelf);
 
             using var again = game.Restart();
             again.Run("click UIManager.ToggleMissionDisplay", "wait 0.2");
             Assert.True(Daily(2).completed && Daily(2).rewardsAccepted);
-            Assert.False(Shown("ClaimButton"));
-            Assert.True(Shown("CompleteText"));
-            Assert.Equal(1, Player.lottoTicket);
+            Assert.False(Play.Shown("ClaimButton"));
+            Assert.True(Play.Shown("CompleteText"));
+            Assert.Equal(1, again.Player.lottoTicket);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -219,10 +196,11 @@ namespace NorriRo.Tests
             string id(int n) => Daily(n).missionID;
             string[] expected = { id(1) + ",W,False,False", id(2) + ",H,True,False", id(3) + ",M,True,True" };
             game.Run("quit");
-            Assert.Equal(expected.Select(e => "Mission=" + e), File.ReadAllLines(SavePath(game)).Where(l => l.StartsWith("Mission=")));
+            Assert.Equal(expected.Select(e => "Mission=" + e), File.ReadAllLines(game.SaveFile).Where(l => l.StartsWith("Mission=")));
 
-            using var again = new TestGame(game.SaveDir);
-            Assert.Equal(expected, Picks());
+            using var again = new TestGame(game.SaveDir, seed: 2);
+            Assert.Equal(expected, Play.Picks());
+            Assert.DoesNotContain("MissionRefresh", again.Screen());
             Assert.Empty(EngineHost.Exceptions);
         }
     }

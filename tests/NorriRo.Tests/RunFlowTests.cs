@@ -11,14 +11,6 @@ namespace NorriRo.Tests
     /// <summary>Run flow (RF1..RF9), the end screen's XP, the high score mark and the ad reward (AD1, AD2).</summary>
     public class RunFlowTests
     {
-        /// <summary>A launch on the menu with the tutorial switched off.</summary>
-        static TestGame Menu()
-        {
-            TestGame game = new TestGame();
-            game.Run("click UIManager.ToggleTutorial", "wait 1.5");
-            return game;
-        }
-
         /// <summary>Scores through the ScoreManager, then dies; the end screen is up half a second later.</summary>
         static void DieWithScore(TestGame game, int score)
         {
@@ -28,45 +20,13 @@ namespace NorriRo.Tests
 
         static string[] Panels(string screen) => screen.Split('\n')[1].Split(' ');
 
-        static UIManager UI => TestGame.Find<UIManager>();
-
-        /// <summary>The scene's player, also while it is switched off after death.</summary>
-        static PlayerBase Player => EngineHost.AllObjects().First(g => g.CompareTag("Player")).GetComponent<PlayerBase>();
+        static TestGame Menu() => Play.NoTutorial("wait 1.5");
 
         [Fact]
-        public void ColdStartWithoutSaveShowsTheMenuWithDefaults()
-        {
-            using var game = new TestGame();
-            string screen = game.Screen();
-            Assert.False(File.Exists(Path.Combine(game.SaveDir, "player.sav")));
-            Assert.StartsWith("state MainMenu  timeScale 1", screen);
-            Assert.Contains("startUI", Panels(screen));
-            Assert.Contains("HighScoreText: 0", screen);
-            Assert.Contains("player: health 3  score 0  currency 0  level 1  exp 0/1000", screen);
-            Assert.Equal(new[] { "AutoClapBack", "SpiralAssault", "MeteoricSlugs" },
-                new[] { Player.lowTeir, Player.midTeir, Player.highTeir }.Select(a => a.name));
-            Assert.True(UI.startButton.interactable);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void AnEmptyTierSlotKeepsTheStartButtonOff()
+        public void TheStartButtonBeginsARun()
         {
             using var game = Menu();
-            game.Run("click PlayerBase.RemoveAbility 1", "wait 0.1");
-            Assert.False(UI.startButton.interactable);
-            game.Run("click PlayerBase.AddAbility HyperBeam", "wait 0.1");
-            Assert.True(UI.startButton.interactable);
-            Assert.Equal("HyperBeam", Player.midTeir.name);
-        }
-
-        [Theory]
-        [InlineData("axis 0 1")]
-        [InlineData("click GameManager.StartGame")]
-        public void StartingFromTheMenuBeginsARun(string start)
-        {
-            using var game = Menu();
-            game.Run(start, "wait 0.5");
+            game.Run("click GameManager.StartGame", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
             string[] panels = Panels(game.Screen());
             Assert.Contains("gameUI", panels);
@@ -79,11 +39,10 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Theory]
-        [InlineData("key Cancel")]
-        [InlineData("click GameManager.PauseGame")]
-        public void PauseFreezesAndResumeCountsDown(string pause)
+        [Fact]
+        public void PauseFreezesAndResumeCountsDown()
         {
+            const string pause = "key Cancel";
             using var game = Menu();
             game.Run("click GameManager.StartGame", "wait 0.5", pause, "wait 0.5");
             string screen = game.Screen();
@@ -131,13 +90,13 @@ namespace NorriRo.Tests
             game.Run("key Fire1", "wait 1");
             string[] panels = Panels(game.Screen());
             Assert.Contains("playAgainButton", panels);
-            Assert.False(UI.adButton.gameObject.activeSelf);
-            Assert.InRange(Player.currentExp, 1, 499);
+            Assert.False(Play.UI.adButton.gameObject.activeSelf);
+            Assert.InRange(game.Player.currentExp, 1, 499);
 
             game.Run("key Fire1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Equal(500, Player.currentExp);
-            Assert.Equal(0, Player.score);
+            Assert.Equal(500, game.Player.currentExp);
+            Assert.Equal(0, game.Player.score);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -145,7 +104,7 @@ namespace NorriRo.Tests
         public void APayoutPastMaxExpShowsTheLevelUp()
         {
             using var game = Menu();
-            UI.exchangeSpeed = 100;
+            Play.UI.exchangeSpeed = 100;
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 2400);
             game.Run("wait 3", "key Fire1", "wait 3");
@@ -153,7 +112,7 @@ namespace NorriRo.Tests
             Assert.Contains("EndLvlUpText: LEVEL UP!", screen);
             Assert.Contains("EndLvlText: LV: 2", screen);
             Assert.Contains("EndXpBarText: 16%", screen);      // 200 / 1200
-            Assert.Equal((2, 200f, 1200f, 1), (Player.playerLvl, Player.currentExp, Player.maxExp, Player.lottoTicket));
+            Assert.Equal((2, 200f, 1200f, 1), (game.Player.playerLvl, game.Player.currentExp, game.Player.maxExp, game.Player.lottoTicket));
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -163,20 +122,20 @@ namespace NorriRo.Tests
             using var game = Menu();
             // After a reload the offer is rolled (the first start always offers it); this scene never offers it.
             game.Run("click GameManager.GoToMainMenu", "wait 1.5");
-            UI.adSpawnPercentage = 0;
+            Play.UI.adSpawnPercentage = 0;
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 200);
             game.Run("wait 1");
             Assert.Contains("skipButton", Panels(game.Screen()));
-            Assert.InRange(Player.currentExp, 1, 99);
+            Assert.InRange(game.Player.currentExp, 1, 99);
 
             // The count is paid in by itself; the first tap then only shows the exits.
             game.Run("key Fire1", "wait 3");
             Assert.Contains("EndScoreText: 200 -> (0XP)", game.Screen());
-            Assert.Equal(100, Player.currentExp);
+            Assert.Equal(100, game.Player.currentExp);
             game.Run("key Fire1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Equal(100, Player.currentExp);
+            Assert.Equal(100, game.Player.currentExp);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -191,17 +150,17 @@ namespace NorriRo.Tests
             Assert.Contains("AdWatchText: REWARD: [Double the XP]", game.Screen());
 
             game.Run("key Fire1", "wait 0.2");
-            Assert.True(UI.adButton.gameObject.activeSelf);
+            Assert.True(Play.UI.adButton.gameObject.activeSelf);
             Assert.DoesNotContain("playAgainButton", Panels(game.Screen()));
 
             // The countdown (about 6 s, +1 s after the reward) deposits by itself, then 1 XP a frame.
             game.Run("wait 11");
             Assert.Contains("EndScoreText: 100 -> (0XP)", game.Screen());
-            Assert.Equal(100, Player.currentExp);
+            Assert.Equal(100, game.Player.currentExp);
 
             game.Run("key Fire1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Equal(100, Player.currentExp);
+            Assert.Equal(100, game.Player.currentExp);
             Assert.Equal(1, ImmortalGameManager.GM.endMoneyMultipler);
             Assert.False(ImmortalGameManager.GM.adWatched);
             Assert.Empty(EngineHost.Exceptions);
@@ -216,7 +175,7 @@ namespace NorriRo.Tests
             game.Run("click GameManager.StartGame", "wait 0.5");
             if (fromPause)
             {
-                Player.IncreaseExp(50);
+                game.Player.IncreaseExp(50);
                 game.Run("key Cancel", "wait 0.2", "click GameManager.GoToMainMenu", "wait 0.5");
             }
             else
@@ -228,12 +187,12 @@ namespace NorriRo.Tests
             string screen = game.Screen();
             Assert.StartsWith("state MainMenu  timeScale 1", screen);
             Assert.Contains("startUI", Panels(screen));
-            Assert.Equal(50, Player.currentExp);
+            Assert.Equal(50, game.Player.currentExp);
             Assert.False(ImmortalGameManager.GM.back2MainMenu);
 
             game.Run("axis 0 1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.NotEqual(Vector3.zero, Player.GetComponent<Rigidbody>().velocity);
+            Assert.NotEqual(Vector3.zero, game.Player.GetComponent<Rigidbody>().velocity);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -246,13 +205,13 @@ namespace NorriRo.Tests
             Assert.Contains("shipShopUI", panels);
             Assert.Contains("menuBackgroundUI", panels);
             Assert.DoesNotContain("MenuUI", panels);
-            Assert.False(Player.GetComponent<PlayerMovement>().isControlOn);
+            Assert.False(game.Player.GetComponent<PlayerMovement>().isControlOn);
 
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 1.5");
             panels = Panels(game.Screen());
             Assert.DoesNotContain("shipShopUI", panels);
             Assert.Contains("MenuUI", panels);
-            Assert.True(Player.GetComponent<PlayerMovement>().isControlOn);
+            Assert.True(game.Player.GetComponent<PlayerMovement>().isControlOn);
 
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 10);

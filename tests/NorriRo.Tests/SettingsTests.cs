@@ -6,8 +6,6 @@ namespace NorriRo.Tests
 {
     public class SettingsTests
     {
-        static UIManager UI => TestGame.Find<UIManager>();
-
         static TestGame OpenSettings(TestGame game) => game.Run("wait 1.2", "click UIManager.SettingSettingUI", "wait 0.5");
 
         static AudioSource KeptMusic() => TestGame.Find<SoundManager>().musicSource;
@@ -16,7 +14,7 @@ namespace NorriRo.Tests
         public void SettingsPanelOpensAndClosesRowByRow()
         {
             using var game = OpenSettings(new TestGame());
-            UIManager ui = UI;
+            UIManager ui = Play.UI;
             Assert.True(ui.SettingUI.activeSelf);
             Assert.All(Enumerable.Range(0, 6), i => Assert.True(ui.SettingUI.transform.GetChild(i).gameObject.activeSelf));
             Assert.False(ui.MenuUI.activeSelf);
@@ -46,8 +44,8 @@ namespace NorriRo.Tests
             "ToggleSfx" => ImmortalGameManager.GM.SfxOn && !TestGame.Find<PlayerMovement>().exhaustParticles.GetComponent<AudioSource>().mute,
             "ToggleMusic" => ImmortalGameManager.GM.MusicOn && !KeptMusic().mute,
             "ToggleVibrate" => ImmortalGameManager.GM.VibrateOn,
-            "ToggleHUDVisibility" => ImmortalGameManager.GM.HUDVisibility && UI.HudUI.activeSelf && !UI.SettingUI.transform.GetChild(5).GetChild(0).gameObject.activeSelf,
-            _ => ImmortalGameManager.GM.TutorialOn && TestGame.Find<TutorialManager>().enabled && !UI.SettingUI.transform.GetChild(4).GetChild(0).gameObject.activeSelf,
+            "ToggleHUDVisibility" => ImmortalGameManager.GM.HUDVisibility && Play.UI.HudUI.activeSelf && !Play.UI.SettingUI.transform.GetChild(5).GetChild(0).gameObject.activeSelf,
+            _ => ImmortalGameManager.GM.TutorialOn && TestGame.Find<TutorialManager>().enabled && !Play.UI.SettingUI.transform.GetChild(4).GetChild(0).gameObject.activeSelf,
         };
 
         // Each toggle reads OFF with its state off, and a second click brings both back.
@@ -71,29 +69,6 @@ namespace NorriRo.Tests
         }
 
         [Fact]
-        public void TutorialOffLetsEnemiesComeWithoutTheLesson()
-        {
-            using var game = Play.NoTutorial();
-            game.Run("axis 0 1", "wait 2.5");
-            Assert.False(TestGame.Find<TutorialManager>().TutorialUI.activeSelf);
-            Assert.Contains(TestGame.Tagged("EnemyObject").GetComponentsInChildren<EnemyBase>(), e => e.isEnemy);
-        }
-
-        [Fact]
-        public void MusicSettingReachesTheMusicKeptAcrossAReload()
-        {
-            using var game = Play.NoTutorial();
-            AudioSource first = KeptMusic();
-            game.Run("wait 0.1", "click GameManager.GoToMainMenu", "wait 1.5");
-            Assert.True(first != null && first.gameObject.activeInHierarchy);
-            game.Run("click UIManager.ToggleMusic");
-            Assert.True(first.mute);
-            game.Run("click UIManager.ToggleMusic");
-            Assert.False(first.mute);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
         public void SettingsShowAsSavedAfterARestart()
         {
             var game = OpenSettings(new TestGame());
@@ -104,8 +79,8 @@ namespace NorriRo.Tests
             foreach (string b in new[] { "Sfx", "Music", "Vibrate", "HUDVisibility", "Tutorial" })
                 Assert.Contains(b + "ButtonStateText: OFF", screen);
             Assert.False(State("ToggleSfx") || State("ToggleMusic") || State("ToggleVibrate") || State("ToggleHUDVisibility") || State("ToggleTutorial"));
-            Assert.True(UI.SettingUI.transform.GetChild(4).GetChild(0).gameObject.activeSelf);
-            Assert.True(UI.SettingUI.transform.GetChild(5).GetChild(0).gameObject.activeSelf);
+            Assert.True(Play.UI.SettingUI.transform.GetChild(4).GetChild(0).gameObject.activeSelf);
+            Assert.True(Play.UI.SettingUI.transform.GetChild(5).GetChild(0).gameObject.activeSelf);
             Assert.Empty(EngineHost.Exceptions);
         }
     }

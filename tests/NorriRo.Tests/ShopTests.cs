@@ -14,20 +14,13 @@ namespace NorriRo.Tests
         static ShopLotteryUIManager Lottery => TestGame.Find<ShopLotteryUIManager>();
         static ShipContainer Owned(int ship) => ImmortalGameManager.ownedShips[ImmortalGameManager.shipIDList[ship]];
         static GameObject Live(string name) => EngineHost.AllObjects().First(g => g.name == name && g.activeInHierarchy);
-        static bool Shown(string name) => EngineHost.AllObjects().Any(g => g.name == name && g.activeInHierarchy);
         static string Text(string name) => Live(name).GetComponent<TextMeshProUGUI>().text;
-        static PlayerBase Player(TestGame game) => EngineHost.AllObjects().First(g => g.CompareTag("Player")).GetComponent<PlayerBase>();
-        static string SaveFile(TestGame game) => File.ReadAllText(Path.Combine(game.SaveDir, "player.sav"));
+        static string SaveFile(TestGame game) => File.ReadAllText(game.SaveFile);
 
         /// <summary>A launch on a save where ship i is held at variants[i] (0: not owned), with the given tickets.</summary>
-        static TestGame Saved(int tickets, params int[] variants)
-        {
-            string dir = Directory.CreateTempSubdirectory("norriro-shop-").FullName;
-            File.WriteAllLines(Path.Combine(dir, "player.sav"), new[] { "TutorialOn=False", "PlayerLvl=1", "LottoTicket=" + tickets,
-                    "OwnedShipCount=" + variants.Count(v => v > 0), "TotalShipCount=6" }
+        static TestGame Saved(int tickets, params int[] variants) =>
+            Play.Launch(new[] { "TutorialOn=False", "PlayerLvl=1", "LottoTicket=" + tickets, "OwnedShipCount=" + variants.Count(v => v > 0), "TotalShipCount=6" }
                 .Concat(variants.Select((v, i) => "Ship=" + ImmortalGameManager.shipIDList[i] + "\t" + (v > 0) + "\t" + v)));
-            return new TestGame(dir);
-        }
 
         [Fact]
         public void SH1_ShopOpensOnTheShipCarouselAndClosingBringsBackTheMenuAndExhaust()
@@ -45,7 +38,7 @@ namespace NorriRo.Tests
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 1");
             Assert.DoesNotContain("shipShopUI", game.Screen());
             Assert.Contains("MenuUI", game.Screen());
-            Assert.True(Player(game).transform.GetChild(1).GetChild(0).gameObject.activeSelf);    // Falcon's exhaust
+            Assert.True(game.Player.transform.GetChild(1).GetChild(0).gameObject.activeSelf);    // Falcon's exhaust
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -54,11 +47,11 @@ namespace NorriRo.Tests
         {
             using var game = new TestGame();
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.5");
-            Assert.False(Shown("PreviousButton"));
+            Assert.False(Play.Shown("PreviousButton"));
             game.Run("click ShopUIManager.ToggleNext", "wait 0.1");
             Assert.Equal(1, Shop.current);
-            Assert.True(Shown("PreviousButton"));
-            Assert.False(Shown("EquipButton"));                             // Viper is not owned
+            Assert.True(Play.Shown("PreviousButton"));
+            Assert.False(Play.Shown("EquipButton"));                             // Viper is not owned
 
             game.Run("touch 800 500", "wait 0.1", "drag 500 500", "wait 0.1", "lift");     // swipe left: next
             Assert.Equal(2, Shop.current);
@@ -67,12 +60,12 @@ namespace NorriRo.Tests
 
             for (int i = 0; i < 8; i++) game.Run("click ShopUIManager.ToggleNext");
             Assert.Equal(5, Shop.current);
-            Assert.False(Shown("NextButton"));
+            Assert.False(Play.Shown("NextButton"));
             for (int i = 0; i < 8; i++) game.Run("click ShopUIManager.TogglePrevious");
             game.Run("wait 0.1");
             Assert.Equal(0, Shop.current);
-            Assert.False(Shown("PreviousButton"));
-            Assert.True(Shown("EquipButton"));
+            Assert.False(Play.Shown("PreviousButton"));
+            Assert.True(Play.Shown("EquipButton"));
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -82,20 +75,23 @@ namespace NorriRo.Tests
             using var game = Saved(0, 1, 0, 1, 0, 0, 0);
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.5", "click ShopUIManager.ToggleNext");
             game.Run("click ShopUIManager.ShipButtonPressed", "wait 0.1");     // Viper: not owned
-            Assert.Equal(0, Player(game).ownedShipsInfo.currentShip);
-            Assert.StartsWith("Falcon", Player(game).transform.GetChild(0).GetComponent<Renderer>().material.name);
+            Assert.Equal(0, game.Player.ownedShipsInfo.currentShip);
+            Assert.StartsWith("Falcon", game.Player.transform.GetChild(0).GetComponent<Renderer>().material.name);
 
             game.Run("click ShopUIManager.ToggleNext", "click ShopUIManager.ShipButtonPressed",
                 "click UIManager.ToggleUIElement ShipShopUI", "wait 1");        // Raven: owned
-            Assert.Equal(2, Player(game).ownedShipsInfo.currentShip);
-            Assert.StartsWith("Raven", Player(game).transform.GetChild(0).GetComponent<Renderer>().material.name);
-            Transform exhausts = Player(game).transform.GetChild(1);
+            Assert.Equal(2, game.Player.ownedShipsInfo.currentShip);
+            Assert.StartsWith("Raven", game.Player.transform.GetChild(0).GetComponent<Renderer>().material.name);
+            Transform exhausts = game.Player.transform.GetChild(1);
             Assert.Equal(new[] { "Raven" }, Enumerable.Range(0, exhausts.childCount).Select(exhausts.GetChild)
                 .Where(t => t.gameObject.activeSelf).Select(t => t.name));
             Assert.Contains("CurrentShip=2", SaveFile(game));
 
             using var again = game.Restart();
-            Assert.StartsWith("Raven", Player(again).transform.GetChild(0).GetComponent<Renderer>().material.name);
+            Assert.StartsWith("Raven", again.Player.transform.GetChild(0).GetComponent<Renderer>().material.name);
+            GameManager gm = again.GameManager;
+            Assert.Equal(new[] { gm.shipListRef.transform.GetChild(2).name },
+                gm.exhaustList.GetComponentsInChildren<ParticleSystem>().Select(p => p.name));
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -116,7 +112,7 @@ namespace NorriRo.Tests
             Assert.True(preview.GetFloat("_DisolveValue") <= 0);
 
             game.Run("click ShopUIManager.ShipButtonPressed");
-            Assert.Equal(2f, Player(game).transform.GetChild(0).GetComponent<Renderer>().material.GetFloat("_ColorPalleteIndex"));
+            Assert.Equal(2f, game.Player.transform.GetChild(0).GetComponent<Renderer>().material.GetFloat("_ColorPalleteIndex"));
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -142,13 +138,13 @@ namespace NorriRo.Tests
         {
             using var game = Saved(1, 1, 0, 0, 0, 0, 0);
             game.Run("click UIManager.ToggleLottoShop", "wait 0.5", "click ShopLotteryUIManager.ShipButtonPressed", "wait 0.3");
-            Assert.Equal(0, Player(game).lottoTicket);
+            Assert.Equal(0, game.Player.lottoTicket);
             Assert.NotEqual(LottoEffect.State.start, TestGame.Find<LottoEffect>().currentState);
             game.Run("wait 1.5");
-            Assert.True(Shown("NewShipBadge"));
+            Assert.True(Play.Shown("NewShipBadge"));
             int won = Enumerable.Range(1, 5).Single(i => Owned(i).owned);
             Assert.Equal(1, Owned(won).shipVariants);
-            Assert.Equal(2, Player(game).ownedShipsInfo.ownedShipCount);
+            Assert.Equal(2, game.Player.ownedShipsInfo.ownedShipCount);
             game.Run("click UIManager.ToggleLottoShop", "wait 1");
             Assert.Contains("ShipCountText: 2/6", game.Screen());
             Assert.Contains("Ship=" + ImmortalGameManager.shipIDList[won] + "\tTrue\t1", SaveFile(game));
@@ -165,7 +161,7 @@ namespace NorriRo.Tests
             using var game = new TestGame();
             game.Run("click UIManager.ToggleLottoShop", "wait 0.5", "click ShopLotteryUIManager.ShipButtonPressed", "wait 1.5");
             Assert.Equal("Not Enough Funds", Text("PrizeText"));
-            Assert.Equal(0, Player(game).lottoTicket);
+            Assert.Equal(0, game.Player.lottoTicket);
             Assert.Equal(LottoEffect.State.start, TestGame.Find<LottoEffect>().currentState);
             Assert.Equal(1, ImmortalGameManager.ownedShips.Values.Count(s => s.owned));
             Assert.Empty(EngineHost.Exceptions);
@@ -186,8 +182,8 @@ namespace NorriRo.Tests
             string before = SaveFile(game);
             game.Run("click UIManager.ToggleLottoShop", "wait 0.5", "click ShopLotteryUIManager.ShipButtonPressed", "wait 1.8");
             Assert.Equal(prize, Live("Display").transform.GetChild(4).GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal(ticketsLeft, Player(game).lottoTicket);
-            Assert.Equal(ownedCount, Player(game).ownedShipsInfo.ownedShipCount);
+            Assert.Equal(ticketsLeft, game.Player.lottoTicket);
+            Assert.Equal(ownedCount, game.Player.ownedShipsInfo.ownedShipCount);
             Assert.Equal(waspVariants, Owned(5).shipVariants);
             if (ticketsLeft > 0) Assert.Equal(before, SaveFile(game));
             Assert.Empty(EngineHost.Exceptions);
@@ -198,8 +194,8 @@ namespace NorriRo.Tests
         {
             using var game = new TestGame();
             game.Run("wait 0.1");
-            Assert.False(Shown("Badge"));
-            Player(game).lottoTicket = 2;
+            Assert.False(Play.Shown("Badge"));
+            game.Player.lottoTicket = 2;
             game.Run("wait 0.1");
             Assert.Equal("2", Text("LottoNotification"));
             Assert.Empty(EngineHost.Exceptions);

@@ -64,7 +64,10 @@ namespace NorriRo.Tests
         public static GameObject Tagged(string tag) => GameObject.FindGameObjectWithTag(tag);
 
         public GameManager GameManager => Find<GameManager>();
-        public PlayerBase Player => Tagged("Player").GetComponent<PlayerBase>();
+        /// <summary>The scene's player, also while it is switched off (after death, behind a menu panel).</summary>
+        public PlayerBase Player => EngineHost.AllObjects().First(g => g.CompareTag("Player")).GetComponent<PlayerBase>();
+
+        public string SaveFile => Path.Combine(SaveDir, "player.sav");
 
         public void Dispose() => EngineHost.Reset();
     }
