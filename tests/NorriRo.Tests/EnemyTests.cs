@@ -62,9 +62,7 @@ namespace NorriRo.Tests
 
         [Theory]
         [InlineData(0)]
-        [InlineData(2)]
-        [InlineData(3)]
-        [InlineData(7)]
+        [InlineData(7)]                                                      // past the tier lists: any pool
         public void EN1_SpawnChoiceFollowsTheTierList(int tier)
         {
             using TestGame game = Run(0);

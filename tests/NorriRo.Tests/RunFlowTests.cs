@@ -61,7 +61,7 @@ namespace NorriRo.Tests
         }
 
         [Fact]
-        public void DeathShowsTheEndScreenWithTheNewHighScore()
+        public void DeathShowsTheEndScreenWithTheNewHighScoreAndCountsTheScoreUp()
         {
             using var game = Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
@@ -74,45 +74,43 @@ namespace NorriRo.Tests
             // The first start always offers the ad, with its countdown running.
             Assert.Contains("AdCountDown: 5", screen);
             game.Run("wait 2");
-            Assert.Contains("AdCountDown: 3", game.Screen());
+            screen = game.Screen();
+            Assert.Contains("AdCountDown: 3", screen);
+            // The end panel's own counter (EndGameManager) has counted the score up, one a fixed step.
+            Assert.Contains("EndCurrentScore: 40\n", screen);
+            Assert.Contains("ScorePercent: 40%", screen);
+            Assert.Contains("EndLevelText: Lv. 1", screen);
             Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
-        public void TheFirstTapDepositsTheXpAndTheSecondRestarts()
+        public void TheFirstTapDepositsTheXpWithItsLevelUpAndTheSecondRestarts()
         {
             using var game = Menu();
+            game.Player.IncreaseExp(200);
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 1000);
-            game.Run("wait 2.5");
-            Assert.Contains("EndScoreText: 1000 -> (500XP)", game.Screen());
+            DieWithScore(game, 2000);
+            game.Run("wait 4");
+            Assert.Contains("EndScoreText: 2000 -> (1000XP)", game.Screen());
 
             game.Run("key Fire1", "wait 1");
             string[] panels = Panels(game.Screen());
             Assert.Contains("playAgainButton", panels);
             Assert.False(Play.UI.adButton.gameObject.activeSelf);
-            Assert.InRange(game.Player.currentExp, 1, 499);
+            Assert.InRange(game.Player.currentExp, 201, 999);                // still being counted in
 
-            game.Run("key Fire1", "wait 0.5");
-            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Equal(500, game.Player.currentExp);
-            Assert.Equal(0, game.Player.score);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void APayoutPastMaxExpShowsTheLevelUp()
-        {
-            using var game = Menu();
             Play.UI.exchangeSpeed = 100;
-            game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 2400);
-            game.Run("wait 3", "key Fire1", "wait 3");
+            game.Run("wait 3");
             string screen = game.Screen();
             Assert.Contains("EndLvlUpText: LEVEL UP!", screen);
             Assert.Contains("EndLvlText: LV: 2", screen);
             Assert.Contains("EndXpBarText: 16%", screen);      // 200 / 1200
             Assert.Equal((2, 200f, 1200f, 1), (game.Player.playerLvl, game.Player.currentExp, game.Player.maxExp, game.Player.lottoTicket));
+
+            game.Run("key Fire1", "wait 0.5");
+            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
+            Assert.Equal((2, 200f), (game.Player.playerLvl, game.Player.currentExp));
+            Assert.Equal(0, game.Player.score);
             Assert.Empty(EngineHost.Exceptions);
         }
 
