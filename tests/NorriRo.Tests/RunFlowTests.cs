@@ -84,32 +84,29 @@ namespace NorriRo.Tests
         }
 
         [Fact]
-        public void TheFirstTapDepositsTheXpWithItsLevelUpAndTheSecondRestarts()
+        public void TheFirstTapDepositsTheXpWithItsLevelUpAndTheSecondPaysTheRestAndRestarts()
         {
             using var game = Menu();
-            game.Player.IncreaseExp(200);
+            game.Player.IncreaseExp(950);
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 2000);
             game.Run("wait 4");
             Assert.Contains("EndScoreText: 2000 -> (1000XP)", game.Screen());
 
-            game.Run("key Fire1", "wait 1");
-            string[] panels = Panels(game.Screen());
-            Assert.Contains("playAgainButton", panels);
-            Assert.False(Play.UI.adButton.gameObject.activeSelf);
-            Assert.InRange(game.Player.currentExp, 201, 999);                // still being counted in
-
-            Play.UI.exchangeSpeed = 100;
-            game.Run("wait 3");
+            game.Run("key Fire1", "wait 3");
             string screen = game.Screen();
+            Assert.Contains("playAgainButton", Panels(screen));
+            Assert.False(Play.UI.adButton.gameObject.activeSelf);
+            PlayerBase p = game.Player;
+            Assert.Equal((2, 1200f, 1), (p.playerLvl, p.maxExp, p.lottoTicket));
+            Assert.InRange(p.currentExp, 1, 949);                            // still being counted in
             Assert.Contains("EndLvlUpText: LEVEL UP!", screen);
             Assert.Contains("EndLvlText: LV: 2", screen);
-            Assert.Contains("EndXpBarText: 16%", screen);      // 200 / 1200
-            Assert.Equal((2, 200f, 1200f, 1), (game.Player.playerLvl, game.Player.currentExp, game.Player.maxExp, game.Player.lottoTicket));
+            Assert.Contains($"EndXpBarText: {(int)(p.currentExp / p.maxExp * 100)}%", screen);
 
             game.Run("key Fire1", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Equal((2, 200f), (game.Player.playerLvl, game.Player.currentExp));
+            Assert.Equal((2, 950f, 1200f, 1), (game.Player.playerLvl, game.Player.currentExp, game.Player.maxExp, game.Player.lottoTicket));
             Assert.Equal(0, game.Player.score);
             Assert.Empty(EngineHost.Exceptions);
         }
