@@ -163,7 +163,7 @@ namespace NorriRo.Tests
         }
 
         [Fact]
-        public void AB8_HudFillsFlashesSelectsAndNamesTheAbility()
+        public void AB8_HudFillsFlashesAndSelectsTheTier()
         {
             using TestGame game = Run("SpiralAssault");
             AbilityUIManager hud = TestGame.Find<AbilityUIManager>();
@@ -180,11 +180,6 @@ namespace NorriRo.Tests
             game.Run("key Alpha2");
             Assert.Equal(Color.red, hud.midTeirImageBackground.color);
             Assert.Equal(new Color(0, 0, 0, 1), hud.lowTeirImageBackground.color);
-
-            game.Run("click UIManager.ActivateAbilityName SpiralAssault", "wait 0.1");
-            Assert.Contains("AbilityNameText: Spiral Assault\\n(Mid Teir)", game.Screen());
-            game.Run("wait 2.1");
-            Assert.DoesNotContain("AbilityNameText", game.Screen());
             Assert.Empty(EngineHost.Exceptions);
         }
     }

@@ -11,15 +11,13 @@ namespace NorriRo.Tests
     /// <summary>Saving and loading (PE1..PE7): the player file across a restart, the in-memory store across a reload.</summary>
     public class PersistenceTests
     {
-        static TestGame Menu() => Play.NoTutorial("wait 1.5");
-
         static readonly FieldInfo DailyWindowEnd = typeof(ImmortalGameManager).GetField("dailyWindowEnd", BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]
         public void LevelUpsAndTheLoadoutSurviveARestart()
         {
             const int xp = 2500, level = 3, exp = 300, maxExp = 1500, tickets = 2;
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Player.IncreaseExp(xp);
             game.Run("click PlayerBase.RemoveAbility 0", "click PlayerBase.AddAbility HyperBeam", "wait 0.1");
             Assert.Equal((level, exp, maxExp, tickets), (game.Player.playerLvl, (int)game.Player.currentExp, (int)game.Player.maxExp, game.Player.lottoTicket));
@@ -37,7 +35,7 @@ namespace NorriRo.Tests
         [Fact]
         public void AReloadKeepsThePlayerAndClearsTheRewardAndMultipliers()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Player.IncreaseExp(1500);
             game.Run("click GameManager.StartGame", "wait 0.5");
             ImmortalGameManager.GM.adWatched = true;
@@ -59,7 +57,7 @@ namespace NorriRo.Tests
         [Fact]
         public void TheHighScoreIsSavedOnlyWhenBeaten()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
             TestGame.Find<ScoreManager>().IncrementScore(40, false);
             game.Run("click PlayerBase.TakeDamage 5", "wait 1");
@@ -105,7 +103,7 @@ namespace NorriRo.Tests
         [Fact]
         public void TheDailyWindowRefreshesTheMissionsOnceAlsoOnALoadAfterIt()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             string[] picks = Play.Picks();
             Play.Missions.dailyMission1.completed = true;
             DailyWindowEnd.SetValue(ImmortalGameManager.GM, DateTime.UtcNow.Ticks - 1);
@@ -132,7 +130,7 @@ namespace NorriRo.Tests
         [Fact]
         public void ResetReturnsToAFreshMenuAndStaysResetAfterARestart()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Player.IncreaseExp(2500);
             game.Run("click GameManager.StartGame", "wait 0.5", "click GameManager.GoToMainMenu", "wait 1.5");
             Assert.True(File.Exists(game.SaveFile));
@@ -162,7 +160,7 @@ namespace NorriRo.Tests
         [Fact]
         public void TheKeptMusicPlayerStaysSingleAcrossLoadsAndTheMusicSettingReachesIt()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             GameObject first = EngineHost.AllObjects().Single(g => g.name == "MusicPlayer");
             game.Run("click GameManager.StartGame", "wait 0.2", "click GameManager.RestartLevel", "wait 0.2",
                 "click GameManager.GoToMainMenu", "wait 0.2");

@@ -35,6 +35,12 @@ namespace NorriRo.Tests
         /// <summary>A launch with the tutorial switched off on the menu, then the given commands.</summary>
         public static TestGame NoTutorial(params string[] then) => new TestGame().Run("click UIManager.ToggleTutorial").Run(then);
 
+        /// <summary>A launch on the menu with the tutorial switched off, once the menu's background has faded.</summary>
+        public static TestGame Menu() => NoTutorial("wait 1.5");
+
+        /// <summary>Opens the settings panel once the menu is up.</summary>
+        public static TestGame OpenSettings(TestGame game) => game.Run("wait 1.2", "click UIManager.SettingSettingUI", "wait 0.5");
+
         /// <summary>A launch on a fresh save folder whose player.sav holds these lines.</summary>
         public static TestGame Launch(IEnumerable<string> saveLines)
         {

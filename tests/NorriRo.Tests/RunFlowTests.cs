@@ -20,12 +20,10 @@ namespace NorriRo.Tests
 
         static string[] Panels(string screen) => screen.Split('\n')[1].Split(' ');
 
-        static TestGame Menu() => Play.NoTutorial("wait 1.5");
-
         [Fact]
         public void TheStartButtonBeginsARun()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
             Assert.Equal(GameState.Game, game.GameManager.currentGameState);
             string[] panels = Panels(game.Screen());
@@ -43,7 +41,7 @@ namespace NorriRo.Tests
         public void PauseFreezesAndResumeCountsDown()
         {
             const string pause = "key Cancel";
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5", pause, "wait 0.5");
             string screen = game.Screen();
             Assert.StartsWith("state Pause  timeScale 0", screen);
@@ -63,7 +61,7 @@ namespace NorriRo.Tests
         [Fact]
         public void DeathShowsTheEndScreenWithTheNewHighScoreAndCountsTheScoreUp()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 40);
             string screen = game.Screen();
@@ -86,7 +84,7 @@ namespace NorriRo.Tests
         [Fact]
         public void TheFirstTapDepositsTheXpWithItsLevelUpAndTheSecondPaysTheRestAndRestarts()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Player.IncreaseExp(950);
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 2000);
@@ -114,7 +112,7 @@ namespace NorriRo.Tests
         [Fact]
         public void WithoutTheAdOfferTheXpIsPaidOnce()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             // After a reload the offer is rolled (the first start always offers it); this scene never offers it.
             game.Run("click GameManager.GoToMainMenu", "wait 1.5");
             Play.UI.adSpawnPercentage = 0;
@@ -137,7 +135,7 @@ namespace NorriRo.Tests
         [Fact]
         public void WatchingTheAdDoublesTheXpAndTapsWaitForIt()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
             DieWithScore(game, 100);
             game.Run("click UIManager.ShowAd", "wait 0.5");
@@ -166,7 +164,7 @@ namespace NorriRo.Tests
         [InlineData(true)]
         public void HomeReloadsOntoTheMenuKeepingProgress(bool fromPause)
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
             if (fromPause)
             {
@@ -194,7 +192,7 @@ namespace NorriRo.Tests
         [Fact]
         public void AMenuPanelOpensOverTheMenuAndAfterDeathClosesBackToTheEndScreen()
         {
-            using var game = Menu();
+            using var game = Play.Menu();
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 1.5");
             string[] panels = Panels(game.Screen());
             Assert.Contains("shipShopUI", panels);

@@ -6,14 +6,12 @@ namespace NorriRo.Tests
 {
     public class SettingsTests
     {
-        static TestGame OpenSettings(TestGame game) => game.Run("wait 1.2", "click UIManager.SettingSettingUI", "wait 0.5");
-
         static AudioSource KeptMusic() => TestGame.Find<SoundManager>().musicSource;
 
         [Fact]
         public void SettingsPanelOpensAndClosesRowByRow()
         {
-            using var game = OpenSettings(new TestGame());
+            using var game = Play.OpenSettings(new TestGame());
             UIManager ui = Play.UI;
             Assert.True(ui.SettingUI.activeSelf);
             Assert.All(Enumerable.Range(0, 6), i => Assert.True(ui.SettingUI.transform.GetChild(i).gameObject.activeSelf));
@@ -57,7 +55,7 @@ namespace NorriRo.Tests
         [InlineData("ToggleTutorial", "TutorialButton")]
         public void ToggleShowsOffThenOnAgainWithItsState(string toggle, string button)
         {
-            using var game = OpenSettings(new TestGame());
+            using var game = Play.OpenSettings(new TestGame());
             Assert.True(State(toggle));
             game.Run("click UIManager." + toggle, "wait 0.05");
             Assert.Contains(button + "StateText: OFF", game.Screen());
@@ -71,10 +69,10 @@ namespace NorriRo.Tests
         [Fact]
         public void SettingsShowAsSavedAfterARestart()
         {
-            var game = OpenSettings(new TestGame());
+            var game = Play.OpenSettings(new TestGame());
             game.Run("click UIManager.ToggleSfx", "click UIManager.ToggleMusic", "click UIManager.ToggleVibrate",
                 "click UIManager.ToggleHUDVisibility", "click UIManager.ToggleTutorial");
-            using var again = OpenSettings(game.Restart());
+            using var again = Play.OpenSettings(game.Restart());
             string screen = again.Screen();
             foreach (string b in new[] { "Sfx", "Music", "Vibrate", "HUDVisibility", "Tutorial" })
                 Assert.Contains(b + "ButtonStateText: OFF", screen);

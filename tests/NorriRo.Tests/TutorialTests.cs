@@ -123,7 +123,7 @@ namespace NorriRo.Tests
             Assert.False(Tut.enabled);
             Assert.Empty(EngineHost.Exceptions);
 
-            using var again = game.Restart().Run("wait 1.2", "click UIManager.SettingSettingUI", "wait 0.5");
+            using var again = Play.OpenSettings(game.Restart());
             Assert.False(ImmortalGameManager.GM.TutorialOn);
             Assert.Contains("TutorialButtonStateText: OFF", again.Screen());
             again.Run("click UIManager.SettingSettingUI", "wait 1", "axis 0 1", "wait 2.5");
