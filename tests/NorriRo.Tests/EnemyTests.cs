@@ -14,16 +14,13 @@ namespace NorriRo.Tests
 
         static GameObject Pool(string name) => Spawner.allEnemyPool.First(p => p.name == name);
 
-        static List<EnemyBase> Alive(GameObject pool = null) =>
-            (pool ?? Spawner.gameObject).GetComponentsInChildren<EnemyBase>().Where(e => e.isEnemy).ToList();
-
         /// <summary>Queues one enemy of that pool through SpawnEnemy and waits for it to appear.</summary>
         static EnemyBase Spawn(TestGame game, string pool)
         {
             Spawner.TeirSpawns[0] = new EnemySpawnManager.ListOfSpawnableEnemies { enemies = new List<GameObject> { Pool(pool) } };
             Spawner.SpawnEnemy(0);
             game.Run("wait 0.1");
-            return Alive(Pool(pool)).Single();
+            return Play.Alive(Pool(pool)).Single();
         }
 
         /// <summary>Steps frames until the condition holds, at most the given seconds.</summary>
@@ -44,18 +41,18 @@ namespace NorriRo.Tests
         public void EN1_TheCapComesInOneAtATimeAndAKillIsReplaced()
         {
             using TestGame game = Run();
-            Assert.Single(Alive());
+            Assert.Single(Play.Alive());
             Assert.Equal(5, Queued());
             game.Run("wait 11");
-            Assert.Equal(6, Alive().Count + Queued());                       // rams and kills are replaced
+            Assert.Equal(6, Play.Alive().Count + Queued());                       // rams and kills are replaced
 
-            EnemyBase victim = Alive()[0];
-            List<EnemyBase> before = Alive();
+            EnemyBase victim = Play.Alive()[0];
+            List<EnemyBase> before = Play.Alive();
             victim.TakeDamage(victim.health);
             Assert.False(victim.gameObject.activeSelf);
-            Assert.Equal(6, Alive().Count + Queued());
+            Assert.Equal(6, Play.Alive().Count + Queued());
             game.Run("wait 2.1");
-            EnemyBase fresh = Alive().First(e => !before.Contains(e));      // the replacement
+            EnemyBase fresh = Play.Alive().First(e => !before.Contains(e));      // the replacement
             Assert.Equal(1, fresh.health);
             Assert.Empty(EngineHost.Exceptions);
         }
@@ -197,7 +194,7 @@ namespace NorriRo.Tests
             game.Run("wait 1");
             Assert.Equal(2, game.Player.health);
             Assert.False(e.gameObject.activeSelf);
-            Assert.Empty(Alive());                                           // no replacement for this exit
+            Assert.Empty(Play.Alive());                                           // no replacement for this exit
             Assert.Empty(EngineHost.Exceptions);
         }
 

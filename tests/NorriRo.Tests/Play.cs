@@ -63,6 +63,10 @@ namespace NorriRo.Tests
             return e;
         }
 
+        /// <summary>The enemies out in the run (under the spawner, or under one of its pools).</summary>
+        public static List<EnemyBase> Alive(GameObject under = null) =>
+            (under ?? TestGame.Find<EnemySpawnManager>().gameObject).GetComponentsInChildren<EnemyBase>().Where(e => e.isEnemy).ToList();
+
         public const string Staller = "Stalled_Enemy (clone)";
 
         /// <summary>A pooled enemy bullet fired from `from` toward `to` at 20 units/s, shot by `shooter` (default: the first enemy).</summary>

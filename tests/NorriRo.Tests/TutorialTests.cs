@@ -9,8 +9,6 @@ namespace NorriRo.Tests
     {
         static TutorialManager Tut => TestGame.Find<TutorialManager>();
 
-        static bool EnemiesOut() => TestGame.Tagged("EnemyObject")?.GetComponentsInChildren<EnemyBase>().Any(e => e.isEnemy) == true;
-
         /// <summary>Steer (the slides open), read them once the hint has faded in, steer again.</summary>
         static TestGame MovementLesson(TestGame game) =>
             game.Run("wait 2.5", "axis 0 1", "wait 0.3", "axis 0 0", "wait 2", "key Fire1", "axis 0 1", "wait 0.3", "axis 0 0");
@@ -39,7 +37,7 @@ namespace NorriRo.Tests
             Assert.Contains("NumOfSlidesText: (1/2)", game.Screen());
             Assert.False(game.Player.GetComponent<PlayerMovement>().isControlOn);
             game.Run("axis 0 0", "key Fire1", "wait 3");
-            Assert.False(EnemiesOut());
+            Assert.False(Play.Alive().Any());
             Assert.False(Tut.movementTutorialFinished);
 
             game.Run("axis 0 1", "wait 0.3");
@@ -47,7 +45,7 @@ namespace NorriRo.Tests
             Assert.False(Tut.TutorialUI.activeSelf);
             Assert.False(Tut.leftSideUI.activeSelf);
             game.Run("wait 2.5");
-            Assert.True(EnemiesOut());
+            Assert.True(Play.Alive().Any());
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -129,7 +127,7 @@ namespace NorriRo.Tests
             again.Run("click UIManager.SettingSettingUI", "wait 1", "axis 0 1", "wait 2.5");
             Assert.False(Tut.leftSideUI.activeSelf);                // the movement hint is not shown again
             Assert.False(Tut.TutorialUI.activeSelf);
-            Assert.True(EnemiesOut());
+            Assert.True(Play.Alive().Any());
             Assert.Empty(EngineHost.Exceptions);
         }
 
