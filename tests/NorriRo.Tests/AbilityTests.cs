@@ -54,43 +54,31 @@ namespace NorriRo.Tests
         }
 
         [Theory]
-        [InlineData("SpiralAssault", "Alpha1", 3, 0, 3)]
-        [InlineData("MeteoricSlugs", "Alpha2", 6, 0, 4)]
-        [InlineData("HyperBeam", "Alpha3", 10, 0, 4)]
-        [InlineData("MissleSwarm", "Alpha2", 6, 0, 3)]
-        [InlineData("NuclearDischarge", "Alpha2", 6, 2, 2)]                 // active 2 s after the trigger
-        public void AbilityRunsForItsTiersTime(string name, string tierKey, int cost, float delay, float time)
+        [InlineData("SpiralAssault", "Alpha1", 3, 0, 3, true)]
+        [InlineData("MeteoricSlugs", "Alpha2", 6, 0, 4, true)]
+        [InlineData("HyperBeam", "Alpha3", 10, 0, 4, false)]
+        [InlineData("MissleSwarm", "Alpha2", 6, 0, 3, false)]
+        [InlineData("NuclearDischarge", "Alpha2", 6, 2, 2, false)]            // active 2 s after the trigger
+        public void AbilityRunsForItsTiersTimeAndShieldsTheShipIfItsKindDoes(string name, string tierKey, int cost, float delay, float time, bool immune)
         {
             using TestGame game = Run(name);
             Ability a = Named(name);
-            game.Player.parryPowerGuage = 20;
+            PlayerBase p = game.Player;
+            p.parryPowerGuage = 20;
             game.Run("key " + tierKey, "key Fire2");
-            Assert.Equal(20 - cost, game.Player.parryPowerGuage, 0.2f);
+            Assert.Equal(20 - cost, p.parryPowerGuage, 0.2f);
             game.Run("wait " + (delay + 0.1f));
             Assert.True(a.thisAbilityIsActive);
+            p.TakeDamage(1);
+            Assert.Equal(immune ? 3 : 2, p.health);
             game.Run("wait " + (time - 0.3f));
             Assert.True(a.thisAbilityIsActive);
             game.Run("wait 0.3");
             Assert.False(a.thisAbilityIsActive);
-            Assert.True(game.Player.GetComponent<PlayerMovement>().isControlOn);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Theory]
-        [InlineData("SpiralAssault", true)]
-        [InlineData("MeteoricSlugs", true)]
-        [InlineData("HyperBeam", false)]
-        public void AbilityImmunity(string name, bool immune)
-        {
-            using TestGame game = Run(name);
-            game.Player.parryPowerGuage = 5;
-            game.Run("key Fire2", "wait 0.5");
-            game.Player.TakeDamage(1);
-            Assert.Equal(immune ? 3 : 2, game.Player.health);
-            game.Run("wait 3");
-            Assert.False(game.Player.hasImmunity || game.Player.hasAbilityImmunity);
-            game.Player.TakeDamage(1);
-            Assert.Equal(immune ? 2 : 1, game.Player.health);
+            Assert.True(p.GetComponent<PlayerMovement>().isControlOn);
+            Assert.False(p.hasImmunity || p.hasAbilityImmunity);
+            p.TakeDamage(1);
+            Assert.Equal(immune ? 2 : 1, p.health);
             Assert.Empty(EngineHost.Exceptions);
         }
 
