@@ -54,27 +54,34 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        /// <summary>A run from the menu that dies with this score; the end screen is up after a second.</summary>
+        static void RunAndDieWithScore(TestGame game, int score)
+        {
+            game.Run("click GameManager.StartGame", "wait 0.5");
+            TestGame.Find<ScoreManager>().IncrementScore(score, false);
+            game.Run("click PlayerBase.TakeDamage 5", "wait 1");
+        }
+
         [Fact]
         public void TheHighScoreIsSavedOnlyWhenBeaten()
         {
-            using var game = Play.Menu();
-            game.Run("click GameManager.StartGame", "wait 0.5");
-            TestGame.Find<ScoreManager>().IncrementScore(40, false);
-            game.Run("click PlayerBase.TakeDamage 5", "wait 1");
-            Assert.Contains("HighScore=40", File.ReadAllText(game.SaveFile));
-
-            game.Run("key Fire1", "click UIManager.QuickHomeClick", "wait 1.5");
+            using var game = Play.Launch(new[] { "TutorialOn=False", "HighScore=40" });
+            game.Run("wait 1.5");
             Assert.Contains("HighScoreText: 40", game.Screen());
-            game.Run("click GameManager.StartGame", "wait 0.5");
-            TestGame.Find<ScoreManager>().IncrementScore(10, false);
-            game.Run("click PlayerBase.TakeDamage 5", "wait 1");
+            RunAndDieWithScore(game, 10);
             string screen = game.Screen();
             Assert.Contains("HighScoreText: 40", screen);
             Assert.DoesNotContain("NEW!", screen);
             Assert.Contains("HighScore=40", File.ReadAllText(game.SaveFile));
 
+            game.Run("key Fire1", "click UIManager.QuickHomeClick", "wait 1.5");
+            RunAndDieWithScore(game, 50);
+            game.Run("wait 1");                                        // the end panel counts the 50 up first
+            Assert.Contains("NewHighScore: NEW!", game.Screen());
+            Assert.Contains("HighScore=50", File.ReadAllText(game.SaveFile));
+
             using var again = game.Restart();
-            Assert.Contains("HighScoreText: 40", again.Screen());
+            Assert.Contains("HighScoreText: 50", again.Screen());
             Assert.Empty(EngineHost.Exceptions);
         }
 
