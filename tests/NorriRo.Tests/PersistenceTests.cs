@@ -54,12 +54,11 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        /// <summary>A run from the menu that dies with this score; the end screen is up after a second.</summary>
         static void RunAndDieWithScore(TestGame game, int score)
         {
             game.Run("click GameManager.StartGame", "wait 0.5");
-            TestGame.Find<ScoreManager>().IncrementScore(score, false);
-            game.Run("click PlayerBase.TakeDamage 5", "wait 1");
+            Play.DieWithScore(game, score);
+            game.Run("wait 0.5");
         }
 
         [Fact]

@@ -41,6 +41,13 @@ namespace NorriRo.Tests
         /// <summary>Opens the settings panel once the menu is up.</summary>
         public static TestGame OpenSettings(TestGame game) => game.Run("wait 1.2", "click UIManager.SettingSettingUI", "wait 0.5");
 
+        /// <summary>Scores through the ScoreManager, then dies; the end screen is up half a second later.</summary>
+        public static void DieWithScore(TestGame game, int score)
+        {
+            TestGame.Find<ScoreManager>().IncrementScore(score, false);
+            game.Run("click PlayerBase.TakeDamage 5", "wait 0.5");
+        }
+
         /// <summary>A launch on a fresh save folder whose player.sav holds these lines.</summary>
         public static TestGame Launch(IEnumerable<string> saveLines)
         {

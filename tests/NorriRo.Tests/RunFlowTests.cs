@@ -11,13 +11,6 @@ namespace NorriRo.Tests
     /// <summary>Run flow (RF1..RF9), the end screen's XP, the high score mark and the ad reward (AD1, AD2).</summary>
     public class RunFlowTests
     {
-        /// <summary>Scores through the ScoreManager, then dies; the end screen is up half a second later.</summary>
-        static void DieWithScore(TestGame game, int score)
-        {
-            TestGame.Find<ScoreManager>().IncrementScore(score, false);
-            game.Run("click PlayerBase.TakeDamage 5", "wait 0.5");
-        }
-
         static string[] Panels(string screen) => screen.Split('\n')[1].Split(' ');
 
         [Fact]
@@ -63,7 +56,7 @@ namespace NorriRo.Tests
         {
             using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 40);
+            Play.DieWithScore(game, 40);
             string screen = game.Screen();
             Assert.StartsWith("state EndGame", screen);
             Assert.Contains("endGameUI", Panels(screen));
@@ -87,7 +80,7 @@ namespace NorriRo.Tests
             using var game = Play.Menu();
             game.Player.IncreaseExp(950);
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 2000);
+            Play.DieWithScore(game, 2000);
             game.Run("wait 4");
             Assert.Contains("EndScoreText: 2000 -> (1000XP)", game.Screen());
 
@@ -117,7 +110,7 @@ namespace NorriRo.Tests
             game.Run("click GameManager.GoToMainMenu", "wait 1.5");
             Play.UI.adSpawnPercentage = 0;
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 200);
+            Play.DieWithScore(game, 200);
             game.Run("wait 1");
             Assert.Contains("skipButton", Panels(game.Screen()));
             Assert.InRange(game.Player.currentExp, 1, 99);
@@ -137,7 +130,7 @@ namespace NorriRo.Tests
         {
             using var game = Play.Menu();
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 100);
+            Play.DieWithScore(game, 100);
             game.Run("click UIManager.ShowAd", "wait 0.5");
             Assert.True(Advertisement.isShowing);
             Assert.Contains("AdWatchText: REWARD: [Double the XP]", game.Screen());
@@ -173,7 +166,7 @@ namespace NorriRo.Tests
             }
             else
             {
-                DieWithScore(game, 100);
+                Play.DieWithScore(game, 100);
                 game.Run("key Fire1", "click UIManager.QuickHomeClick", "wait 0.5");
             }
             game.Run("wait 2");
@@ -207,7 +200,7 @@ namespace NorriRo.Tests
             Assert.True(game.Player.GetComponent<PlayerMovement>().isControlOn);
 
             game.Run("click GameManager.StartGame", "wait 0.5");
-            DieWithScore(game, 10);
+            Play.DieWithScore(game, 10);
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.2");
             Assert.DoesNotContain("endGameUI", Panels(game.Screen()));
             game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.2");
