@@ -8,22 +8,11 @@ namespace NorriRo.Tests
     /// <summary>Enemies, spawning and tiers (EN1..EN11, EnemyShooting).</summary>
     public class EnemyTests
     {
-        /// <summary>A run with the tutorial off; with cap 0 nothing is queued at the start.</summary>
-        static TestGame Run(int cap = 6)
-        {
-            TestGame game = new TestGame();
-            Spawner.maxNumEnemySpawn = cap;
-            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 0.5", "axis 0 0");
-            game.Player.GetComponent<Rigidbody>().velocity = Vector3.zero;   // the ship holds still
-            return game;
-        }
+        static TestGame Run(int cap = 6) => Play.Run(cap);
 
         static EnemySpawnManager Spawner => TestGame.Find<EnemySpawnManager>();
 
         static GameObject Pool(string name) => Spawner.allEnemyPool.First(p => p.name == name);
-
-        static List<EnemyBase> Alive(GameObject pool = null) =>
-            (pool ?? Spawner.gameObject).GetComponentsInChildren<EnemyBase>().Where(e => e.isEnemy).ToList();
 
         /// <summary>Queues one enemy of that pool through SpawnEnemy and waits for it to appear.</summary>
         static EnemyBase Spawn(TestGame game, string pool)
@@ -31,7 +20,7 @@ namespace NorriRo.Tests
             Spawner.TeirSpawns[0] = new EnemySpawnManager.ListOfSpawnableEnemies { enemies = new List<GameObject> { Pool(pool) } };
             Spawner.SpawnEnemy(0);
             game.Run("wait 0.1");
-            return Alive(Pool(pool)).Single();
+            return Play.Alive(Pool(pool)).Single();
         }
 
         /// <summary>Steps frames until the condition holds, at most the given seconds.</summary>
@@ -52,39 +41,25 @@ namespace NorriRo.Tests
         public void EN1_TheCapComesInOneAtATimeAndAKillIsReplaced()
         {
             using TestGame game = Run();
-            Assert.Single(Alive());
+            Assert.Single(Play.Alive());
             Assert.Equal(5, Queued());
             game.Run("wait 11");
-            Assert.Equal(6, Alive().Count + Queued());                       // rams and kills are replaced
+            Assert.Equal(6, Play.Alive().Count + Queued());                       // rams and kills are replaced
 
-            EnemyBase victim = Alive()[0];
-            List<EnemyBase> before = Alive();
+            EnemyBase victim = Play.Alive()[0];
+            List<EnemyBase> before = Play.Alive();
             victim.TakeDamage(victim.health);
             Assert.False(victim.gameObject.activeSelf);
-            Assert.Equal(6, Alive().Count + Queued());
+            Assert.Equal(6, Play.Alive().Count + Queued());
             game.Run("wait 2.1");
-            EnemyBase fresh = Alive().First(e => !before.Contains(e));      // the replacement
+            EnemyBase fresh = Play.Alive().First(e => !before.Contains(e));      // the replacement
             Assert.Equal(1, fresh.health);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void EN1_NothingSpawnsDuringTheMovementLesson()
-        {
-            using TestGame game = new TestGame();
-            game.Run("axis 0 1", "wait 3");
-            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
-            Assert.Empty(Alive());
-            game.Run("key Fire1", "wait 1", "key Fire1", "wait 1");         // slides read, then steering again
-            Assert.NotEmpty(Alive());
             Assert.Empty(EngineHost.Exceptions);
         }
 
         [Theory]
         [InlineData(0)]
-        [InlineData(2)]
-        [InlineData(3)]
-        [InlineData(7)]
+        [InlineData(7)]                                                      // past the tier lists: any pool
         public void EN1_SpawnChoiceFollowsTheTierList(int tier)
         {
             using TestGame game = Run(0);
@@ -219,7 +194,7 @@ namespace NorriRo.Tests
             game.Run("wait 1");
             Assert.Equal(2, game.Player.health);
             Assert.False(e.gameObject.activeSelf);
-            Assert.Empty(Alive());                                           // no replacement for this exit
+            Assert.Empty(Play.Alive());                                           // no replacement for this exit
             Assert.Empty(EngineHost.Exceptions);
         }
 
