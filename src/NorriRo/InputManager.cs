@@ -331,6 +331,7 @@ namespace NorriRo
 					parryDeduction = _playerScript.parries2HighTeir;
 					break;
 			}
+			_uiManager.ActivateAbilityName(_playerScript.currentAbility);
 		}
 
     }

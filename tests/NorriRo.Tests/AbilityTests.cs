@@ -165,9 +165,12 @@ namespace NorriRo.Tests
             var shades = Enumerable.Range(0, 4).Select(i => { game.Run("wait 0.12"); return hud.lowTeirImage.color.r; }).ToList();
             Assert.True(shades.Max() - shades.Min() > 0.2f);                 // ready: flashing
 
-            game.Run("key Alpha2");
+            game.Run("key Alpha2", "wait 0.1");
             Assert.Equal(Color.red, hud.midTeirImageBackground.color);
             Assert.Equal(new Color(0, 0, 0, 1), hud.lowTeirImageBackground.color);
+            Assert.Contains("AbilityNameText: " + game.Player.midTeir.GetFullName().Replace("\n", "\\n"), game.Screen());   // the picked ability's name
+            game.Run("wait 2.5");
+            Assert.DoesNotContain("AbilityNameText", game.Screen());
             Assert.Empty(EngineHost.Exceptions);
         }
     }
