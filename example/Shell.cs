@@ -67,7 +67,7 @@ public class Shell
         for (int i = 0; i < n; i++)
         {
             try { EngineHost.Step(FrameTime); }
-            catch (Exception e) { output.WriteLine("error: " + e.GetType().Name + ": " + e.Message); }
+            catch (Exception e) { Error(e); }
             if (fingerDown) EngineHost.SetTouches(new Touch { fingerId = 0, position = fingerPos, phase = TouchPhase.Stationary });
             else EngineHost.SetTouches();
         }
@@ -87,16 +87,21 @@ public class Shell
         EngineHost.SetTouches(new Touch { fingerId = 0, position = pos, phase = phase });
         AnologStickScript stick = Live().Select(g => g.GetComponent<AnologStickScript>()).FirstOrDefault(s => s != null);
         PointerEventData data = new PointerEventData(EventSystem.current) { position = pos };
-        if (phase == TouchPhase.Began && stick != null && stick.gameObject.activeInHierarchy)
+        EngineHost.RunStarts();
+        try
         {
-            stickPressed = true;
-            stick.OnPointerDown(data);
+            if (phase == TouchPhase.Began && stick != null && stick.gameObject.activeInHierarchy)
+            {
+                stickPressed = true;
+                stick.OnPointerDown(data);
+            }
+            else if (stickPressed && stick != null)
+            {
+                if (phase == TouchPhase.Moved) stick.OnDrag(data);
+                else { stickPressed = false; stick.OnPointerUp(data); }
+            }
         }
-        else if (stickPressed && stick != null)
-        {
-            if (phase == TouchPhase.Moved) stick.OnDrag(data);
-            else { stickPressed = false; stick.OnPointerUp(data); }
-        }
+        catch (Exception e) { Error(e); }
         Frames(1);
     }
 
@@ -115,8 +120,11 @@ public class Shell
         object[] args = arg == null ? new object[0] : new[] { Arg(pt, arg) };
         if (args.Length > 0 && args[0] == null) { output.WriteLine("no object " + arg + (pt == typeof(GameObject) ? "" : " with " + pt.Name)); return; }
         try { method.Invoke(c, args); }
-        catch (TargetInvocationException e) { output.WriteLine("error: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
+        catch (TargetInvocationException e) { Error(e.InnerException); }
     }
+
+    /// <summary>A script's exception is printed and play goes on, as the engine logs it and goes on.</summary>
+    void Error(Exception e) { output.WriteLine("error: " + e.GetType().Name + ": " + e.Message); }
 
     static object Arg(Type t, string s)
     {
@@ -139,7 +147,13 @@ public class Shell
         return Live().Where(g => g.CompareTag(tag)).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
     }
 
-    /// <summary>The game state, the active panels, every active text and the player's HUD numbers.</summary>
+    /// <summary>What `screen` lists around the ship: enemies, enemy bullets, orbs and launchers.</summary>
+    static readonly Type[] Seen = { typeof(EnemyBase), typeof(EnemyBullet), typeof(ExpOrb), typeof(MoneyOrb), typeof(ParryEnergyOrb), typeof(LauncherScript) };
+    /// <summary>About what the gameplay camera shows around the ship, in world units.</summary>
+    const float NearRange = 40;
+
+    /// <summary>The game state, the active panels, every active text, the player's HUD numbers, the ship and what is near it, nearest
+    /// first, and the ability HUD's gauge fills and selected tier.</summary>
     public string Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -166,8 +180,28 @@ public class Shell
             if (text != null) sb.AppendLine("  " + g.name + ": " + text.Replace("\n", "\\n"));
         }
         if (p != null)
+        {
             sb.AppendLine("player: health " + p.health + "  score " + p.score + "  currency " + p.currency + "  level " + p.playerLvl
                 + "  exp " + (int)p.currentExp + "/" + (int)p.maxExp + "  parry " + (int)p.parryPowerGuage);
+            Vector3 at = p.transform.position;
+            sb.AppendLine("ship: x " + at.x.ToString("0.0", Inv) + "  z " + at.z.ToString("0.0", Inv) + "  heading " + p.transform.rotation.eulerAngles.y.ToString("0", Inv)
+                + "  barrier " + (p.parryBarrier.activeInHierarchy ? "up" : "down"));
+            foreach (GameObject g in Live().Where(g => g.activeInHierarchy && Seen.Any(t => g.GetComponent(t) != null))
+                .Where(g => (g.transform.position - at).magnitude < NearRange).OrderBy(g => (g.transform.position - at).magnitude).Take(8))
+            {
+                Vector3 d = g.transform.position - at;
+                sb.AppendLine("  " + g.name + " at " + d.x.ToString("+0.0;-0.0", Inv) + " " + d.z.ToString("+0.0;-0.0", Inv));
+            }
+        }
+        AbilityUIManager hud = gm == null ? null : gm.GetComponent<AbilityUIManager>();
+        if (hud != null && ui.abilityUI.activeInHierarchy)
+        {
+            Image[] tiers = { hud.lowTeirImageBackground, hud.midTeirImageBackground, hud.highTeirImageBackground };
+            string[] names = { "low", "mid", "high" };
+            int selected = Array.FindIndex(tiers, t => t.color.r > 0.5f);
+            sb.AppendLine("abilities: " + string.Join("  ", names.Select((n, i) => n + " " + tiers[i].fillAmount.ToString("0.00", Inv)))
+                + "  selected " + (selected < 0 ? "-" : names[selected]));
+        }
         return sb.ToString();
     }
 }

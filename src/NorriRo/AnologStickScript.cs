@@ -51,7 +51,7 @@ namespace NorriRo
         void Start()
         {
             // Getting the player movement scripts
-            _playerMovement = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerMovement>();
+            _playerMovement = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>().GetPlayer().GetComponent<PlayerMovement>();
 
             // Getting the original position of the joystick
             originPos = AnologStick.transform.position;

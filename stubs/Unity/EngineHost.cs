@@ -117,6 +117,10 @@ namespace UnityEngine
         /// ad timer; a pending scene load; then the input down/up edges are cleared.</summary>
         public static void Step(float seconds) => PlayerLoop.Step(seconds);
 
+        /// <summary>The pending Starts, now. The engine's EventSystem hands out pointer events inside a frame, after its
+        /// Starts; a host that plays the EventSystem between frames calls this first.</summary>
+        public static void RunStarts() => Engine.RunStarts();
+
         /// <summary>OnApplicationQuit on every live script whose object has been active (had Awake), in creation order.</summary>
         public static void Quit()
         {

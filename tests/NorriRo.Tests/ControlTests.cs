@@ -35,6 +35,19 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void TheStickFirstShownFromTheSettingsSteers()
+        {
+            using TestGame game = Play.Launch(new[] { "HUDVisibility=False" });   // the stick wakes behind the settings panel
+            game.Run("click UIManager.SettingSettingUI", "click UIManager.ToggleHUDVisibility", "click UIManager.SettingSettingUI",
+                "touch 250 350", "drag 400 350", "wait 1");
+            Assert.Equal(GameState.Game, game.GameManager.currentGameState);
+            Assert.True(game.Player.transform.position.x > 5);
+            Assert.Contains("heading 90  barrier down", game.Screen());
+            Assert.DoesNotContain("error", game.Output.ToString());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void WithTheHudOffTheLeftHalfSteersAndTheRightHalfParriesAndSwipes()
         {
             GameScene.Device = InputManager.DeviceType.Android;                           // the phone build
