@@ -34,7 +34,7 @@ namespace NorriRo
         {
             if (!missionStart)
             {
-                // The timer starts only once, on the first frame the game leaves the main menu.
+                // The timer starts on the first frame the game leaves the main menu, and again after SetTimer.
                 if (_missionBase._gameManager.currentGameState != GameState.MainMenu)
                 {
                     myTimer.StartTimer();

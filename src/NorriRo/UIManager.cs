@@ -518,6 +518,7 @@ namespace NorriRo
             onScreenGameUI.SetActive(false);
             SettingButton.SetActive(false);
             // The high score is stored before the end screen is built.
+            if (ImmortalGameManager.SaveHighScore(_playerBase.score)) { _scoreManager.NewHighScore(); }
             _scoreManager.SetHighScore();
 
             // If the menu background is already open, another panel is in front, so the end screen

@@ -84,6 +84,18 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        [Fact]
+        public void ANewBestIsKeptWhenTheEndScreenIsLeftAtOnce()
+        {
+            using var game = Play.Launch(new[] { "TutorialOn=False", "HighScore=15" });
+            RunAndDieWithScore(game, 100);                             // the end panel counts the 100 up for 2 s
+            Assert.Contains("NewHighScore: NEW!", game.Screen());
+            game.Run("key Fire1", "wait 0.1", "key Fire1", "wait 0.5", "key Cancel", "wait 0.2", "click GameManager.GoToMainMenu", "wait 2");
+            Assert.Contains("HighScoreText: 100", game.Screen());
+            Assert.Contains("HighScore=100", File.ReadAllText(game.SaveFile));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
