@@ -171,6 +171,8 @@ public static class GameScene
         cam.transform.position = new Vector3(0, 60, -30);
         cam.transform.LookAt(Vector3.zero);
         GameObject pool = Obj("CinemachinePool", null, "CinemachinePool");
+        pool.transform.position = cam.transform.position;                 // the virtual cameras start at the main camera
+        pool.transform.rotation = cam.transform.rotation;
         CinemachineVirtualCamera game = Add<CinemachineVirtualCamera>(pool, "GameplayCam", "CamShake");
         game.AddCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
         Add<CinemachineVirtualCamera>(pool, "MenuCam");
@@ -235,6 +237,7 @@ public static class GameScene
         pm.exhaustParticles = exhausts.transform.GetChild(0).GetComponent<ParticleSystem>();
         pm.wrapParticles = wrap.GetComponent<ParticleSystem>();
         pm.abilityParticles = Obj("AbilityParticles", p);
+        GameObject.FindGameObjectWithTag("CamShake").GetComponent<CinemachineVirtualCamera>().Follow = p.transform;   // the gameplay camera
         return pb;
     }
 

@@ -13,9 +13,12 @@ namespace NorriRo.Tests
         static List<float> Xs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.x).Distinct().OrderBy(x => x).ToList();
         static List<float> Zs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.z).Distinct().OrderBy(z => z).ToList();
 
-        // The gameplay camera follows the ship in the game; the stand-in's Cinemachine moves no camera, so the
-        // tests move the main camera as it would.
-        static void MoveCamera(float dx, float dz) => Camera.main.transform.position += new Vector3(dx, 0, dz);
+        // The main camera sits at the live virtual camera (the menu's here): the tests move both, as a camera move would.
+        static void MoveCamera(float dx, float dz)
+        {
+            Camera.main.transform.position += new Vector3(dx, 0, dz);
+            TestGame.Tagged("CinemachinePool").transform.position += new Vector3(dx, 0, dz);
+        }
 
         [Fact]
         public void FloorMovesItsFarColumnAheadWhenTheCameraPasses()
