@@ -189,6 +189,10 @@ public static class GameScene
         NetworkMovement net = Obj("NetworkParticles", grid.gameObject, null, typeof(ParticleSystem), typeof(NetworkMovement)).GetComponent<NetworkMovement>();
         net.transform.position = new Vector3(0, -12, 0);
         net.bounds = new Bounds(Vector3.zero, new Vector3(90, 10, 90));
+        ParticleSystem ps = net.GetComponent<ParticleSystem>();
+        ps.emissionRate = 8;
+        ps.startLifetime = 5;
+        ps.Play();
     }
 
     /// <summary>An enemy's explosion: its one-shot sound switches the pooled object off when it ends.</summary>

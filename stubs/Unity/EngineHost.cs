@@ -114,7 +114,7 @@ namespace UnityEngine
 
         /// <summary>One frame: Time advances (deltaTime = seconds * timeScale); pending Starts; as many fixed steps as fit
         /// (each: Starts, FixedUpdate on all, Rigidbody integration, trigger events); pending
-        /// Starts; Update; coroutines resumed; particles moved and aged; LateUpdate; the main camera placed at
+        /// Starts; Update; coroutines resumed; particles emitted, moved and aged; LateUpdate; the main camera placed at
         /// the live virtual camera; deferred and due delayed destroys;
         /// ad timer; a pending scene load; then the input down/up edges are cleared.</summary>
         public static void Step(float seconds) => PlayerLoop.Step(seconds);

@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine (not the engine itself), written for this project's scripts:
-// plain holders for audio, particles, animation, renderers, meshes, materials, textures and sprites.
+// plain holders for audio, animation, renderers, meshes, materials, textures and sprites; particles that are
+// emitted, move and age.
 // Nothing is drawn or heard; values are kept so the scripts can read back what they set.
 using System;
 using System.Collections.Generic;
@@ -53,9 +54,10 @@ namespace UnityEngine
 
     /// <summary>Holds particles: SetParticles keeps the given ones (those with remainingLifetime &lt;= 0 are gone, as
     /// dead particles are in the engine) and GetParticles returns them. Emit(n) adds n particles at the system's
-    /// position, at rest, with a lifetime of 5 s (the engine's default start lifetime). Each frame after Update, the
-    /// particles of an active system move by their velocity and age by deltaTime, as in the engine; nothing is emitted
-    /// by itself. Play/Stop (with the child systems, as the engine does) only set isPlaying.</summary>
+    /// position, at rest, with a lifetime of startLifetime (5 s by default, as in the engine). Each frame after Update,
+    /// the particles of an active system move by their velocity and age by deltaTime, as in the engine, and a playing
+    /// one emits emissionRate particles a second (none unless the host sets it). Play/Stop (with the child systems, as
+    /// the engine does) set isPlaying.</summary>
     public sealed class ParticleSystem : Component
     {
         public struct Particle
@@ -68,11 +70,12 @@ namespace UnityEngine
 
         List<Particle> particles = new List<Particle>();
         [NonSerialized] bool playing;
+        [NonSerialized] float toEmit;
         static readonly List<ParticleSystem> withParticles = new List<ParticleSystem>();
 
         internal static void Simulate(float dt)
         {
-            withParticles.RemoveAll(ps => ps == null || ps.particles.Count == 0);
+            withParticles.RemoveAll(ps => ps == null || (ps.particles.Count == 0 && !ps.Emitting));
             foreach (var ps in withParticles)
             {
                 if (!ps.gameObject.activeInHierarchy) continue;
@@ -85,20 +88,24 @@ namespace UnityEngine
                     if (q.remainingLifetime > 0f) next.Add(q);
                 }
                 ps.particles = next;
+                if (ps.Emitting) { ps.toEmit += ps.emissionRate * dt; ps.Emit((int)ps.toEmit); ps.toEmit %= 1f; }
             }
         }
 
         void Track() { if (!withParticles.Contains(this)) withParticles.Add(this); }
+        bool Emitting => playing && emissionRate > 0f;
 
         public bool isPlaying => playing;
         public int particleCount => particles.Count;
-        public void Play() { foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.playing = true; }
+        public float emissionRate { get; set; }
+        public float startLifetime { get; set; } = 5f;
+        public void Play() { foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) { ps.playing = true; ps.Track(); } }
         public void Stop() { foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.playing = false; }
 
         public void Emit(int count)
         {
             var p = transform.position;
-            for (int i = 0; i < count; i++) particles.Add(new Particle { position = p, remainingLifetime = 5f, startLifetime = 5f });
+            for (int i = 0; i < count; i++) particles.Add(new Particle { position = p, remainingLifetime = startLifetime, startLifetime = startLifetime });
             Track();
         }
 

@@ -84,7 +84,8 @@ namespace NorriRo.Tests
             using var game = new TestGame();
             NetworkMovement net = TestGame.Find<NetworkMovement>();
             ParticleSystem ps = net.GetComponent<ParticleSystem>();
-            ps.Emit(40);                                           // what its emission module would do
+            ps.Stop();                                             // no more from its emission: these 40 only
+            ps.Emit(40);
             game.Run("wait 0.02");
             var first = new ParticleSystem.Particle[ps.particleCount];
             ps.GetParticles(first);
@@ -109,6 +110,26 @@ namespace NorriRo.Tests
             Assert.True(last.Length < 40);
             Bounds b = new Bounds(net.transform.position, net.bounds.size);
             Assert.All(last, p => Assert.True(b.Contains(p.position)));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void InARunTheCameraFollowsTheShipTheFloorMovesAndTheGridParticlesWalkTheAxes()
+        {
+            using var game = new TestGame();
+            GridManager grid = TestGame.Find<GridManager>();
+            var planes = grid.gridArray.Cast<GameObject>().ToDictionary(p => p, p => p.transform.position);
+            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 30");
+            Vector3 ship = game.Player.transform.position;
+            Assert.True(ship.magnitude > 100, "ship at " + ship);
+            Assert.True((Camera.main.transform.position - ship - new Vector3(0, 60, -30)).magnitude < 1e-3);
+            Assert.Contains(planes, p => (p.Key.transform.position - p.Value).magnitude > 1);
+
+            ParticleSystem ps = TestGame.Find<NetworkMovement>().GetComponent<ParticleSystem>();
+            var particles = new ParticleSystem.Particle[ps.particleCount];
+            ps.GetParticles(particles);
+            Assert.NotEmpty(particles);
+            Assert.All(particles, p => Assert.True(p.velocity.y == 0 && (p.velocity.x == 0) != (p.velocity.z == 0)));
             Assert.Empty(EngineHost.Exceptions);
         }
 
