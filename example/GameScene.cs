@@ -171,6 +171,8 @@ public static class GameScene
         cam.transform.position = new Vector3(0, 60, -30);
         cam.transform.LookAt(Vector3.zero);
         GameObject pool = Obj("CinemachinePool", null, "CinemachinePool");
+        pool.transform.position = cam.transform.position;                 // the virtual cameras start at the main camera
+        pool.transform.rotation = cam.transform.rotation;
         CinemachineVirtualCamera game = Add<CinemachineVirtualCamera>(pool, "GameplayCam", "CamShake");
         game.AddCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
         Add<CinemachineVirtualCamera>(pool, "MenuCam");
@@ -187,6 +189,10 @@ public static class GameScene
         NetworkMovement net = Obj("NetworkParticles", grid.gameObject, null, typeof(ParticleSystem), typeof(NetworkMovement)).GetComponent<NetworkMovement>();
         net.transform.position = new Vector3(0, -12, 0);
         net.bounds = new Bounds(Vector3.zero, new Vector3(90, 10, 90));
+        ParticleSystem ps = net.GetComponent<ParticleSystem>();
+        ps.emissionRate = 8;
+        ps.startLifetime = 5;
+        ps.Play();
     }
 
     /// <summary>An enemy's explosion: its one-shot sound switches the pooled object off when it ends.</summary>
@@ -235,6 +241,7 @@ public static class GameScene
         pm.exhaustParticles = exhausts.transform.GetChild(0).GetComponent<ParticleSystem>();
         pm.wrapParticles = wrap.GetComponent<ParticleSystem>();
         pm.abilityParticles = Obj("AbilityParticles", p);
+        GameObject.FindGameObjectWithTag("CamShake").GetComponent<CinemachineVirtualCamera>().Follow = p.transform;   // the gameplay camera
         return pb;
     }
 

@@ -13,9 +13,12 @@ namespace NorriRo.Tests
         static List<float> Xs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.x).Distinct().OrderBy(x => x).ToList();
         static List<float> Zs(GridManager g) => g.gridArray.Cast<GameObject>().Select(p => p.transform.position.z).Distinct().OrderBy(z => z).ToList();
 
-        // The gameplay camera follows the ship in the game; the stand-in's Cinemachine moves no camera, so the
-        // tests move the main camera as it would.
-        static void MoveCamera(float dx, float dz) => Camera.main.transform.position += new Vector3(dx, 0, dz);
+        // The main camera sits at the live virtual camera (the menu's here): the tests move both, as a camera move would.
+        static void MoveCamera(float dx, float dz)
+        {
+            Camera.main.transform.position += new Vector3(dx, 0, dz);
+            TestGame.Tagged("CinemachinePool").transform.position += new Vector3(dx, 0, dz);
+        }
 
         [Fact]
         public void FloorMovesItsFarColumnAheadWhenTheCameraPasses()
@@ -81,7 +84,8 @@ namespace NorriRo.Tests
             using var game = new TestGame();
             NetworkMovement net = TestGame.Find<NetworkMovement>();
             ParticleSystem ps = net.GetComponent<ParticleSystem>();
-            ps.Emit(40);                                           // what its emission module would do
+            ps.Stop();                                             // no more from its emission: these 40 only
+            ps.Emit(40);
             game.Run("wait 0.02");
             var first = new ParticleSystem.Particle[ps.particleCount];
             ps.GetParticles(first);
@@ -106,6 +110,26 @@ namespace NorriRo.Tests
             Assert.True(last.Length < 40);
             Bounds b = new Bounds(net.transform.position, net.bounds.size);
             Assert.All(last, p => Assert.True(b.Contains(p.position)));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void InARunTheCameraFollowsTheShipTheFloorMovesAndTheGridParticlesWalkTheAxes()
+        {
+            using var game = new TestGame();
+            GridManager grid = TestGame.Find<GridManager>();
+            var planes = grid.gridArray.Cast<GameObject>().ToDictionary(p => p, p => p.transform.position);
+            game.Run("click UIManager.ToggleTutorial", "axis 0 1", "wait 30");
+            Vector3 ship = game.Player.transform.position;
+            Assert.True(ship.magnitude > 100, "ship at " + ship);
+            Assert.True((Camera.main.transform.position - ship - new Vector3(0, 60, -30)).magnitude < 1e-3);
+            Assert.Contains(planes, p => (p.Key.transform.position - p.Value).magnitude > 1);
+
+            ParticleSystem ps = TestGame.Find<NetworkMovement>().GetComponent<ParticleSystem>();
+            var particles = new ParticleSystem.Particle[ps.particleCount];
+            ps.GetParticles(particles);
+            Assert.NotEmpty(particles);
+            Assert.All(particles, p => Assert.True(p.velocity.y == 0 && (p.velocity.x == 0) != (p.velocity.z == 0)));
             Assert.Empty(EngineHost.Exceptions);
         }
 
