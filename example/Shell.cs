@@ -186,12 +186,9 @@ public class Shell
             Vector3 at = p.transform.position;
             sb.AppendLine("ship: x " + at.x.ToString("0.0", Inv) + "  z " + at.z.ToString("0.0", Inv) + "  heading " + p.transform.rotation.eulerAngles.y.ToString("0", Inv)
                 + "  barrier " + (p.parryBarrier.activeInHierarchy ? "up" : "down"));
-            foreach (GameObject g in Live().Where(g => g.activeInHierarchy && Seen.Any(t => g.GetComponent(t) != null))
-                .Where(g => (g.transform.position - at).magnitude < NearRange).OrderBy(g => (g.transform.position - at).magnitude).Take(8))
-            {
-                Vector3 d = g.transform.position - at;
+            foreach (var (g, d) in Live().Where(g => g.activeInHierarchy && Seen.Any(t => g.GetComponent(t) != null))
+                .Select(g => (g, d: g.transform.position - at)).Where(x => x.d.magnitude < NearRange).OrderBy(x => x.d.magnitude).Take(8))
                 sb.AppendLine("  " + g.name + " at " + d.x.ToString("+0.0;-0.0", Inv) + " " + d.z.ToString("+0.0;-0.0", Inv));
-            }
         }
         AbilityUIManager hud = gm == null ? null : gm.GetComponent<AbilityUIManager>();
         if (hud != null && ui.abilityUI.activeInHierarchy)
