@@ -82,12 +82,12 @@ public class GridManager : MonoBehaviour
                     gridArray[0, i].transform.position.y,
                     gridArray[0, i].transform.position.z);
                 gridArray[length - 1, i].transform.position = pos;
-                tmp = gridArray[0, i];
-                for (int x = 0; x < length - 1; x++)
+                tmp = gridArray[length - 1, i];
+                for (int x = 1; x < length; x++)
                 {
-                    gridArray[x, i] = gridArray[x + 1, i];
+                    gridArray[length - x, i] = gridArray[length - x - 1, i];
                 }
-                gridArray[length - 1, i] = tmp;
+                gridArray[0, i] = tmp;
             }
         }
         else if (cameraTarget.x > bounds.z)
@@ -98,12 +98,12 @@ public class GridManager : MonoBehaviour
                     gridArray[length - 1, i].transform.position.y,
                     gridArray[length - 1, i].transform.position.z);
                 gridArray[0, i].transform.position = pos;
-                tmp = gridArray[length - 1, i];
-                for (int x = 1; x < length; x++)
+                tmp = gridArray[0, i];
+                for (int x = 0; x < length - 1; x++)
                 {
-                    gridArray[length - x, i] = gridArray[length - x - 1, i];
+                    gridArray[x, i] = gridArray[x + 1, i];
                 }
-                gridArray[0, i] = tmp;
+                gridArray[length - 1, i] = tmp;
             }
         }
         // The Z axis is checked separately from X, so one step can shift both a column and a row.
@@ -115,12 +115,12 @@ public class GridManager : MonoBehaviour
                     gridArray[i, 0].transform.position.y,
                     gridArray[i, 0].transform.position.z - tileSize);
                 gridArray[i, length - 1].transform.position = pos;
-                tmp = gridArray[i, 0];
-                for (int x = 0; x < length - 1; x++)
+                tmp = gridArray[i, length - 1];
+                for (int x = 1; x < length; x++)
                 {
-                    gridArray[i, x] = gridArray[i, x + 1];
+                    gridArray[i, length - x] = gridArray[i, length - x - 1];
                 }
-                gridArray[i, length - 1] = tmp;
+                gridArray[i, 0] = tmp;
             }
         }
         else if (cameraTarget.z > bounds.w)
@@ -131,12 +131,12 @@ public class GridManager : MonoBehaviour
                     gridArray[i, length - 1].transform.position.y,
                     gridArray[i, length - 1].transform.position.z + tileSize);
                 gridArray[i, 0].transform.position = pos;
-                tmp = gridArray[i, length - 1];
-                for (int x = 1; x < length; x++)
+                tmp = gridArray[i, 0];
+                for (int x = 0; x < length - 1; x++)
                 {
-                    gridArray[i, length - x] = gridArray[i, length - x - 1];
+                    gridArray[i, x] = gridArray[i, x + 1];
                 }
-                gridArray[i, 0] = tmp;
+                gridArray[i, length - 1] = tmp;
             }
         }
         // The bounds are recomputed from the new [0,0] tile so the band moves along with the grid.

@@ -53,7 +53,9 @@ namespace NorriRo.Tests
         [InlineData(0, -50, 0, 0)]
         [InlineData(0, -60, 0, -1)]
         [InlineData(-55, 50, -1, 1)]
-        [InlineData(120, 0, 1, 0)]
+        [InlineData(120, 0, 3, 0)]
+        [InlineData(-120, 120, -3, 3)]
+        [InlineData(120, -120, 3, -3)]
         public void FloorRecentresOnlyOutsideTheMiddleBand(float dx, float dz, int columns, int rows)
         {
             using var game = new TestGame();
