@@ -50,6 +50,7 @@ namespace NorriRo
         private bool grabbedFinalScore;
         private bool appliedDoubleEndGame;
         private bool fastSceneTransition;
+        private bool tapped;
 
         private void Awake()
         {
@@ -94,8 +95,17 @@ namespace NorriRo
             if (!fastSceneTransition)
             {
                 // The guard means the exp is granted once, however many times this is called.
-                _playerBase.IncreaseExp(finalCurrency);
+                _playerBase.IncreaseExp(finalCurrency - startCurrency);
                 fastSceneTransition = true;
+            }
+        }
+
+        // A tap is read on the frame it happens and handled once, on the next fixed step.
+        private void Update()
+        {
+            if (Input.GetButtonDown("Fire1"))
+            {
+                tapped = true;
             }
         }
 
@@ -108,8 +118,9 @@ namespace NorriRo
             UpdatedScore();
 
             //Exiting endgame condition
-            if (Input.GetButtonDown("Fire1"))
+            if (tapped)
             {
+                tapped = false;
                 // Taps are ignored while an ad is showing. The first accepted tap deposits and
                 // later ones restart the level.
                 if (!Advertisement.isShowing)

@@ -152,6 +152,26 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        [Fact]
+        public void OneTapOnASlowFrameOnlyDepositsAndTheRestIsTheScoresXp()
+        {
+            using var game = Play.Menu();
+            game.Run("click GameManager.StartGame", "wait 0.5");
+            game.Player.currency = 300;
+            Play.DieWithScore(game, 40);
+            float exp = game.Player.currentExp;
+            game.Run("click EndGameManager.DepositeRestOfCurrency");
+            Assert.Equal(exp + 20, game.Player.currentExp);            // 40 / 2, not the 300 held
+
+            EngineHost.SetButton("Fire1", true);
+            EngineHost.Step(0.05f);                                     // a slow frame: two fixed steps
+            EngineHost.SetButton("Fire1", false);
+            game.Run("wait 0.5");
+            Assert.Equal(GameState.EndGame, game.GameManager.currentGameState);
+            Assert.Contains("playAgainButton", Panels(game.Screen()));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
