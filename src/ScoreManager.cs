@@ -42,10 +42,9 @@ public class ScoreManager : MonoBehaviour
 
         for (int i = 0; i < shipCountText.Length; i++)
         {
-            // Shows one more than the stored owned count, so the displayed figure evidently counts
-            // an entry the stored value leaves out; UpdateShipCount shows the raw count, so the
-            // two can disagree by one.
-            shipCountText[i].text = "" + (player.ownedShipsInfo.ownedShipCount + 1) + "/" + player.ownedShipsInfo.totalShipCount;
+            // Shows the stored owned count, which includes the starting ship, as UpdateShipCount
+            // does.
+            shipCountText[i].text = "" + player.ownedShipsInfo.ownedShipCount + "/" + player.ownedShipsInfo.totalShipCount;
         }
         SetHighScore();
     }
@@ -109,7 +108,7 @@ public class ScoreManager : MonoBehaviour
 
     /// <summary>
     /// Each call restarts the 5 second combo window. The combo count keeps rising, but the
-    /// multiplier stops at 3, not at maxScoreMultiplier.
+    /// multiplier stops at maxScoreMultiplier.
     /// </summary>
     public void IncrementMultiplier()
     {
@@ -117,7 +116,7 @@ public class ScoreManager : MonoBehaviour
         comboTrackerTimer = 5f;
         DisplayComboText();
 
-        if (scoreMuliplier >= 3)
+        if (scoreMuliplier >= maxScoreMultiplier)
             return;
 
         scoreMuliplier++;

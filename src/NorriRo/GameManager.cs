@@ -39,6 +39,7 @@ namespace NorriRo
         public float minMoneySpawnCD;
         public float maxMoneySpawnCD;
         private bool startMoneySpawnCD      = true;
+        private bool startPlayerDeath       = true;
         #endregion
         #region Teir System Variables
         // List for special scores to hit to make the game harder
@@ -367,11 +368,12 @@ namespace NorriRo
                             startMoneySpawnCD = false;
                         }
                     }
-                    if (_playerBase.isDead)
+                    if (_playerBase.isDead && startPlayerDeath)
                     {
-                        // This runs every frame while the player is dead, so several delay
-                        // coroutines can start before the state changes to EndGame.
+                        // startPlayerDeath lets only one delay coroutine start before the state
+                        // changes to EndGame.
                         StartCoroutine(DelayPlayerDeath(0.2f));
+                        startPlayerDeath = false;
                     }
                     break;
                 case GameState.Pause:

@@ -187,7 +187,7 @@ namespace NorriRo
             {
                 if (Advertisement.isInitialized == false)
                 {
-                    Advertisement.Initialize("YOUR_ANDROID_GAME_ID", testMode);
+                    Advertisement.Initialize(gameId, testMode);
                 }
             }
 
@@ -641,7 +641,7 @@ namespace NorriRo
         {
             // The label rounds up. A time of 2.3 seconds shows "3", and the label never shows "0"
             // because the countdown ends at zero.
-            unPauseCountDownText.text = "" + ((int)time + 1);
+            unPauseCountDownText.text = "" + (int)System.Math.Ceiling(time);
         }
 
         public void UnPauseGameUI()
