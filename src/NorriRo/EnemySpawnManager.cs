@@ -100,8 +100,8 @@ namespace NorriRo
         public void SpawnEnemy(int teir)
         {
             EnemyBase enemy = null;
-            // Retries until a free instance turns up. If every child is active or already queued,
-            // this call never returns.
+            // Retries while a free instance is left in these pools. If every child is active or
+            // already queued, nothing is queued this time.
             do
             {
                 GameObject randomEnemy;
@@ -137,7 +137,9 @@ namespace NorriRo
                         }
                     }
                 }
-            } while (enemy == null);
+            } while (enemy == null && (teir >= TeirSpawns.Count ? allEnemyPool : TeirSpawns[teir].enemies).Exists(p =>
+                System.Array.Exists(p.GetComponentsInChildren<EnemyBase>(true), e => !e.gameObject.activeInHierarchy && !e.scheduledToRespawn)));
+            if (enemy == null) return;
             enemy.scheduledToRespawn = true;
             enemiesToSpawn.Enqueue(enemy);
         }

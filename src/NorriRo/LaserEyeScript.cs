@@ -61,6 +61,14 @@ namespace NorriRo
                 {
                     myLaser.ActivateLaser(gameObject, transform.forward, 4, 1);
                 }
+                else
+                {
+                    // Every pooled laser is in use: it keeps moving and tries again next frame.
+                    firingLaser = false;
+                    myEnemy.canReposition = true;
+                    myMovement.speed = currentSpeedStore;
+                    myMovement.turnSpeed = currentRotSpeedStore;
+                }
             }
             else if (myLaser != null)//Tracking
             {
@@ -110,7 +118,7 @@ namespace NorriRo
                 {
                     myMovement.turnSpeed = readyRotSpeed;
                 }
-                else if (myLaser.currentState == LaserState.Ready)
+                else if (myLaser.currentState == LaserState.Firing)
                 {
                     myMovement.turnSpeed = firingRotSpeed;
                 }

@@ -73,6 +73,18 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        [Fact]
+        public void EN1_SpawnPastAnEmptyPoolQueuesNothingMore()
+        {
+            using TestGame game = Run(0);
+            Spawner.TeirSpawns[0] = new EnemySpawnManager.ListOfSpawnableEnemies { enemies = new List<GameObject> { Pool("Stallers") } };
+            Assert.True(System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 11; i++) Spawner.SpawnEnemy(0); }).Wait(5000));
+            Assert.Equal(10, Queued());                                      // the pool holds 10
+            game.Run("wait 1");
+            Assert.Equal(9, Queued());                                       // and they come out as usual
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Theory]
         [InlineData(149, 0, 150)]
         [InlineData(150, 1, 400)]
@@ -216,9 +228,27 @@ namespace NorriRo.Tests
             game.Run("wait 1.1");
             Assert.Equal(LaserState.Firing, laser.currentState);
             Assert.True(game.Player.health < health - 10);                   // every physics step
+            Assert.Equal(eye.firingRotSpeed, e.GetComponent<ChaserEnemyScript>().turnSpeed);
             game.Run("wait 4");
             Assert.False(laser.gameObject.activeSelf);
             Assert.Equal(LaserState.Preparing, eye.myLaser.currentState);     // still in range: charges again
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void EN7_LaserEyeWithNoFreeLaserKeepsMovingAndFiresLater()
+        {
+            using TestGame game = Run(0);
+            GameObject[] lasers = Play.Children(TestGame.Tagged("LaserPool").transform);
+            foreach (GameObject l in lasers) l.SetActive(true);              // all in use
+            EnemyBase e = Spawn(game, "LaserEyes");
+            LaserEyeScript eye = e.GetComponent<LaserEyeScript>();
+            WaitFor(game, () => e.inRange);
+            game.Run("wait 0.2");
+            Assert.Null(eye.myLaser);
+            Assert.True(e.GetComponent<ChaserEnemyScript>().speed > 0);
+            foreach (GameObject l in lasers) l.SetActive(false);
+            WaitFor(game, () => eye.myLaser != null, 1);
             Assert.Empty(EngineHost.Exceptions);
         }
 
