@@ -56,7 +56,7 @@ namespace NorriRo
             Vector3 rotation = transform.rotation.eulerAngles;
 
             // Spinning the bullet ring
-            transform.rotation = Quaternion.Euler(rotation.x, (rotation.y + (rotSpeed * Time.deltaTime)), rotation.z);
+            transform.rotation = Quaternion.Euler(rotation.x, (rotation.y + ((clockWise ? rotSpeed : -rotSpeed) * Time.deltaTime)), rotation.z);
         }
 
         // Function to initiate the bullets

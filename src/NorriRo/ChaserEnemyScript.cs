@@ -161,9 +161,9 @@ namespace NorriRo
             {
                 // Turn left
                 transform.Rotate(0, turnSpeed * Time.deltaTime * -1 * (1 - (distance / safeDist)) * 4.5f, 0);
-                // Quaternion z is not an angle; this compares it with 15 degrees in radians, about
-                // 0.26, to roughly cap the tilt.
-                if(transform.GetChild(0).transform.rotation.z < 15.0f * (Mathf.PI / 180f))
+                // Local quaternion z is not an angle; this compares it with 15 degrees in radians,
+                // about 0.26, to roughly cap the tilt.
+                if(transform.GetChild(0).transform.localRotation.z < 15.0f * (Mathf.PI / 180f))
                 {
                     transform.GetChild(0).transform.Rotate(0, 0, 0.1f);
                 }
@@ -172,7 +172,7 @@ namespace NorriRo
             {
                 // Turn right
                 transform.Rotate(0, turnSpeed * Time.deltaTime * 1 * (1 - (distance / safeDist)) * 4.5f, 0);
-                if (transform.GetChild(0).transform.rotation.z > -15.0f * (Mathf.PI / 180f))
+                if (transform.GetChild(0).transform.localRotation.z > -15.0f * (Mathf.PI / 180f))
                 {
                     transform.GetChild(0).transform.Rotate(0, 0, -0.1f);
                 }
@@ -237,7 +237,7 @@ namespace NorriRo
             {
                 // Turn left
                 transform.Rotate(0, turnSpeed * Time.deltaTime * 1, 0);
-                if (transform.GetChild(0).transform.rotation.z > -15.0f * (Mathf.PI / 180f))
+                if (transform.GetChild(0).transform.localRotation.z > -15.0f * (Mathf.PI / 180f))
                 {
                     transform.GetChild(0).transform.Rotate(0, 0, -0.1f);
                 }
@@ -246,7 +246,7 @@ namespace NorriRo
             {
                 // Turn right
                 transform.Rotate(0, turnSpeed * Time.deltaTime * -1, 0);
-                if (transform.GetChild(0).transform.rotation.z < 15.0f * (Mathf.PI / 180f))
+                if (transform.GetChild(0).transform.localRotation.z < 15.0f * (Mathf.PI / 180f))
                 {
                     transform.GetChild(0).transform.Rotate(0, 0, 0.1f);
                 }
@@ -254,7 +254,7 @@ namespace NorriRo
             else
             {
                 // making sure the tilt is leveled out
-                transform.GetChild(0).transform.Rotate(0, 0, -transform.GetChild(0).transform.rotation.z / 100.0f);
+                transform.GetChild(0).transform.Rotate(0, 0, -transform.GetChild(0).transform.localRotation.z / 100.0f);
             }
 
             // Move forward

@@ -249,6 +249,7 @@ namespace NorriRo
             }
 
             wrapParticles.Stop();
+            trail.SetActive(false);
         }
 
         public void OnTriggerEnter(Collider other)
@@ -256,8 +257,13 @@ namespace NorriRo
             if (other.tag == "Player")
             {
                 // Leaves by deactivation alone: no explosion, drops or respawn request, unlike
-                // death through EnemyBase.TakeDamage.
+                // death through EnemyBase.TakeDamage. A ring still held goes back to its pool.
                 other.GetComponent<PlayerBase>().TakeDamage(damage);
+                if (currentRing != null)
+                {
+                    currentRing.gameObject.SetActive(false);
+                    currentRing = null;
+                }
                 this.gameObject.SetActive(false);
             }
         }

@@ -47,9 +47,9 @@ namespace NorriRo
                 {
                     //face opposit to lastNodeNode
                     Vector3 dirOpp2LastNode = this.transform.position - nextNode.transform.position;
-                    // dirOpp2LastNode is not normalised, so the 0.9 threshold is compared against
-                    // forward scaled by the distance between the nodes.
-                    float facingAwayFromLastNode = Vector3.Dot(this.transform.forward, dirOpp2LastNode);
+                    // dirOpp2LastNode is normalised, so the 0.9 threshold allows roughly 25 degrees
+                    // of error whatever the distance between the nodes.
+                    float facingAwayFromLastNode = Vector3.Dot(this.transform.forward, dirOpp2LastNode.normalized);
                     if (facingAwayFromLastNode > 0.9f)
                     {
                         //face player opposit side

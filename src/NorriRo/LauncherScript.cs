@@ -123,12 +123,11 @@ namespace NorriRo
                 #endregion
 
                 #region Launch when reaches autoLaunch count or hit the launching button
-                // && binds tighter than ||, so the auto-launch time alone qualifies. Both routes
-                // launch only while autoLaunchON is true. With it false, Fire1 does nothing here
-                // and the timer does not count.
+                // && binds tighter than ||, so the auto-launch time alone qualifies. The timer only
+                // counts while autoLaunchON is true; Fire1 launches while playerLaunchON is true.
                 if (autoLaunchTime / autoLaunchTimer >= 1 || Input.GetButton("Fire1") && playerLaunchON)
                 {
-                    if (autoLaunchON)
+                    if (autoLaunchON || playerLaunchON)
                     {
                         LaunchPlayer();
                         autoLaunchTime = 0f;

@@ -91,7 +91,7 @@ namespace NorriRo
             // random starting direction so each wave doesn't have to all face the same direction
             var xAxis = Random.Range(-100, 100) / 100f;
             var zAxis = Random.Range(-100, 100) / 100f;
-            var randDir = new Vector3(xAxis, 0, zAxis); // generating a rand dir -- can be up to a vec3(1,0,1), not full 1 since theyre float numbers
+            var randDir = new Vector3(xAxis, 0, zAxis).normalized; // generating a rand dir -- normalized, so every bullet starts 2 units out
 
             // Spreads the bullets evenly over a full circle, e.g. 20 bullets per wave gives 18
             // degrees between bullets.

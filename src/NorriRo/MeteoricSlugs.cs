@@ -186,8 +186,8 @@ namespace NorriRo
             // Wait for some time
             yield return new WaitForSeconds(time);
 
-            // Shoot another slug
-            ShootSlug();
+            // Shoot another slug if the ability is still active
+            if (thisAbilityIsActive) ShootSlug();
         }
 
         // Function to time the ability

@@ -347,6 +347,21 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void EN10_LauncherWithoutAutoLaunchFlingsOnFire1()
+        {
+            using TestGame game = Run(0);
+            LauncherScript l = TestGame.Find<LauncherScript>();
+            l.autoLaunchON = false;
+            game.Player.transform.position = l.transform.position;
+            game.Run("wait 4");
+            Assert.True(l.playerDocked);                                     // no timer
+            game.Run("key Fire1", "wait 1.5");
+            Assert.False(l.playerDocked);
+            Assert.True(Dist(l, game.Player) > 20);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void EN11_TunnelPassesTheShipFromNodeToNode()
         {
             using TestGame game = Run(0);
