@@ -51,8 +51,8 @@ namespace NorriRo
             // to the questionMark transform
             for (int i = 0; i < transform.GetChild(1).childCount; i++)
             {
-                // Each pixel gets the same shared material reference but sets its own colour on
-                // it, so all pixels end up writing one material.
+                // Each pixel gets its own copy of the shared material, so the colour it sets on it
+                // is its own.
                 PixelCube px = new PixelCube(transform.GetChild(1).GetChild(i).gameObject, material, i, -1);
                 firstLayer.Add(px);
                 startTransform.Add(transform.GetChild(1).GetChild(i));
@@ -291,7 +291,7 @@ namespace NorriRo
 
                 cube = obj;
                 render = cube.GetComponent<Renderer>();
-                material = render.material = mat;
+                material = render.material = new Material(mat);
                 firstIndex = first;
                 secondIndex = second;
                 // The first target colour is always fully saturated; later targets allow any

@@ -175,7 +175,7 @@ namespace NorriRo
                 obj.transform.GetChild(2).GetComponent<Renderer>().material = selectedShip.GetComponent<Renderer>().material;
                 obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = selectedShip.name;
                 
-                obj.transform.GetChild(4).gameObject.SetActive(false);
+                obj.transform.GetChild(4).gameObject.SetActive(true);
                 _scoreManager.UpdateShipCount();
             }
             else

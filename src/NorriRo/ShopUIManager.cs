@@ -46,6 +46,7 @@ namespace NorriRo
         float swipeTimer = 0;
         GameObject obj;
         Touch myTouch;
+        bool touchHeld;
 
         public Material holoMaterial;
 
@@ -146,7 +147,9 @@ namespace NorriRo
             if (Input.touchCount > 0)
             {
                 myTouch = Input.touches[0];
-                if (myTouch.phase == TouchPhase.Began)
+                // A frame can pass with no fixed step, so a touch not held at the last step starts
+                // a drag here even when its Began frame was missed.
+                if (myTouch.phase == TouchPhase.Began || !touchHeld)
                 {
                     prevTouchPos = myTouch.position;
                     touchDownPos = myTouch.position;
@@ -179,6 +182,7 @@ namespace NorriRo
                 }
                 
             }
+            touchHeld = Input.touchCount > 0 && myTouch.phase != TouchPhase.Ended;
 
             // prevSwipePos is the position at which the last toggle fired, so at most one toggle
             // happens per FixedUpdate. A further swipeMaxToggleStep of travel is needed for the
@@ -205,7 +209,7 @@ namespace NorriRo
                     // hidden once an item finishes rendering.
                     transform.GetChild(4).gameObject.SetActive(false);
                     renderList[i].renderUpdate = 0;
-                    renderList.Remove(renderList[i]);
+                    renderList.RemoveAt(i--);
                 }
             }
         }
@@ -383,6 +387,7 @@ namespace NorriRo
                     else
                     {
                         transform.GetChild(6).GetChild(i).GetComponent<Image>().fillAmount = 0;
+                        transform.GetChild(6).GetChild(i).GetComponent<Button>().enabled = false;
                     }
                 }
             }
@@ -408,6 +413,8 @@ namespace NorriRo
         //Reset the swiping position back to 0
         public void Reset()
         {
+            shopItemList[current].active = false;
+            shopItemList[0].active = true;
             for (int i = 0; i < shopItemList.Count; i++)
             {
                 Vector3 newPos = hexList[i].transform.position;
@@ -465,8 +472,9 @@ namespace NorriRo
                 shopItemList[current].renderResetCounter = resetCounter;
                 _playerBase.myShipModel = shopItemList[current].ship.GetComponent<MeshFilter>().mesh;
                 // Renderer.material gives an instance, so the player's material is separate from
-                // the shop copy's.
-                _playerBase.myShipMat = shopItemList[current].ship.GetComponent<Renderer>().material;
+                // the shop copy's. While the copy still shows the hologram, the ship's own material
+                // is taken.
+                _playerBase.myShipMat = shopItemList[current].ship.GetComponent<Renderer>().material.name == holoMaterial.name + " (Instance)" ? shopItemList[current].shipMaterial : shopItemList[current].ship.GetComponent<Renderer>().material;
                 _playerBase.transform.GetChild(0).GetComponent<MeshFilter>().mesh = _playerBase.myShipModel;
 
 

@@ -16,6 +16,7 @@ namespace NorriRo.Tests
         static GameObject Live(string name) => EngineHost.AllObjects().First(g => g.name == name && g.activeInHierarchy);
         static string Text(string name) => Live(name).GetComponent<TextMeshProUGUI>().text;
         static string SaveFile(TestGame game) => File.ReadAllText(game.SaveFile);
+        static Transform Ship(string name) => Live("Hex: " + name).GetComponentsInChildren<Renderer>()[0].transform;
 
         /// <summary>A launch on a save where ship i is held at variants[i] (0: not owned), with the given tickets.</summary>
         static TestGame Saved(int tickets, params int[] variants) =>
@@ -70,6 +71,29 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void SH2_EverySwipeTogglesOnceWhicheverFrameItStartsOn()
+        {
+            using var game = new TestGame();
+            game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.5", "click ShopUIManager.ToggleNext");
+            for (int i = 0; i < 6; i++)     // 17 frames a round, so the touch lands on each frame around the 0.02 s step
+            {
+                game.Run("touch 800 500", "wait 0.1", "drag 500 500", "wait 0.1", "lift");
+                Assert.Equal(2, Shop.current);
+                game.Run("click ShopUIManager.TogglePrevious", "wait 0.033");
+            }
+        }
+
+        [Fact]
+        public void SH2_ResetRecentresOnTheFirstShipDrawnLarge()
+        {
+            using var game = new TestGame();
+            game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.5", "click ShopUIManager.ToggleNext",
+                "click ShopUIManager.ToggleNext", "wait 0.5", "click ShopUIManager.Reset", "wait 0.5");
+            Assert.Equal(0, Shop.current);
+            Assert.True(Ship("Falcon").localScale.x > Ship("Raven").localScale.x);
+        }
+
+        [Fact]
         public void SH3_EquippingAnOwnedShipChangesModelAndExhaustAndIsSavedButANotOwnedShipIsRefused()
         {
             using var game = Saved(0, 1, 0, 1, 0, 0, 0);
@@ -117,6 +141,17 @@ namespace NorriRo.Tests
         }
 
         [Fact]
+        public void SH4_BrowsingToAShipWithFewerPalettesLocksTheOnesItLacks()
+        {
+            using var game = Saved(0, 2, 1, 0, 0, 0, 0);
+            game.Run("click UIManager.ToggleUIElement ShipShopUI", "wait 0.5");
+            Button second = Shop.transform.GetChild(6).GetChild(1).GetComponent<Button>();
+            Assert.True(second.enabled);
+            game.Run("click ShopUIManager.ToggleNext", "wait 0.1");
+            Assert.False(second.enabled);
+        }
+
+        [Fact]
         public void LO1_LotteryShowsTheTicketCountAndClosingRestoresTheMenu()
         {
             using var game = Saved(3, 1, 0, 0, 0, 0, 0);
@@ -144,6 +179,7 @@ namespace NorriRo.Tests
             Assert.True(Play.Shown("NewShipBadge"));
             int won = Enumerable.Range(1, 5).Single(i => Owned(i).owned);
             Assert.Equal(1, Owned(won).shipVariants);
+            Assert.Equal(game.GameManager.shipListRef.transform.GetChild(won).name, Text("PrizeText"));
             Assert.Equal(2, game.Player.ownedShipsInfo.ownedShipCount);
             game.Run("click UIManager.ToggleLottoShop", "wait 1");
             Assert.Contains("ShipCountText: 2/6", game.Screen());
@@ -153,6 +189,14 @@ namespace NorriRo.Tests
             Assert.True(Owned(won).owned);
             Assert.Contains("ShipCountText: 2/6", again.Screen());
             Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void LO2_TheRevealPixelsEachShowTheirOwnColour()
+        {
+            using var game = Saved(1, 1, 0, 0, 0, 0, 0);
+            game.Run("click UIManager.ToggleLottoShop", "wait 0.5");
+            Assert.True(Live("PixelCubes").GetComponentsInChildren<Renderer>().Select(r => r.material.color).Distinct().Count() > 1);
         }
 
         [Fact]
