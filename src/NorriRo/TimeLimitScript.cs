@@ -27,6 +27,7 @@ namespace NorriRo
             myTimer = GetComponent<TimerScript>();
             myTimer.timerType = TimerType.Countdown;
             myTimer.countDownTime = timeLimit;
+            myTimer.ResetTimer();
         }
 
         // Update is called once per frame
@@ -34,7 +35,7 @@ namespace NorriRo
         {
             if (!missionStart)
             {
-                // The timer starts on the first frame the game leaves the main menu, and again after SetTimer.
+                // The timer starts on the first frame out of the main menu, and again on the first such frame after SetTimer.
                 if (_missionBase._gameManager.currentGameState != GameState.MainMenu)
                 {
                     myTimer.StartTimer();
@@ -58,8 +59,8 @@ namespace NorriRo
         }
 
         /// <summary>
-        /// Keeps timeLimit and the timer in step and restarts the countdown. Start reads timeLimit
-        /// only once.
+        /// Keeps timeLimit and the timer in step and restarts the countdown, on the next frame out of
+        /// the main menu. Start reads timeLimit only once.
         /// </summary>
         public void SetTimer(Vector3 time)
         {

@@ -83,6 +83,24 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        /// <summary>A countdown given by TimeLimitScript's own timeLimit (its TimerScript added and started first) runs that long.</summary>
+        [Fact]
+        public void MI3_ATimeLimitSetOnTheScriptItselfRunsItsFullTime()
+        {
+            using var game = Saved("SURVIVE_1,E,False,False", "KILL_ALL,E,False,False", "KILL_SEEKER,E,False,False");
+            StartRun(game);
+            game.Player.hasImmunity = true;
+            GameObject m = new GameObject("Timed");
+            MissionBase mission = m.AddComponent<MissionBase>();
+            m.AddComponent<TimerScript>();
+            m.AddComponent<TimeLimitScript>().timeLimit = new Vector3(0, 0, 2);
+            game.Run("wait 1");
+            Assert.False(mission.completed);
+            game.Run("wait 1.5");
+            Assert.True(mission.completed);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Fact]
         public void MI4_NoAbilityMissionFailsAsSoonAsASpecialIsUsed()
         {
