@@ -59,6 +59,7 @@ namespace NorriRo
         private Image rightSideScreen;
         private Image rightHand1;
         private Image rightHand2;
+        private Image rightSide2Screen;
 
         private Vector2 lefthandStartPos;
         private Vector2 rightHand1StartPos;
@@ -144,6 +145,7 @@ namespace NorriRo
             rightHand1StartScale = rightHand1.transform.localScale;
             rightHand1EndScale = new Vector3(rightHand1StartScale.x - pressDownDist, rightHand1StartScale.y - pressDownDist, 0.0f);
 
+            rightSide2Screen = rightSide2UI.transform.GetChild(0).GetComponent<Image>();
             rightHand2 = rightSide2UI.transform.GetChild(1).GetComponent<Image>();
             rightHand2StartPos = rightHand2.transform.position;
             rightHand2StartScale = rightHand2.transform.localScale;
@@ -183,6 +185,7 @@ namespace NorriRo
             rightHand1StartScale = rightHand1.transform.localScale;
             rightHand1EndScale = new Vector3(rightHand1StartScale.x - pressDownDist, rightHand1StartScale.y - pressDownDist, 0.0f);
 
+            rightSide2Screen = rightSide2UI.transform.GetChild(0).GetComponent<Image>();
             rightHand2 = rightSide2UI.transform.GetChild(1).GetComponent<Image>();
             rightHand2StartPos = rightHand2.transform.position;
             rightHand2StartScale = rightHand2.transform.localScale;
@@ -440,7 +443,7 @@ namespace NorriRo
             swipeSystemLocked = false;
             // Only RGB is changed, so the current alpha is kept. Red means the hand is not pressed
             // yet; it turns green on press.
-            rightSideScreen.color = new Color(1, 0, 0, rightSideScreen.color.a);
+            rightSide2Screen.color = new Color(1, 0, 0, rightSide2Screen.color.a);
             rightHand2.transform.position = rightHand2StartPos;
 
             // This runs while time is frozen. The slides must be advanced by input, not by game
@@ -601,7 +604,7 @@ namespace NorriRo
             if(impactFinished)
             {
                 right2Impact.transform.localScale = Vector3.Lerp(new Vector3(0.0f, 0.0f, 0.0f), new Vector3(1, 1, 0), impactTime);
-                impactTime += tapImpactTimeScale * Time.unscaledDeltaTime;
+                impactTime += swipeImpactTimeScale * Time.unscaledDeltaTime;
 
                 if (impactTime >= 1)
                 {
@@ -623,7 +626,7 @@ namespace NorriRo
                     rightHand2.transform.localScale = rightHand2StartScale;
                     rightHand2.color = new Color(1, 1, 1, 0);
 
-                    rightSideScreen.color = new Color(1, 0, 0, rightSideScreen.color.a);
+                    rightSide2Screen.color = new Color(1, 0, 0, rightSide2Screen.color.a);
                 }
             }
             else
@@ -631,7 +634,7 @@ namespace NorriRo
                 if (rightHandPressed)
                 {
                     right2Impact.transform.localScale = Vector3.Lerp(new Vector3(0.0f, 0.0f, 0.0f), new Vector3(1, 1, 0), impactTime);
-                    impactTime += tapImpactTimeScale * Time.unscaledDeltaTime;
+                    impactTime += swipeImpactTimeScale * Time.unscaledDeltaTime;
 
                     if (impactTime >= 1)
                     {
@@ -652,11 +655,11 @@ namespace NorriRo
                             rightHandPressed = true;
                             rightHandPressTime = 0.0f;
 
-                            rightSideScreen.color = new Color(0, 1, 0, rightSideScreen.color.a);
+                            rightSide2Screen.color = new Color(0, 1, 0, rightSide2Screen.color.a);
                         }
                         else
                         {
-                            rightHandPressTime += tapPressDownTimeScale * Time.unscaledDeltaTime;
+                            rightHandPressTime += swipePressDownTimeScale * Time.unscaledDeltaTime;
                         }
                     }
                     else
@@ -670,7 +673,7 @@ namespace NorriRo
                         }
                         else
                         {
-                            spawnTime += tapHandSpawnTimeScale * Time.unscaledDeltaTime;
+                            spawnTime += swipeHandSpawnTimeScale * Time.unscaledDeltaTime;
                         }
                     }
                 }
@@ -789,7 +792,7 @@ namespace NorriRo
             rightHand2.transform.position = rightHand2StartPos;
             rightHand2.color = new Color(1, 1, 1, 0);
 
-            rightSideScreen.color = new Color(1, 0, 0, rightSideScreen.color.a);
+            rightSide2Screen.color = new Color(1, 0, 0, rightSide2Screen.color.a);
 
             canStartSwipeSystem = true;
         }
