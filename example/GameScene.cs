@@ -608,10 +608,10 @@ public static class GameScene
     {
         GameObject root = Obj("EnemyObject", null, "EnemyObject", typeof(EnemySpawnManager));
         // Children 0 and 1 are the groups that removeAllEnemies clears; the names are the ones
-        // PlayerMovement scores a ram by.
-        GameObject chasers = Group(root, "Chasers", "SeekerEnemy (clone)", EnemyType.Seeker, EnemyRepositionStatus.Front, e => Chaser(e, 15));
-        GameObject stallers = Group(root, "Stallers", "Stalled_Enemy (clone)", EnemyType.Static, EnemyRepositionStatus.Around, e => e.AddComponent<StallerEnemy>());
-        GameObject clappers = Group(root, "ClapBackers", "ClapBacker (clone)", EnemyType.Charger, EnemyRepositionStatus.Front, e =>
+        // the engine gives clones of the enemy prefabs, which PlayerMovement scores a ram by.
+        GameObject chasers = Group(root, "Chasers", "SeekerEnemy(Clone)", EnemyType.Seeker, EnemyRepositionStatus.Front, e => Chaser(e, 15));
+        GameObject stallers = Group(root, "Stallers", "Stalled_Enemy(Clone)", EnemyType.Static, EnemyRepositionStatus.Around, e => e.AddComponent<StallerEnemy>());
+        GameObject clappers = Group(root, "ClapBackers", "ClapBacker(Clone)", EnemyType.Charger, EnemyRepositionStatus.Front, e =>
         {
             Chaser(e, 10);
             Range(e, 25);
@@ -620,13 +620,13 @@ public static class GameScene
             c.trail = Obj("Trail", e);
             typeof(ClapBackerScript).GetField("clapbackForce", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, 60f);   // the dash impulse
         });
-        GameObject lasers = Group(root, "LaserEyes", "LaserEye (clone)", EnemyType.Laser, EnemyRepositionStatus.Front, e =>
+        GameObject lasers = Group(root, "LaserEyes", "LaserEye(Clone)", EnemyType.Laser, EnemyRepositionStatus.Front, e =>
         {
             Chaser(e, 8);
             Range(e, 30);
             e.AddComponent<LaserEyeScript>();
         });
-        GameObject spirals = Group(root, "SpiralAttackers", "SpiralEnemy (clone)", EnemyType.Spiral, EnemyRepositionStatus.Around, e =>
+        GameObject spirals = Group(root, "SpiralAttackers", "SpiralEnemy(Clone)", EnemyType.Spiral, EnemyRepositionStatus.Around, e =>
         {
             SpiralAttackerScript s = e.AddComponent<SpiralAttackerScript>();
             s.repositionCD = 6;
@@ -636,7 +636,7 @@ public static class GameScene
             s.bulletDespawnTimer = 3;
             s.numOfBulletStreams = 4;
         });
-        GameObject shooters = Group(root, "Shooters", "ShooterEnemy (clone)", EnemyType.Bomber, EnemyRepositionStatus.Around, e =>
+        GameObject shooters = Group(root, "Shooters", "ShooterEnemy(Clone)", EnemyType.Bomber, EnemyRepositionStatus.Around, e =>
         {
             Chaser(e, 6);
             e.AddComponent<EnemyShooting>();

@@ -57,7 +57,7 @@ namespace NorriRo
         public void Parried()
         {
             LaunchMissle();
-            gameObject.SetActive(false);
+            // DetectAndLaunchMissle hides the bullet; disabling it here would stop the launch.
         }
 
         // Looks for an activatable missle and gives it the appropiate coordinates to target
@@ -90,8 +90,9 @@ namespace NorriRo
         private IEnumerator DetectAndLaunchMissle(float time, int pos)
         {
             yield return new WaitForSeconds(time);
-            // The index is still the one found inactive earlier, and another bullet may have taken
-            // it during the delay.
+            // Another bullet may have taken the index found earlier during the delay; the next
+            // inactive missile is taken then.
+            while (pos < misslePool.transform.childCount - 1 && misslePool.transform.GetChild(pos).gameObject.activeInHierarchy) pos++;
             misslePool.transform.GetChild(pos).gameObject.SetActive(true);
             misslePool.transform.GetChild(pos).GetComponent<SeekerMissile>().Seek(player.transform.position, autoChainCollider.closestEnemy);
             autoChainCollider.gameObject.SetActive(false);

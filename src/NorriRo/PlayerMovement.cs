@@ -807,20 +807,20 @@ namespace NorriRo
 
                     // mult thingy
                     _scoreManager.SetPlayerPos(transform);
-                    // Score depends on the exact instance name, including the " (clone)" suffix;
-                    // any other name scores nothing.
+                    // Score depends on the exact instance name, including the engine's "(Clone)"
+                    // suffix; any other name scores nothing.
                     switch (other.name)
                     {
-                        case "Stalled_Enemy (clone)":
+                        case "Stalled_Enemy(Clone)":
                             _scoreManager.IncrementScore(3, transform.position, true);
                             break;
-                        case "SeekerEnemy (clone)":
+                        case "SeekerEnemy(Clone)":
                             _scoreManager.IncrementScore(5, transform.position, true);
                             break;
-                        case "ClapBacker (clone)":
+                        case "ClapBacker(Clone)":
                             _scoreManager.IncrementScore(5, transform.position, true);
                             break;
-                        case "LaserEye (clone)":
+                        case "LaserEye(Clone)":
                             _scoreManager.IncrementScore(15, transform.position, true);
                             break;
                         default:

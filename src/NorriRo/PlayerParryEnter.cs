@@ -42,9 +42,11 @@ namespace NorriRo
 
                 ring.color = myCol;
             }
-            else
+            else if (!ring.color.Equals(Color.red))
             {
-                gauge.color = startColor;
+                // Below full the pulse gives way to the ring's start colour; a bullet's red stays
+                // until it leaves.
+                ring.color = startColor;
             }
         }
 

@@ -226,12 +226,45 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        [Fact]
+        public void AParriedOwnBulletBecomesASeekerMissile()
+        {
+            using TestGame game = Play.Start();
+            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(20, 0, 20));
+            PlayerBullet b = Play.Free("PlayerBulletPool").GetComponent<PlayerBullet>();
+            b.gameObject.SetActive(true);
+            b.ActivateBullet(game.Player.transform.position + new Vector3(0, 0, 2), Vector3.forward, 1, 1, 2);
+            b.Parried();
+            game.Run("wait 0.2");
+            Assert.False(b.gameObject.activeSelf);
+            Assert.False(b.autoChainCollider.gameObject.activeSelf);
+            Assert.Equal(1, Play.Active("MisslePool"));
+            game.Run("wait 2");
+            Assert.False(e.gameObject.activeSelf);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TheParryRingStopsPulsingWhenTheFullGaugeIsSpent()
+        {
+            using TestGame game = Play.Start();
+            var ring = game.Player.GetComponentInChildren<PlayerParryEnter>().transform.GetChild(4).GetChild(1).GetComponent<UnityEngine.UI.Image>();
+            Color start = ring.color;
+            game.Player.parryPowerGuage = 3;
+            game.Run("wait 0.05");
+            Assert.NotEqual(start, ring.color);                         // pulsing cyan
+            game.Run("key Fire2", "wait 0.05");
+            Assert.Equal(0, game.Player.parryPowerGuage, 0.1f);
+            Assert.Equal(start, ring.color);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Theory]
         [InlineData(Play.Staller, 3)]
-        [InlineData("SeekerEnemy (clone)", 5)]
-        [InlineData("ClapBacker (clone)", 5)]
-        [InlineData("LaserEye (clone)", 15)]
-        [InlineData("SpiralEnemy (clone)", 0)]
+        [InlineData("SeekerEnemy(Clone)", 5)]
+        [InlineData("ClapBacker(Clone)", 5)]
+        [InlineData("LaserEye(Clone)", 15)]
+        [InlineData("SpiralEnemy(Clone)", 0)]
         public void ARamScoresByTheKindOfEnemyAndTheHudShowsIt(string kind, int points)
         {
             using TestGame game = Play.Start();

@@ -74,7 +74,7 @@ namespace NorriRo.Tests
         public static List<EnemyBase> Alive(GameObject under = null) =>
             (under ?? TestGame.Find<EnemySpawnManager>().gameObject).GetComponentsInChildren<EnemyBase>().Where(e => e.isEnemy).ToList();
 
-        public const string Staller = "Stalled_Enemy (clone)";
+        public const string Staller = "Stalled_Enemy(Clone)";
 
         /// <summary>A pooled enemy bullet fired from `from` toward `to` at 20 units/s, shot by `shooter` (default: the first enemy).</summary>
         public static EnemyBullet Fire(Vector3 from, Vector3 to, EnemyBase shooter = null)
