@@ -39,21 +39,24 @@ namespace NorriRo
             int threshold = _expManager.maxValue - _expManager.minValue;
             // Example: min 1, max 11 and exp 6 give 0.5, a scale halfway between minOrbScale and
             // maxOrbScale.
-            float lerpValue =  (float)deviation / (float)threshold;
+            float lerpValue =  (float)deviation / (float)Mathf.Max(threshold, 1);
             float orbProportionalScale = Mathf.Lerp(_expManager.minOrbScale, _expManager.maxOrbScale, lerpValue);
             body.transform.localScale = new Vector3(orbProportionalScale, orbProportionalScale, orbProportionalScale);
             #endregion
         }
 
         /// <summary>
-        /// Awake runs before Start and also rolls exp. Start's roll replaces it. Unlike Start,
-        /// Awake does not check that a Player exists.
+        /// Awake runs before Start and also rolls exp. Start's roll replaces it. Like Start, Awake
+        /// looks the player up only when one exists.
         /// </summary>
         void Awake()
         {
             _expManager = this.transform.parent.GetComponent<OrbManager>();
             _itemBase = this.GetComponent<ItemBase>();
-            _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            if (GameObject.FindGameObjectsWithTag("Player").Length > 0)
+            {
+                _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            }
 
             body = this.transform.GetChild(0).gameObject;
 
@@ -65,7 +68,7 @@ namespace NorriRo
             #region exp orb size proportional scale
             int deviation = exp - _expManager.minValue;
             int threshold = _expManager.maxValue - _expManager.minValue;
-            float lerpValue = (float)deviation / (float)threshold;
+            float lerpValue = (float)deviation / (float)Mathf.Max(threshold, 1);
             float orbProportionalScale = Mathf.Lerp(_expManager.minOrbScale, _expManager.maxOrbScale, lerpValue);
             body.transform.localScale = new Vector3(orbProportionalScale, orbProportionalScale, orbProportionalScale);
             #endregion

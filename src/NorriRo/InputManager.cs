@@ -124,7 +124,7 @@ namespace NorriRo
 				if (_playerMovement.isControlOn)
 				{
 					// Parry Ability
-					if (Input.GetButtonDown("Fire1"))
+					if (Input.GetButtonDown("Fire1") && _playerScript.chainParry == false)
 					{
 						_playerScript.ActivateParryBarrier();
 					}
@@ -230,7 +230,7 @@ namespace NorriRo
 				if (_playerMovement.isControlOn)
 				{
 					// Parry Ability
-					if (Input.GetButtonDown("Fire1"))
+					if (Input.GetButtonDown("Fire1") && _playerScript.chainParry == false)
 					{
 						_playerScript.ActivateParryBarrier();
 					}

@@ -44,11 +44,11 @@ namespace NorriRo
         {
             time = time + Time.deltaTime;
             float timeRatio = time / despawnTime;
-            // Shrinks during the last 10% of the lifetime. It multiplies the current scale each
-            // frame, so the effect compounds. At a ratio of 0.95 the factor is 0.5.
+            // Shrinks during the last 10% of the lifetime, scaling the spawn scale from full down
+            // to zero. At a ratio of 0.95 the factor is 0.5.
             if (timeRatio >= 0.9f && timeRatio <= 1f)
             {
-                this.gameObject.transform.localScale = this.gameObject.transform.localScale * (1 - timeRatio) * 10f; 
+                this.gameObject.transform.localScale = localScale * (1 - timeRatio) * 10f; 
             }
 
             //restricting it higher than player
@@ -99,6 +99,10 @@ namespace NorriRo
         {
             reachedTraget = false;
             wait2Pull = true;
+            // A pull cut short by a despawn starts over.
+            canPullIn = false;
+            lerpTime = 0;
+            turnAngle = 0f;
             float randomX = Random.Range(-spawnRadius, spawnRadius);
             // y is never negative, so items spawn at or above the centre.
             float randomY = Random.Range(0, spawnRadius);
@@ -142,8 +146,8 @@ namespace NorriRo
                 {
                     if (!canPullIn)
                     {
-                        // The start offset is captured only once per pull. canPullIn clears only
-                        // on arrival.
+                        // The start offset is captured only once per pull. canPullIn clears on
+                        // arrival and at each spawn.
                         dir2InitPosition = this.transform.position - player.transform.position;
                         canPullIn = true;
                     }

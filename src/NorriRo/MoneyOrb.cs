@@ -35,11 +35,11 @@ namespace NorriRo {
             int diff = money - _moneyManager.minValue;
             int maxDiff = _moneyManager.maxValue - _moneyManager.minValue;
 
-            // If minValue equals maxValue this divides by zero; the float result is NaN, not an
-            // exception.
-            float weight = (float)diff / maxDiff;
+            // If minValue equals maxValue the divisor is kept at 1, so the weight is 0, not NaN.
+            float weight = (float)diff / Mathf.Max(maxDiff, 1);
 
             float scale = Mathf.Lerp(_moneyManager.minOrbScale, _moneyManager.maxOrbScale, weight);
+            body.transform.localScale = new Vector3(scale, scale, scale);
         }
 
         void Awake()
@@ -68,9 +68,10 @@ namespace NorriRo {
             int diff = money - _moneyManager.minValue;
             int maxDiff = _moneyManager.maxValue - _moneyManager.minValue;
 
-            float weight = (float)diff / maxDiff;
+            float weight = (float)diff / Mathf.Max(maxDiff, 1);
 
             float scale = Mathf.Lerp(_moneyManager.minOrbScale, _moneyManager.maxOrbScale, weight);
+            body.transform.localScale = new Vector3(scale, scale, scale);
         }
 
         void Enable()

@@ -20,8 +20,7 @@ namespace NorriRo {
         {
             _parryManager = transform.parent.GetComponent<OrbManager>();
             _itemBase = GetComponent<ItemBase>();
-            // Start guards against a missing player, but Awake runs first and looks the player up
-            // without that check.
+            // Start and Awake both guard against a missing player.
             if (GameObject.FindGameObjectsWithTag("Player").Length > 0) {
                 _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
             }
@@ -34,7 +33,7 @@ namespace NorriRo {
             int diff = parryEnergy - _parryManager.minValue;
             int maxDiff = _parryManager.maxValue - _parryManager.minValue;
 
-            float weight = (float)diff / maxDiff;
+            float weight = (float)diff / Mathf.Max(maxDiff, 1);
 
             // Larger energy values give larger orbs; e.g. min 1, max 5, energy 3 gives weight 0.5,
             // halfway between the two scales.
@@ -48,7 +47,9 @@ namespace NorriRo {
         {
             _parryManager = transform.parent.GetComponent<OrbManager>();
             _itemBase = GetComponent<ItemBase>();
-            _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            if (GameObject.FindGameObjectsWithTag("Player").Length > 0) {
+                _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
+            }
 
             body = transform.GetChild(0).gameObject;
 
@@ -57,7 +58,7 @@ namespace NorriRo {
             int diff = parryEnergy - _parryManager.minValue;
             int maxDiff = _parryManager.maxValue - _parryManager.minValue;
 
-            float weight = (float)diff / maxDiff;
+            float weight = (float)diff / Mathf.Max(maxDiff, 1);
 
             float scale = Mathf.Lerp(_parryManager.minOrbScale, _parryManager.maxOrbScale, weight);
 
