@@ -453,7 +453,7 @@ namespace NorriRo
                         else
                         {
                             UpdatePauseCDText(unPauseTimer);
-                            unPauseTimer -= Time.fixedUnscaledDeltaTime;
+                            unPauseTimer -= Time.unscaledDeltaTime;
                         }
                     }
 

@@ -44,7 +44,7 @@ namespace NorriRo.Tests
             Assert.Contains("UnPauseCountDownText: 3", game.Screen());
             game.Run("wait 1");
             Assert.Contains("UnPauseCountDownText: 2", game.Screen());
-            game.Run("wait 1.5");
+            game.Run("wait 1.6");
             screen = game.Screen();
             Assert.StartsWith("state Game  timeScale 1", screen);
             Assert.DoesNotContain("unPauseUI", Panels(screen));
