@@ -209,37 +209,23 @@ namespace NorriRo.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void AnOwnBulletCaughtInTheBarrierBecomesASeekerMissile()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnOwnBulletCaughtInTheBarrierOrParriedBecomesASeekerMissile(bool parried)
         {
             using TestGame game = Play.Start();
             EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(20, 0, 20));
-            game.Run("hold Fire1", "wait 0.05");
+            if (!parried) game.Run("hold Fire1", "wait 0.05");
             PlayerBullet b = Play.Free("PlayerBulletPool").GetComponent<PlayerBullet>();
             b.gameObject.SetActive(true);
             b.ActivateBullet(game.Player.transform.position + new Vector3(0, 0, 2), Vector3.forward, 1, 1, 2);
-            game.Run("wait 0.2");
-            Assert.False(b.gameObject.activeSelf);
-            Assert.Equal(1, Play.Active("MisslePool"));
-            game.Run("release Fire1", "wait 2");
-            Assert.False(e.gameObject.activeSelf);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void AParriedOwnBulletBecomesASeekerMissile()
-        {
-            using TestGame game = Play.Start();
-            EnemyBase e = Play.Enemy(game, Play.Staller, new Vector3(20, 0, 20));
-            PlayerBullet b = Play.Free("PlayerBulletPool").GetComponent<PlayerBullet>();
-            b.gameObject.SetActive(true);
-            b.ActivateBullet(game.Player.transform.position + new Vector3(0, 0, 2), Vector3.forward, 1, 1, 2);
-            b.Parried();
+            if (parried) b.Parried();
             game.Run("wait 0.2");
             Assert.False(b.gameObject.activeSelf);
             Assert.False(b.autoChainCollider.gameObject.activeSelf);
             Assert.Equal(1, Play.Active("MisslePool"));
-            game.Run("wait 2");
+            game.Run("release Fire1", "wait 2");
             Assert.False(e.gameObject.activeSelf);
             Assert.Empty(EngineHost.Exceptions);
         }
