@@ -156,6 +156,9 @@ namespace NorriRo
         public void Init()
         {
             string gameId = androidGameId;
+#if UNITY_IOS
+            gameId = iosGameId;
+#endif
 
             _playerBase = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerBase>();
             _playerMovement = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerMovement>();
