@@ -699,8 +699,8 @@ public static class GameScene
             eb.damage = 1;
             eb.repositionStatus = status;
             eb.minPowerOrbDrop = eb.minExpOrbDrop = 1;
-            eb.maxPowerOrbDrop = eb.maxExpOrbDrop = 3;
-            eb.maxMoneyOrbDrop = 2;
+            eb.maxPowerOrbDrop = eb.maxExpOrbDrop = 2;
+            eb.maxMoneyOrbDrop = 1;
             eb.explosionParticles = explosion;
             kind(e);
         }

@@ -93,6 +93,7 @@ public class ScoreManager : MonoBehaviour
         if (hit)
         {
             total *= scoreMuliplier;
+            DisplayFloatingText(total.ToString(), pos);
         }
 
         score += total;
@@ -137,7 +138,7 @@ public class ScoreManager : MonoBehaviour
     public void DisplayFloatingText(string textValue, Vector3 pos)
     {
         GameObject text = Instantiate(floatingText, pos, Quaternion.Euler(45, 0, 0));
-        text.GetComponentInChildren<TextMesh>().text = textValue;
+        text.GetComponentInChildren<TextMeshProUGUI>().text = textValue;
     }
 
     public void DisplayFloatingText(string textValue)

@@ -109,9 +109,9 @@ namespace NorriRo
 
 
                 //Generated Random Amounts:
-                int powerOrbDrops = Random.Range(minPowerOrbDrop, maxPowerOrbDrop);
-                int expOrbDrops = Random.Range(minExpOrbDrop, maxExpOrbDrop);
-                int moneyOrbDrops = Random.Range(minMoneyOrbDrop, maxMoneyOrbDrop);
+                int powerOrbDrops = Random.Range(minPowerOrbDrop, maxPowerOrbDrop + 1);
+                int expOrbDrops = Random.Range(minExpOrbDrop, maxExpOrbDrop + 1);
+                int moneyOrbDrops = Random.Range(minMoneyOrbDrop, maxMoneyOrbDrop + 1);
 
                 for (int i = 0; i < powerOrbDrops; i++)
                 {

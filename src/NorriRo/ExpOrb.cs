@@ -30,7 +30,7 @@ namespace NorriRo
             body = this.transform.GetChild(0).gameObject;
 
             //set exp between range
-            exp = Random.Range(_expManager.minValue, _expManager.maxValue);
+            exp = Random.Range(_expManager.minValue, _expManager.maxValue + 1);
 
             //set size base on range too 
 
@@ -61,7 +61,7 @@ namespace NorriRo
             body = this.transform.GetChild(0).gameObject;
 
             //set exp between range
-            exp = Random.Range(_expManager.minValue, _expManager.maxValue);
+            exp = Random.Range(_expManager.minValue, _expManager.maxValue + 1);
 
             //set size base on range too 
 

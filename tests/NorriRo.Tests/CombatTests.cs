@@ -177,7 +177,7 @@ namespace NorriRo.Tests
             Assert.True(e.isDead);
             Assert.Equal(queued + 1, Play.Enemies().Count(x => x.scheduledToRespawn));
             Assert.Equal(1, TestGame.Find<MissionManager>().staticKillCount);
-            Assert.InRange(Play.Active("ParryOrbPool"), shipDead ? 0 : 1, shipDead ? 0 : 2);   // Random.Range(1, 3)
+            Assert.InRange(Play.Active("ParryOrbPool"), shipDead ? 0 : 1, shipDead ? 0 : 2);   // 1 to 2 orbs
             Assert.InRange(Play.Active("ExpOrbPool"), shipDead ? 0 : 1, shipDead ? 0 : 2);
             Assert.Empty(EngineHost.Exceptions);
         }
