@@ -474,7 +474,8 @@ namespace NorriRo
                 // Renderer.material gives an instance, so the player's material is separate from
                 // the shop copy's. While the copy still shows the hologram, the ship's own material
                 // is taken.
-                _playerBase.myShipMat = shopItemList[current].ship.GetComponent<Renderer>().material.name == holoMaterial.name + " (Instance)" ? shopItemList[current].shipMaterial : shopItemList[current].ship.GetComponent<Renderer>().material;
+                Material shown = shopItemList[current].ship.GetComponent<Renderer>().material;
+                _playerBase.myShipMat = shown.name == holoMaterial.name + " (Instance)" ? shopItemList[current].shipMaterial : shown;
                 _playerBase.transform.GetChild(0).GetComponent<MeshFilter>().mesh = _playerBase.myShipModel;
 
 
