@@ -35,9 +35,9 @@ public class GridManager : MonoBehaviour
                 tileSize = tmp.GetComponent<Renderer>().bounds.size.x * localScale;
                 tmp.name = "Plane: " + i + '.' + j;
                 tmp.transform.parent = this.transform;
-                tmp.transform.position = new Vector3((float)i * tileSize - ((float)length - 1f) * .5f * tileSize,
+                tmp.transform.position = new Vector3(i * tileSize - (length - 1f) * .5f * tileSize,
                                                         yPos,
-                                                        (float)j * tileSize - ((float)length - 1f) * .5f * tileSize);
+                                                        j * tileSize - (length - 1f) * .5f * tileSize);
                 tmp.transform.localScale *= localScale;
                 gridArray[i, j] = tmp;
             }
@@ -46,10 +46,10 @@ public class GridManager : MonoBehaviour
         // width. Example: length 3, tileSize 10, grid centred on 0 puts tile [0,0] at x = -10, so
         // bounds.x = -15 + 5 = -10 and bounds.z = -15 + 25 = 10. bounds holds (minX, minZ, maxX,
         // maxZ).
-        bounds = new Vector4(gridArray[0, 0].transform.position.x - tileSize * .5f + (float)length * 1f / 6f * tileSize,
-                                            gridArray[0, 0].transform.position.z - tileSize * .5f + (float)length * 1f / 6f * tileSize,
-                                            gridArray[0, 0].transform.position.x - tileSize * .5f + (float)length * 5f / 6f * tileSize,
-                                            gridArray[0, 0].transform.position.z - tileSize * .5f + (float)length * 5f / 6f * tileSize);
+        bounds = new Vector4(gridArray[0, 0].transform.position.x - tileSize * .5f + length * 1f / 6f * tileSize,
+                                            gridArray[0, 0].transform.position.z - tileSize * .5f + length * 1f / 6f * tileSize,
+                                            gridArray[0, 0].transform.position.x - tileSize * .5f + length * 5f / 6f * tileSize,
+                                            gridArray[0, 0].transform.position.z - tileSize * .5f + length * 5f / 6f * tileSize);
     }
 
     void FixedUpdate()
@@ -140,20 +140,20 @@ public class GridManager : MonoBehaviour
             }
         }
         // The bounds are recomputed from the new [0,0] tile so the band moves along with the grid.
-        bounds.x = gridArray[0, 0].transform.position.x - tileSize * .5f + (float)length * 1f / 6f * tileSize;
-        bounds.z = gridArray[0, 0].transform.position.x - tileSize * .5f + (float)length * 5f / 6f * tileSize;
-        bounds.y = gridArray[0, 0].transform.position.z - tileSize * .5f + (float)length * 1f / 6f * tileSize;
-        bounds.w = gridArray[0, 0].transform.position.z - tileSize * .5f + (float)length * 5f / 6f * tileSize;
+        bounds.x = gridArray[0, 0].transform.position.x - tileSize * .5f + length * 1f / 6f * tileSize;
+        bounds.z = gridArray[0, 0].transform.position.x - tileSize * .5f + length * 5f / 6f * tileSize;
+        bounds.y = gridArray[0, 0].transform.position.z - tileSize * .5f + length * 1f / 6f * tileSize;
+        bounds.w = gridArray[0, 0].transform.position.z - tileSize * .5f + length * 5f / 6f * tileSize;
 
     }
 
     void DebugRender(Vector3 pos, Vector3 scale)
     {
-        GameObject tmp2 = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        tmp2.name = "Debug";
-        tmp2.transform.position = pos;
-        tmp2.transform.localScale = scale;
-        tmp2.GetComponent<Renderer>().material = debugMaterial;
+        GameObject debugCube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        debugCube.name = "Debug";
+        debugCube.transform.position = pos;
+        debugCube.transform.localScale = scale;
+        debugCube.GetComponent<Renderer>().material = debugMaterial;
     }
 
 

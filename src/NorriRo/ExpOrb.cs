@@ -39,7 +39,7 @@ namespace NorriRo
             int threshold = _expManager.maxValue - _expManager.minValue;
             // Example: min 1, max 11 and exp 6 give 0.5, a scale halfway between minOrbScale and
             // maxOrbScale.
-            float lerpValue =  (float)deviation / (float)Mathf.Max(threshold, 1);
+            float lerpValue =  (float)deviation / Mathf.Max(threshold, 1);
             float orbProportionalScale = Mathf.Lerp(_expManager.minOrbScale, _expManager.maxOrbScale, lerpValue);
             body.transform.localScale = new Vector3(orbProportionalScale, orbProportionalScale, orbProportionalScale);
             #endregion
@@ -68,7 +68,7 @@ namespace NorriRo
             #region exp orb size proportional scale
             int deviation = exp - _expManager.minValue;
             int threshold = _expManager.maxValue - _expManager.minValue;
-            float lerpValue = (float)deviation / (float)Mathf.Max(threshold, 1);
+            float lerpValue = (float)deviation / Mathf.Max(threshold, 1);
             float orbProportionalScale = Mathf.Lerp(_expManager.minOrbScale, _expManager.maxOrbScale, lerpValue);
             body.transform.localScale = new Vector3(orbProportionalScale, orbProportionalScale, orbProportionalScale);
             #endregion

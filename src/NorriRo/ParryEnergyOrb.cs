@@ -75,7 +75,7 @@ namespace NorriRo {
             }
         }
 
-        void AddParryEnergy() { _playerBase.IncreaseParryPowerGauge((float)parryEnergy); }
+        void AddParryEnergy() { _playerBase.IncreaseParryPowerGauge(parryEnergy); }
         void AddParryEnergy(float amount) { _playerBase.IncreaseParryPowerGauge(amount); }
     }
 }

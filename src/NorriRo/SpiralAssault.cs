@@ -95,7 +95,7 @@ namespace NorriRo
                 if (canShoot)
                 {
                     // Creating a float to keep track of how much the bullets will be spread out
-                    float bulletSpread = (1.0f / (float)currentTeirInfo.numOfBulletStreams) * 360.0f;
+                    float bulletSpread = (1.0f / currentTeirInfo.numOfBulletStreams) * 360.0f;
 
                     // Shooting a bullet on each increment between 0-360 degrees
                     for (int i = 0; i < currentTeirInfo.numOfBulletStreams; i++)

@@ -215,7 +215,7 @@ namespace NorriRo
             if (_playerBase.lottoTicket > 0)
             {
                 // The badge shows the count of unused lottery tickets.
-                lottoNotification.text = (string)("" + _playerBase.lottoTicket);
+                lottoNotification.text = "" + _playerBase.lottoTicket;
 
                 if (!shipLotteryButton.transform.GetChild(0).gameObject.activeInHierarchy)
                 {
@@ -1003,7 +1003,7 @@ namespace NorriRo
 			{
 				for (int i = menuBackgroundUI.transform.childCount - 1; i > -1; i--)
 				{
-					StartCoroutine(UIDisplayFade(((float)(menuBackgroundUI.transform.childCount - i) / effectTime), menuBackgroundUI.transform.GetChild(i).gameObject, false));
+					StartCoroutine(UIDisplayFade(((menuBackgroundUI.transform.childCount - i) / effectTime), menuBackgroundUI.transform.GetChild(i).gameObject, false));
 				}
 				StartCoroutine(UIDisplayFade(menuBackgroundUI.transform.childCount / effectTime, menuBackgroundUI, false));
 			}
@@ -1014,7 +1014,7 @@ namespace NorriRo
 				menuBackgroundUI.SetActive(true);
 				for (int i = 0; i < menuBackgroundUI.transform.childCount; i++)
 				{
-					StartCoroutine(UIDisplayFade(((float)i) / effectTime, menuBackgroundUI.transform.GetChild(i).gameObject, true));
+					StartCoroutine(UIDisplayFade(i / effectTime, menuBackgroundUI.transform.GetChild(i).gameObject, true));
 				}
 			}
 		}
@@ -1037,7 +1037,7 @@ namespace NorriRo
                 _playerMovement.ActivateMobileCircles();
                 for (int i = menuBackgroundUI.transform.childCount - 1; i > -1; i--)
                 {
-                    StartCoroutine(UIDisplayFade(((float)(menuBackgroundUI.transform.childCount - i) / effectTime), menuBackgroundUI.transform.GetChild(i).gameObject, false));
+                    StartCoroutine(UIDisplayFade(((menuBackgroundUI.transform.childCount - i) / effectTime), menuBackgroundUI.transform.GetChild(i).gameObject, false));
                 }
                 StartCoroutine(UIDisplayFade(menuBackgroundUI.transform.childCount / effectTime, menuBackgroundUI, false));
                 // The player reappears halfway through the background sweep.
@@ -1051,7 +1051,7 @@ namespace NorriRo
                 menuBackgroundUI.SetActive(true);
                 for (int i = 0; i < menuBackgroundUI.transform.childCount; i++)
                 {
-                    StartCoroutine(UIDisplayFade(((float)i) / effectTime, menuBackgroundUI.transform.GetChild(i).gameObject, true));
+                    StartCoroutine(UIDisplayFade(i / effectTime, menuBackgroundUI.transform.GetChild(i).gameObject, true));
                 }
             }
         }
