@@ -101,10 +101,10 @@ namespace NorriRo
                 Vector3 enemyDirection = col.transform.position - transform.position;
 
                 // Get the distance between those two enemies
-                float distance2 = enemyDirection.magnitude;
+                float distance = enemyDirection.magnitude;
 
                 // Check if the enemies are close enough to each other and if this enemy is facing the other enemy
-                if (distance2 < safeDist && Vector3.Dot(enemyDirection, transform.forward) > 0)
+                if (distance < safeDist && Vector3.Dot(enemyDirection, transform.forward) > 0)
                 {
 
                     // If so, set the enemy as an obstacle

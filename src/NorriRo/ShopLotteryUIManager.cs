@@ -18,7 +18,7 @@ namespace NorriRo
         public GameObject playerRef;
         PlayerBase _playerBase;
         public GameObject currencyObj;
-        private GameObject obj;
+        private GameObject display;
 
         public int cost;
         public TextMeshProUGUI costText;
@@ -73,30 +73,30 @@ namespace NorriRo
             Vector3 left = cam.ViewportToWorldPoint(new Vector3(0, 0.5f, 15));
             Vector3 right = cam.ViewportToWorldPoint(new Vector3(1f, 0.5f, 15));
 
-            obj = shopLotteryUI.transform.GetChild(0).gameObject;
-            obj.transform.position = center;
-            obj.transform.LookAt(cam.transform.position);
+            display = shopLotteryUI.transform.GetChild(0).gameObject;
+            display.transform.position = center;
+            display.transform.LookAt(cam.transform.position);
             // LookAt aims the forward axis at the camera; the half turn makes the panel face it
             // the right way round.
-            obj.transform.Rotate(0, 180, 0);
+            display.transform.Rotate(0, 180, 0);
             float width = (right.x - center.x) * 0.66f;
-            obj.transform.localScale = new Vector3(1.75f, 1.75f, 1.75f);
-            obj.transform.GetChild(0).GetComponent<Image>().fillAmount = 0;
-            obj.transform.GetChild(3).GetComponent<ParticleSystem>().Stop();
-            obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = string.Empty;
+            display.transform.localScale = new Vector3(1.75f, 1.75f, 1.75f);
+            display.transform.GetChild(0).GetComponent<Image>().fillAmount = 0;
+            display.transform.GetChild(3).GetComponent<ParticleSystem>().Stop();
+            display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = string.Empty;
 
             costText.text = string.Empty + cost;
-            obj.transform.GetChild(6).GetComponent<Renderer>().materials[0].SetFloat("_AlphaBlend", 0);
+            display.transform.GetChild(6).GetComponent<Renderer>().materials[0].SetFloat("_AlphaBlend", 0);
 
             _scoreManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<ScoreManager>();
             _scoreManager.UpdateShipCount();
 
-            if (obj.transform.GetChild(2).gameObject.GetComponent<Animation>() == null)
+            if (display.transform.GetChild(2).gameObject.GetComponent<Animation>() == null)
             {
-                obj.transform.GetChild(2).gameObject.AddComponent<Animation>();
+                display.transform.GetChild(2).gameObject.AddComponent<Animation>();
             }
 
-            anim = obj.transform.GetChild(2).gameObject.GetComponent<Animation>();
+            anim = display.transform.GetChild(2).gameObject.GetComponent<Animation>();
             animClip.legacy = true;
             anim.AddClip(animClip, "Rotate");
             anim["Rotate"].wrapMode = WrapMode.Loop;
@@ -116,8 +116,8 @@ namespace NorriRo
             {
                 StartCoroutine(RandomShip(0.15f));
                 update = false;
-                obj.transform.GetChild(1).gameObject.SetActive(true);
-                obj.transform.GetChild(4).gameObject.SetActive(true);
+                display.transform.GetChild(1).gameObject.SetActive(true);
+                display.transform.GetChild(4).gameObject.SetActive(true);
             }
         }
         
@@ -131,9 +131,9 @@ namespace NorriRo
             // zero.
             if (ImmortalGameManager.ownedShips[id].owned == true)
             {
-                int num = (int)((float)(5 - _playerBase.ownedShipsInfo.ownedShipCount) / (float)(_playerBase.ownedShipsInfo.ownedShipCount));
+                int retries = (int)((float)(5 - _playerBase.ownedShipsInfo.ownedShipCount) / _playerBase.ownedShipsInfo.ownedShipCount);
 
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < retries; i++)
                 {
                     random = UnityEngine.Random.Range(0, shipList.Count);
                     id = shipList[random].GetComponent<ShipContainer>().shipID;
@@ -147,7 +147,7 @@ namespace NorriRo
                 if (totalShips >= ImmortalGameManager.ownedShips.Count * numColorPalletes)
                 {
                     _playerBase.lottoTicket += cost;
-                    obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Lottery Empty :(";
+                    display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Lottery Empty :(";
                     return;
                 }
 
@@ -167,30 +167,30 @@ namespace NorriRo
             // "_ColorPallete" plus the new variant number.
             if (ImmortalGameManager.ownedShips[id].owned == false)
             {
-                 obj.transform.GetChild(5).gameObject.SetActive(true);
+                 display.transform.GetChild(5).gameObject.SetActive(true);
                 ImmortalGameManager.ownedShips[id].owned = true;
                 ImmortalGameManager.ownedShips[id].shipVariants = 1;
                 _playerBase.ownedShipsInfo.ownedShipCount++;
-                obj.transform.GetChild(2).GetComponent<MeshFilter>().mesh = selectedShip.GetComponent<MeshFilter>().mesh;
-                obj.transform.GetChild(2).GetComponent<Renderer>().material = selectedShip.GetComponent<Renderer>().material;
-                obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = selectedShip.name;
+                display.transform.GetChild(2).GetComponent<MeshFilter>().mesh = selectedShip.GetComponent<MeshFilter>().mesh;
+                display.transform.GetChild(2).GetComponent<Renderer>().material = selectedShip.GetComponent<Renderer>().material;
+                display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = selectedShip.name;
                 
-                obj.transform.GetChild(4).gameObject.SetActive(true);
+                display.transform.GetChild(4).gameObject.SetActive(true);
                 _scoreManager.UpdateShipCount();
             }
             else
             {
-                obj.transform.GetChild(2).GetComponent<MeshFilter>().mesh = selectedShip.GetComponent<MeshFilter>().mesh;
-                obj.transform.GetChild(2).GetComponent<Renderer>().material = selectedShip.GetComponent<Renderer>().material;
-                int num = ++ImmortalGameManager.ownedShips[id].shipVariants;
+                display.transform.GetChild(2).GetComponent<MeshFilter>().mesh = selectedShip.GetComponent<MeshFilter>().mesh;
+                display.transform.GetChild(2).GetComponent<Renderer>().material = selectedShip.GetComponent<Renderer>().material;
+                int newVariant = ++ImmortalGameManager.ownedShips[id].shipVariants;
 
-                var pallete = obj.transform.GetChild(2).GetComponent<Renderer>().material.GetTexture("_ColorPallete" + num);
+                var pallete = display.transform.GetChild(2).GetComponent<Renderer>().material.GetTexture("_ColorPallete" + newVariant);
 
-                obj.transform.GetChild(2).GetComponent<Renderer>().material.SetTexture("_BaseColor", pallete);
-                obj.transform.GetChild(2).GetComponent<Renderer>().material.SetFloat("_DisolveValue", 1);
-                obj.transform.GetChild(4).gameObject.SetActive(true);
+                display.transform.GetChild(2).GetComponent<Renderer>().material.SetTexture("_BaseColor", pallete);
+                display.transform.GetChild(2).GetComponent<Renderer>().material.SetFloat("_DisolveValue", 1);
+                display.transform.GetChild(4).gameObject.SetActive(true);
 
-                obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "New Skin Unlock ";
+                display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "New Skin Unlock ";
             }
 
             // Progress is saved after every successful roll; the early exit for an empty lottery
@@ -214,7 +214,7 @@ namespace NorriRo
             {
                 ClearLot();
                 lottoEffect.Play();
-                obj.transform.GetChild(1).gameObject.SetActive(false);
+                display.transform.GetChild(1).gameObject.SetActive(false);
                 update = true;
                 _playerBase.lottoTicket -= cost;
                 if (_playerBase.lottoTicket <= 0)
@@ -225,18 +225,18 @@ namespace NorriRo
             }
             else
             {
-                obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Not Enough Funds";
+                display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Not Enough Funds";
             }
         }
 
         private void ClearLot()
         {
-            obj.transform.GetChild(3).GetComponent<ParticleSystem>().gameObject.SetActive(false);
-            obj.transform.GetChild(2).GetComponent<MeshFilter>().mesh = null;
-            obj.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = string.Empty;
-            obj.transform.GetChild(0).GetComponent<Image>().fillAmount = 0;
-            obj.transform.GetChild(5).gameObject.SetActive(false);
-            obj.transform.GetChild(6).GetComponent<Renderer>().material.SetFloat("_AlphaBlend", 0);
+            display.transform.GetChild(3).GetComponent<ParticleSystem>().gameObject.SetActive(false);
+            display.transform.GetChild(2).GetComponent<MeshFilter>().mesh = null;
+            display.transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = string.Empty;
+            display.transform.GetChild(0).GetComponent<Image>().fillAmount = 0;
+            display.transform.GetChild(5).gameObject.SetActive(false);
+            display.transform.GetChild(6).GetComponent<Renderer>().material.SetFloat("_AlphaBlend", 0);
             // The lotto effect only appears while the player has tickets left or debug is on.
             if (_playerBase.lottoTicket > 0 || debug == true)
             {
@@ -260,7 +260,7 @@ namespace NorriRo
 
         private void OnEnable()
         {
-            obj.transform.GetChild(2).GetComponent<Animation>().Play("Rotate");
+            display.transform.GetChild(2).GetComponent<Animation>().Play("Rotate");
 
             ClearLot();
             // Saves the count shown before the shop overwrites the label; it stays 0 if the text

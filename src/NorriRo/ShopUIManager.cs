@@ -44,7 +44,7 @@ namespace NorriRo
 
 
         float swipeTimer = 0;
-        GameObject obj;
+        GameObject hex;
         Touch myTouch;
         bool touchHeld;
 
@@ -82,26 +82,26 @@ namespace NorriRo
             Camera camera = Camera.main;
 
             Vector3 origin = camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 15f));
-            Vector3 border = camera.ViewportToWorldPoint(new Vector3(0f, 0.5f, 15f));
-            Vector3 border2 = camera.ViewportToWorldPoint(new Vector3(1f, 0.5f, 15f));
+            Vector3 leftBorder = camera.ViewportToWorldPoint(new Vector3(0f, 0.5f, 15f));
+            Vector3 rightBorder = camera.ViewportToWorldPoint(new Vector3(1f, 0.5f, 15f));
 
-            distanceX = (border2.x - origin.x) * 0.5f;
+            distanceX = (rightBorder.x - origin.x) * 0.5f;
             // This is a quarter of the visible width at depth 15. If the view spans x -10..10
             // there, the offset is 5, so hex i starts at 5*i and the centred item sits at origin.
-            distanceOffset = (border2 - origin) * 0.5f;
+            distanceOffset = (rightBorder - origin) * 0.5f;
 
             for (int i = 0; i < shipList.Count; i++)
             {
-                obj = Instantiate(shopUI, origin, Quaternion.identity, transform);
-                obj.transform.LookAt(camera.transform.position);
-                obj.transform.Rotate(0, 180, 0);
+                hex = Instantiate(shopUI, origin, Quaternion.identity, transform);
+                hex.transform.LookAt(camera.transform.position);
+                hex.transform.Rotate(0, 180, 0);
 
                 Vector3 distPos = origin;
                 distPos += distanceOffset * i;
-                obj.transform.position = distPos;
-                obj.transform.localScale = new Vector3(1.75f, 1.75f, 1.75f);
-                obj.name = "Hex: " + shipList[i].name;
-                hexList[i] = obj;
+                hex.transform.position = distPos;
+                hex.transform.localScale = new Vector3(1.75f, 1.75f, 1.75f);
+                hex.name = "Hex: " + shipList[i].name;
+                hexList[i] = hex;
             }
 
             int objCount = childTransforms.Length;
@@ -218,10 +218,10 @@ namespace NorriRo
         {
             // Recomputed on every open so later steps follow the current viewport width.
             Vector3 origin = Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 15f));
-            Vector3 border = Camera.main.ViewportToWorldPoint(new Vector3(0f, 0.5f, 15f));
-            Vector3 border2 = Camera.main.ViewportToWorldPoint(new Vector3(1f, 0.5f, 15f));
+            Vector3 leftBorder = Camera.main.ViewportToWorldPoint(new Vector3(0f, 0.5f, 15f));
+            Vector3 rightBorder = Camera.main.ViewportToWorldPoint(new Vector3(1f, 0.5f, 15f));
 
-            distanceOffset = (border2 - origin) * 0.5f;
+            distanceOffset = (rightBorder - origin) * 0.5f;
 
             _playerMovement.DeactivateMobileCircles();
             if (shipList != null)
