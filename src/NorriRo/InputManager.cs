@@ -315,17 +315,17 @@ namespace NorriRo
 		{
 			switch (pos)
 			{
-				case 0:
+				case (int)TeirType.LowTeir:
 					_playerScript.currentAbility = _playerScript.lowTeir;
 					_playerScript.currentAbility.SetTeirType(TeirType.LowTeir);
 					parryDeduction = _playerScript.parries2LowTeir;
 					break;
-				case 1:
+				case (int)TeirType.MidTeir:
 					_playerScript.currentAbility = _playerScript.midTeir;
 					_playerScript.currentAbility.SetTeirType(TeirType.MidTeir);
 					parryDeduction = _playerScript.parries2MidTeir;
 					break;
-				case 2:
+				case (int)TeirType.HighTeir:
 					_playerScript.currentAbility = _playerScript.highTeir;
 					_playerScript.currentAbility.SetTeirType(TeirType.HighTeir);
 					parryDeduction = _playerScript.parries2HighTeir;

@@ -189,11 +189,11 @@ namespace NorriRo
             
         }
 
-        public void IncreaseParryPowerGauge(float num)
+        public void IncreaseParryPowerGauge(float amount)
         {
             // Scaled by the global multiplier, unlike the parameterless overload, which always
             // adds exactly one.
-            parryPowerGuage += num * ImmortalGameManager.GM.parryPowerMultipler;
+            parryPowerGuage += amount * ImmortalGameManager.GM.parryPowerMultipler;
             
             if (parryPowerGuage >= parryCap)
             {
@@ -330,15 +330,15 @@ namespace NorriRo
         {
             switch (pos) 
             { 
-                case 0: lowTeir = null; break;
-                case 1: midTeir = null; break;
-                case 2: highTeir = null; break;
+                case (int)TeirType.LowTeir: lowTeir = null; break;
+                case (int)TeirType.MidTeir: midTeir = null; break;
+                case (int)TeirType.HighTeir: highTeir = null; break;
             }
         }
 
-        public void IncreaseExp(int num)
+        public void IncreaseExp(int amount)
         {
-            float newExp = num * ImmortalGameManager.GM.expMultipler;
+            float newExp = amount * ImmortalGameManager.GM.expMultipler;
             // Loops so one large gain can raise several levels, carrying the overflow into each
             // new level.
             do
