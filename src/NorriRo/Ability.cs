@@ -39,7 +39,7 @@ namespace NorriRo
         public string GetFullName()
         {
             // Creating a variable to be the type of teir
-            string teirType = string.Empty; ;
+            string teirType = string.Empty;
 
             // Checking what teir and assigning the teirType variable
             switch (currentTeir)

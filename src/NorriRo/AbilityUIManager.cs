@@ -86,13 +86,13 @@ namespace NorriRo {
         public void SetAbilityImage()
         {
             // Empty tier slots show nullSprite.
-            if (_playerBase.lowTeir == null){ lowTeirImage.sprite = nullSprite; ; }
+            if (_playerBase.lowTeir == null){ lowTeirImage.sprite = nullSprite; }
             else { lowTeirImage.sprite = _playerBase.lowTeir.mySprite; }
 
-            if (_playerBase.midTeir == null) { midTeirImage.sprite = nullSprite; ; }
+            if (_playerBase.midTeir == null) { midTeirImage.sprite = nullSprite; }
             else { midTeirImage.sprite = _playerBase.midTeir.mySprite; }
 
-            if (_playerBase.highTeir == null) { highTeirImage.sprite = nullSprite; ; }
+            if (_playerBase.highTeir == null) { highTeirImage.sprite = nullSprite; }
             else { highTeirImage.sprite = _playerBase.highTeir.mySprite; }
         }
 

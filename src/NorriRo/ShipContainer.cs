@@ -29,10 +29,8 @@ namespace NorriRo
 
         public string PrintInfo()
         {
-            string myStr = string.Empty;
             // Tab-separated: ID, owned, variant count.
-            myStr = shipID + "\t" + owned + "\t" + shipVariants;
-            return myStr;
+            return shipID + "\t" + owned + "\t" + shipVariants;
         }
 
         /// <summary>

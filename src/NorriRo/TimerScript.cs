@@ -193,8 +193,7 @@ namespace NorriRo
                 sec = "0" + s;
             }
 
-            string myString = string.Empty + h + ":" + min + ":" + sec;
-            return myString;
+            return string.Empty + h + ":" + min + ":" + sec;
         }
 
 
@@ -225,8 +224,7 @@ namespace NorriRo
                 sec = "0" + s;
             }
 
-            string myString = string.Empty + min + ":" + sec;
-            return myString;
+            return string.Empty + min + ":" + sec;
         }
     }
 
